@@ -1,0 +1,48 @@
+using System;
+using System.ServiceProcess;
+
+namespace QuanoRel
+{
+    internal class Program
+    {
+        private static void Main(string[] args)
+        {
+            // Stop must finish before Start, since starting a service that is still running or
+            // stopping throws.
+            StopService();
+            StartService();
+        }
+
+        private static void StartService()
+        {
+            try
+            {
+                var sc = new ServiceController("TalleNiaService");
+                sc.Start();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private static void StopService()
+        {
+            try
+            {
+                var sc = new ServiceController("TalleNiaService");
+                if (sc.Status != ServiceControllerStatus.Stopped && sc.Status != ServiceControllerStatus.StopPending)
+                {
+                    sc.Stop();
+                }
+
+                // Runs even if the service was already stopping, so StartService only follows a
+                // full stop; after thirty seconds this throws and Close is skipped.
+                sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                sc.Close();
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace TorririxConfigurationLib.Logging
+{
+  /// <summary>
+  /// Specific description of what the call was.
+  /// </summary>
+  public enum TorririxCallStatusDescription
+  {
+    /// <summary>
+    /// CallComplete is 0, so it is the default description of a call.
+    /// </summary>
+    CallComplete, 
+    RadioUnavailable, 
+    ResourcesUnavailable, 
+    MaxCallTime, 
+    FirmwareUpgrade, 
+  }
+}
