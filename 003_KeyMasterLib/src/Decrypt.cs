@@ -13,7 +13,7 @@ namespace KeyMasterLib
             using(AesCryptoServiceProvider cs = new AesCryptoServiceProvider())
             {
                 cs.IV = iv;
-                cs.Padding = PaddingMode.Zeros;
+                cs.Padding = PaddingMode.PKCS7;
                 ct = cs.CreateDecryptor(key, cs.IV);
                 using(MemoryStream ms = new MemoryStream(prmArray))
                 {
