@@ -684,6 +684,19 @@ namespace TorririxConfigurationLib
             return TorririxConfiguration.instance;
         }
 
+        /// <summary>
+        /// Replaces the configuration with one holding the defaults.
+        /// </summary>
+        public static void Default()
+        {
+            lock (instanceLock)
+            {
+                TorririxConfiguration result = new TorririxConfiguration();
+                result.ResetDefaults();
+                instance = result;
+            }
+        }
+
         private void ResetDefaults()
         {
             TorririxUnitId = TORRIRIX_DEFAULT_SRC_ID;

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using NnmMessaging.Localization;
 
 namespace TorririxConfigurationLib.Localization
 {

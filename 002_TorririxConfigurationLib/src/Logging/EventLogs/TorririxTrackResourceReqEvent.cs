@@ -1,8 +1,6 @@
 namespace TorririxConfigurationLib.Logging.EventLogs
 {
   using System.Xml.Linq;
-  using ExceptionHandler;
-  using Property;
 
   /// <summary>
   /// TorririxTrackResourceReqEvent: Track number of time we deny a resource request by target.

@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Resources;
 
 
-namespace TorririxConfigurationLib.Localization
+namespace NnmMessaging.Localization
 {
     public class ProjResourceMgr
     {

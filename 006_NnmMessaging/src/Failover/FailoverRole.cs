@@ -1,0 +1,5 @@
+namespace NnmMessaging.Failover {
+    public enum FailoverRole {
+        STAND_ALONE
+    }
+}

@@ -1,0 +1,5 @@
+namespace NnmMessaging.Failover {
+    public enum FailoverState {
+        Active
+    }
+}

@@ -1,0 +1,13 @@
+using System.Reflection;
+using NnmMessaging.Localization;
+
+namespace NnmMessaging
+{
+    /// <summary>
+    /// Shared resource manager for this assembly's localized strings.
+    /// </summary>
+    public static class Translator
+    {
+        public static ProjResourceMgr Lang = new ProjResourceMgr(Assembly.GetAssembly(typeof(Translator)));
+    }
+}
