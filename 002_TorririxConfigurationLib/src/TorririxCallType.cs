@@ -12,5 +12,8 @@ namespace TorririxConfigurationLib
     OutboundPrivate,
     InboundPrivate,
     InboundGroup,
+    Normal,
+    Traffic,
+    No_Service,
   }
 }

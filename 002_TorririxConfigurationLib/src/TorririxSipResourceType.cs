@@ -14,6 +14,9 @@ namespace TorririxConfigurationLib
     DID, 
 
     [Description("SIP Digital Telephony")]
-    CUCM
+    CUCM,
+
+    [Description("TORRIRIX Only")]
+    TORRIRIX_ONLY
   }
 } // namespace TorririxConfigurationLib

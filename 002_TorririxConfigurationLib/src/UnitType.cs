@@ -17,6 +17,9 @@ namespace TorririxConfigurationLib
     Group,
 
     [Description("Prompt")]
-    Prompt
+    Prompt,
+
+    [Description("External Number")]
+    ExtNum
   }
 } // TorririxConfigurationLib namespace

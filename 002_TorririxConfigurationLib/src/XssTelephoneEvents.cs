@@ -46,5 +46,8 @@ namespace TorririxConfigurationLib
 
     [Description("#")]
     TE_POUND = 143,
+
+    [Description("")]
+    KEYPAD_UNKNOWN_KEY = 0,
   }
 } // namespace TorririxConfigurationLib

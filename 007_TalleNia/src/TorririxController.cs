@@ -144,6 +144,7 @@ namespace TalleNia
             evviVel = new EvviVel();
 
             CreateWorkingDirs();
+            TorririxRebootCount.GetInstance();
             UpgradeNml();
             ReplaceGk();
             if (!LoadConfigurationFile())
@@ -1058,7 +1059,7 @@ namespace TalleNia
                     if (isUpgrading)
                     {
                         ((TorririxInterconnectSession) s).Shutdown(TorririxSessionShutdownReason.NormalShutdown,
-                                                              TorririxCallStatusDescription.UpgradePending);
+                                                              TorririxCallStatusDescription.FirmwareUpgrade);
                     }
                     else
                     {
@@ -1071,7 +1072,7 @@ namespace TalleNia
                     if (isUpgrading)
                     {
                         s.State = TorririxSessionState.Shutdown;
-                        s.ShutdownDescription = TorririxCallStatusDescription.UpgradePending;
+                        s.ShutdownDescription = TorririxCallStatusDescription.FirmwareUpgrade;
                     }
                     else
                     {
@@ -1147,7 +1148,7 @@ namespace TalleNia
                 {
                     HandleInboundPrivateCallRequest(inv);
                 }
-                else if (inv.InviteTargetType == UnitType.Call)
+                else if (inv.InviteTargetType == UnitType.Prompt)
                 {
                     HandleInboundPromptRequest(inv);
                 }
@@ -1329,7 +1330,7 @@ namespace TalleNia
                     {
                         if (debug[DebugLvl.TORRIRIX_CLP])
                         {
-                            debug.LogClpLine(req.sipSession.CallId, req.CallId, TorririxCallType.Group, "REG RECORD NULL.  CALL OVER");
+                            debug.LogClpLine(req.sipSession.CallId, req.CallId, TorririxCallType.InboundGroup, "REG RECORD NULL.  CALL OVER");
                         }
                         req.Shutdown(TorririxSessionShutdownReason.NormalShutdown, TorririxCallStatusDescription.RadioBusy);
                         return;
@@ -1444,10 +1445,10 @@ namespace TalleNia
             switch (session.InviteTargetType)
             {
                 case UnitType.Su:
-                    record.CallType = TorririxCallType.Private;
+                    record.CallType = TorririxCallType.InboundPrivate;
                     break;
                 case UnitType.Group:
-                    record.CallType = TorririxCallType.Group;
+                    record.CallType = TorririxCallType.InboundGroup;
                     break;
             }
             record.Line = string.Format("{0}:{1}", session.Host, session.Port);
@@ -1465,12 +1466,12 @@ namespace TalleNia
                 var x = (TorririxInterconnectSession) session;
                 if (x is TorririxInboundGroupInterconnect)
                 {
-                    record.CallType = TorririxCallType.Group;
+                    record.CallType = TorririxCallType.InboundGroup;
                     record.TargetId = x.UnitId;
                 }
                 else if (x is TorririxInboundPrivateInterconnect)
                 {
-                    record.CallType = TorririxCallType.Private;
+                    record.CallType = TorririxCallType.InboundPrivate;
                     record.TargetId = x.UnitId;
                 }
                 else if (x is TorririxOutboundPrivateInterconnect)
@@ -1485,7 +1486,7 @@ namespace TalleNia
             record.Duration = XmlConvert.ToString(new TimeSpan(0, 0, 0, 0, (int)session.SessionRunTimeMs));
             if (session.ShutdownReason == TorririxSessionShutdownReason.ErrorShutdown)
             {
-                record.ShutdownReason = TorririxCallStatus.Error;
+                record.ShutdownReason = TorririxCallStatus.ErrorShutdown;
             }
             record.ShutdownDescription = session.ShutdownDescription;
             return record;

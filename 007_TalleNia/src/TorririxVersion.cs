@@ -1,4 +1,5 @@
 using System;
+using VersionType = NnmMessaging.NnmXrtInfoResp.VersionType;
 
 namespace TalleNia
 {

@@ -11,5 +11,7 @@ namespace TorririxConfigurationLib.Logging
     Unknown,
     Started,
     Stopped,
+    Starting,
+    Stopping,
   }
 }

@@ -13,5 +13,13 @@ namespace TorririxConfigurationLib.Logging
     ResourcesUnavailable, 
     MaxCallTime, 
     FirmwareUpgrade, 
+    Closed,
+    Error,
+    Incomplete,
+    FailedRouteADN,
+    UNKNOWN_CAUSE,
+    PROMPT_SESSION_TIMEOUT,
+    RadioBusy,
+    ServiceShutdown,
   }
 }

@@ -13,5 +13,8 @@ namespace TorririxConfigurationLib.Logging
     UserInitiatedShutdown,
     RequiredReboot,
     ServiceStopped,
+    ServiceControl,
+    UserInput,
+    ConsoleInsert,
   }
 }

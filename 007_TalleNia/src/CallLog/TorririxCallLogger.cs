@@ -60,7 +60,7 @@ namespace TalleNia.CallLog
                           Line = "Company Line 1",
                           OverDialed = "555",
                           SourceId = 1,
-                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.EndNormal
+                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.NormalShutdown
                      },
                      Time = System.DateTime.UtcNow,
                     });
@@ -76,7 +76,7 @@ namespace TalleNia.CallLog
                           Line = "Company Line 1",
                           OverDialed = "555",
                           SourceId = 1,
-                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.EndNormal
+                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.NormalShutdown
                      },
                      Time = System.DateTime.UtcNow,
                     });
@@ -92,7 +92,7 @@ namespace TalleNia.CallLog
                           Line = "Company Line 1",
                           OverDialed = "555",
                           SourceId = 1,
-                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.EndNormal
+                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.NormalShutdown
                      },
                      Time = System.DateTime.UtcNow,
                     });
@@ -108,7 +108,7 @@ namespace TalleNia.CallLog
                           Line = "Company Line 1",
                           OverDialed = "555",
                           SourceId = 1,
-                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.EndNormal
+                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.NormalShutdown
                      },
                      Time = System.DateTime.UtcNow,
                     });
@@ -124,7 +124,7 @@ namespace TalleNia.CallLog
                           Line = "Company Line 1",
                           OverDialed = "555",
                           SourceId = 1,
-                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.EndNormal
+                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.NormalShutdown
                      },
                      Time = System.DateTime.UtcNow,
                     });

@@ -81,7 +81,7 @@ namespace TalleNia.EventLog
                           Line = "Company Line 1",
                           OverDialed = "555",
                           SourceId = 1,
-                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.EndNormal
+                          ShutdownReason = TorririxConfigurationLib.Logging.TorririxCallStatus.NormalShutdown
                      },
                      Time = System.DateTime.UtcNow,
                     });

@@ -379,7 +379,7 @@ namespace TalleNia.TorririxCall
                                 debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Ending call due to max call timeout call ms now {0}", this.IctState.Milliseconds);
                             }
                             this.BlockPlayWave(12);
-                            this.Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.Discarded);
+                            this.Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.MaxCallTime);
                         }
                         else if (this.IctState.Milliseconds >= (TorririxConfigurationLib.TorririxConfiguration.GetInstance().MaxCallTimeMs - OFFSET_TO_PLAY_EXPIRED_WARNING_MS))
                         {
@@ -1103,9 +1103,9 @@ namespace TalleNia.TorririxCall
         {
             // Registration of this subscriber unit at a site other than xrcSite means it has
             // roamed; xrcSite is null unless a derived class sets it.
-            if (msg.Su.Type == UnitType.SU
+            if (msg.Su.Type == UnitType.Su
                 && msg.Su.Id == UnitId
-                && this.unitType == UnitType.SU
+                && this.unitType == UnitType.Su
                 && site.SiteId != xrcSite.SiteId)
             {
                 if (this.debug[DebugLvl.TORRIRIX_CLP])
@@ -1120,9 +1120,9 @@ namespace TalleNia.TorririxCall
         {
             // Any deregistration of this subscriber unit is treated like a roam, and the timer
             // ends the call as Incomplete.
-            if (msg.Unit.Type == UnitType.SU
+            if (msg.Unit.Type == UnitType.Su
                 && msg.Unit.Id == UnitId
-                && this.unitType == UnitType.SU)
+                && this.unitType == UnitType.Su)
             {
                 if (this.debug[DebugLvl.TORRIRIX_CLP])
                 {

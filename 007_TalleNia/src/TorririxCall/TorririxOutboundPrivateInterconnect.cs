@@ -9,10 +9,8 @@ using TorririxConfigurationLib;
 using TorririxConfigurationLib.Logging;
 using TalleNia.TorririxSip;
 using Konnetic.Common;
-using TalleNia.TorririxCall.StateMachine;
 using TalleNia.Util;
 using TalleNia.TorririxPipes.Messages;
-using TalleNia.TorririxSip.Messages;
 
 namespace TalleNia.TorririxCall
 {
@@ -33,7 +31,7 @@ namespace TalleNia.TorririxCall
 
             if (debug[DebugLvl.TORRIRIX_CLP])
             {
-                debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.InterconnectPrivateOut, "New Outbound Private Interconnect Session {0}", this.ToString());
+                debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.OutboundPrivate, "New Outbound Private Interconnect Session {0}", this.ToString());
             }
         }
 
@@ -67,7 +65,7 @@ namespace TalleNia.TorririxCall
                     {
                         if (debug[DebugLvl.TORRIRIX_CLP])
                         {
-                            debug.LogClpLine(sipSession.CallId, this.CallId, TorririxConfigurationLib.TorririxCallType.InterconnectPrivateOut, "XRC NCD left call.  Call over");
+                            debug.LogClpLine(sipSession.CallId, this.CallId, TorririxConfigurationLib.TorririxCallType.OutboundPrivate, "XRC NCD left call.  Call over");
                         }
 
                         IctState.Value = InterconnectState.LastSiteLeftCall;
@@ -80,7 +78,7 @@ namespace TalleNia.TorririxCall
         {
             if (debug[DebugLvl.TORRIRIX_CLP])
             {
-                debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.InterconnectPrivateOut, "Overdial String Received:{0}", xrcTcDialString.DialString);
+                debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.OutboundPrivate, "Overdial String Received:{0}", xrcTcDialString.DialString);
             }
 
                 // Overdial digits are still recorded when no streaming server is assigned; they
@@ -102,7 +100,7 @@ namespace TalleNia.TorririxCall
 
             if (debug[DebugLvl.TORRIRIX_CLP])
             {
-                debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.InterconnectPrivateOut, "Received Dial String OPI SU:{0} Dial String:{1}", UnitId, xrcTcDialString.DialString);
+                debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.OutboundPrivate, "Received Dial String OPI SU:{0} Dial String:{1}", UnitId, xrcTcDialString.DialString);
             }
             // State moves to Incall before the SIP request, so a format failure below goes from
             // Incall to shutdown.
@@ -121,7 +119,7 @@ namespace TalleNia.TorririxCall
             {
                 if (debug[DebugLvl.TORRIRIX_CLP])
                 {
-                    debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.InterconnectPrivateOut, "SIP format exception.  Shutting down call {0}", exception.ToString());
+                    debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.OutboundPrivate, "SIP format exception.  Shutting down call {0}", exception.ToString());
                 }
                 // A malformed number ends the call with a route failure status instead of
                 // propagating the exception.
@@ -177,7 +175,7 @@ namespace TalleNia.TorririxCall
                     {
                         if (this.debug[DebugLvl.TORRIRIX_CLP])
                         {
-                            debug.LogClpLine(this.sipSession.CallId, this.CallId, TorririxCallType.InterconnectPrivateOut, "Sending TC Net Call Disconnect to {0}", this.xrcSite.Key);
+                            debug.LogClpLine(this.sipSession.CallId, this.CallId, TorririxCallType.OutboundPrivate, "Sending TC Net Call Disconnect to {0}", this.xrcSite.Key);
                         }
 
                         this.xrcSite.Send(ncd);
@@ -206,7 +204,7 @@ namespace TalleNia.TorririxCall
 
                 if (debug[DebugLvl.TORRIRIX_CLP])
                 {
-                    debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.InterconnectPrivateOut, "Sip Setup Successful.  Sending Streaming Server pcm target: {0}", msg.ToString());
+                    debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.OutboundPrivate, "Sip Setup Successful.  Sending Streaming Server pcm target: {0}", msg.ToString());
                 }
 
                 controller.StreamingServerSend(msg);

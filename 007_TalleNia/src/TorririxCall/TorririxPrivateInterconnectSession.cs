@@ -44,7 +44,7 @@ namespace TalleNia.TorririxCall
                 {
                     if (debug[DebugLvl.TORRIRIX_CLP])
                     {
-                        debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.InterconnectPrivateIn, "dtmf.TelephoneEvent : {0}", dtmf.TelephoneEvent.ToString());
+                        debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.InboundPrivate, "dtmf.TelephoneEvent : {0}", dtmf.TelephoneEvent.ToString());
                     }
                     this.OverDialed.Add(dtmf.TelephoneEvent.ToString());
                 }
@@ -54,7 +54,7 @@ namespace TalleNia.TorririxCall
                     if (TorririxConfiguration.GetInstance().IsDtmfHangupEnabled == true)
                     {
                         // An end event is passed as ButtonDown, any other event as ButtonPress.
-                        if (CallTerminate.HandleButtonEvent(dtmf.TelephoneEvent, dtmf.End ? DtmfPressEventType.ButtonDown : DtmfPressEventType.ButtonPress) == true)
+                        if (CallTerminate.HandleButtonEvent(dtmf.TelephoneEvent, dtmf.End ? DtmfPressEventType.End : DtmfPressEventType.Start) == true)
                         {
                             // Setting the interconnect state here starts teardown; the watcher
                             // only signals a match.

@@ -80,11 +80,11 @@ namespace TalleNia.TorririxCall
                 switch (CallTypeSelected)
                 {
                     case EnumCallTypes.Private:
-                        return TorririxCallType.PRIVATE;
+                        return TorririxCallType.InboundPrivate;
                     case EnumCallTypes.Group:
-                        return TorririxCallType.GROUP;
+                        return TorririxCallType.InboundGroup;
                     default:
-                        return TorririxCallType.UNKNOWN;
+                        return TorririxCallType.Unknown;
                  }
             }
         }
@@ -131,7 +131,7 @@ namespace TalleNia.TorririxCall
             }
             set
             {
-                if (debug[DebugLvl.TORRIRIX_CLP]) debug.LogClpLine(sipSession != null ? sipSession.CallId : null, CallId, TorririxCallType.UNKNOWN, "State Change {0} to {1}", State, value);
+                if (debug[DebugLvl.TORRIRIX_CLP]) debug.LogClpLine(sipSession != null ? sipSession.CallId : null, CallId, TorririxCallType.Unknown, "State Change {0} to {1}", State, value);
                 base.State = value;
                 if (value == TorririxSessionState.Incall)
                 {
@@ -159,7 +159,7 @@ namespace TalleNia.TorririxCall
                         catch (Exception)
                         {
                             if (debug[DebugLvl.TORRIRIX_CLP])
-                                debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Shutting down streaming server id {0}", ByteShift.PrintByteArray(StreamingServerId));
+                                debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Shutting down streaming server id {0}", ByteShift.PrintByteArray(StreamingServerId));
                         }
                     }
                 }
@@ -205,14 +205,14 @@ namespace TalleNia.TorririxCall
                     break;
                 case PromptState.WaitingForCallType:
                     if (debug[DebugLvl.TORRIRIX_CLP])
-                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "AudioPromptState.Value : " + AudioPromptState.Value);
+                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "AudioPromptState.Value : " + AudioPromptState.Value);
 
                     // The timeout counts only from the moment the last prompt stopped, so a long
                     // prompt does not eat into the caller's 5 s to choose a call type.
                     if ((AudioPromptState.Value == EnumAudioPromptState.Stopped) && (AudioPromptState.Milliseconds >= PROMPT_DIAL_TIMEOUT))
                     {
                         if (debug[DebugLvl.TORRIRIX_CLP])
-                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "{0} Prompt Dial Timeout.  Ending Session.", ToString());
+                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "{0} Prompt Dial Timeout.  Ending Session.", ToString());
                         Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.PROMPT_SESSION_TIMEOUT);
                     }
                     break;
@@ -248,7 +248,7 @@ namespace TalleNia.TorririxCall
                     if (AudioPromptState.Value == EnumAudioPromptState.Stopped && AudioPromptState.Milliseconds >= PROMPT_PIN_TIMEOUT)
                     {
                         if (debug[DebugLvl.TORRIRIX_CLP])
-                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "{0} PIN Dial Timeout.  Ending Session.", ToString());
+                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "{0} PIN Dial Timeout.  Ending Session.", ToString());
                         Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.PROMPT_SESSION_TIMEOUT);
                     }
                     break;
@@ -268,13 +268,13 @@ namespace TalleNia.TorririxCall
                     && StateWatcher.Milliseconds >= PROMPT_START_KEY_PRESS_THRESHOLD)
                 {
                     if (debug[DebugLvl.TORRIRIX_CLP])
-                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "StateWatcher.Milliseconds11111 : {0}", StateWatcher.Milliseconds);
+                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "StateWatcher.Milliseconds11111 : {0}", StateWatcher.Milliseconds);
 
                     if (IsTargetIdValid()) 
                     {
                         StateWatcher.Value = PromptState.Incall;
                         if (debug[DebugLvl.TORRIRIX_CLP])
-                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "Valid Id Entered for Prompt Session.  Prompt session will attempt to convert and shutdown. {0}", ToString());
+                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "Valid Id Entered for Prompt Session.  Prompt session will attempt to convert and shutdown. {0}", ToString());
                         HandleCallRequest();
                         // HandleCallRequest can call back into RejectRequest, which sets the state
                         // to Rejected; any other state means the controller took the call, so this
@@ -309,24 +309,24 @@ namespace TalleNia.TorririxCall
                     else
                     {
                         if (debug[DebugLvl.TORRIRIX_CLP])
-                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "Invalid Id Entered for Prompt Session. {0}", ToString());
+                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "Invalid Id Entered for Prompt Session. {0}", ToString());
                         // The entered digits are thrown away so the caller can dial the target
                         // again from scratch.
                         targetId = -1;
                         StateWatcher.Value = PromptState.WaitingForTargetId;
                         //NP-2422 once user dialed invalid target ID, play "INVALID_DIAL_ID" prompt
                         if (CallTypeSelected == EnumCallTypes.Group)
-                            PlayPrompt(PROMPT_ID_INVALID_GROUP_ID, false);
+                            PlayPrompt(TorririxStreamingServerMessage.PROMPT_INVALID_NUMBER, false);
                         else if (CallTypeSelected == EnumCallTypes.Private)
-                            PlayPrompt(PROMPT_ID_INVALID_PERSONAL_UNIT_ID, false);
-                        PlayPrompt(PROMPT_ID_ERROR_TONE, true);
+                            PlayPrompt(TorririxStreamingServerMessage.PROMPT_RADIO_ID_INVALID, false);
+                        PlayPrompt(TorririxStreamingServerMessage.TONE_440_HZ_250_MS, true);
                         
                     }
                 }
                 else
                 {
                     if (debug[DebugLvl.TORRIRIX_CLP])
-                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "ingnore due to THRESHOLD");
+                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "ingnore due to THRESHOLD");
 
                 }
             }
@@ -337,9 +337,9 @@ namespace TalleNia.TorririxCall
             if (IsPinValid())
             {
                 StateWatcher.Value = PromptState.WaitingForCallType;
-                PlayPrompt(PROMPT_ID_CALL_TYPE, false);
-                PlayPrompt(PROMPT_ID_THEN_DIAL, true);
-                if (debug[DebugLvl.TORRIRIX_CLP]) debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "Valid PIN entered. {0}", ToString());
+                PlayPrompt(TorririxStreamingServerMessage.PROMPT_ENTER_CALL_TYPE, false);
+                PlayPrompt(TorririxStreamingServerMessage.PROMPT_ENTER_CALL_TYPE_DETAILS, true);
+                if (debug[DebugLvl.TORRIRIX_CLP]) debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "Valid PIN entered. {0}", ToString());
             }
             else
             {
@@ -347,9 +347,9 @@ namespace TalleNia.TorririxCall
                 telephoneEvents.Clear();
                 StateWatcher.Value = PromptState.WaitingForPin;
                 //once user dialed invalid PIN, play the invalid PIN prompt and the error tone
-                PlayPrompt(PROMPT_ID_INVALID_PIN, false);
-                PlayPrompt(PROMPT_ID_ERROR_TONE, true);
-                if (debug[DebugLvl.TORRIRIX_CLP]) debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "Invalid PIN entered. {0}", ToString());
+                PlayPrompt(TorririxStreamingServerMessage.PROMPT_INVALID_PIN, false);
+                PlayPrompt(TorririxStreamingServerMessage.TONE_440_HZ_250_MS, true);
+                if (debug[DebugLvl.TORRIRIX_CLP]) debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "Invalid PIN entered. {0}", ToString());
             }
 
         }
@@ -376,7 +376,7 @@ namespace TalleNia.TorririxCall
                             valueEntered = (valueEntered * 10) + TorririxConfigurationLib.TelephoneEventUtil.TeDtmfToNumeric(te);
                         }
                         if (debug[DebugLvl.TORRIRIX_CLP])
-                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "value. {0}", StateWatcher.Value == PromptState.WaitingForPin ? (object)"****" : valueEntered);
+                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "value. {0}", StateWatcher.Value == PromptState.WaitingForPin ? (object)"****" : valueEntered);
 
                     }
                 }
@@ -394,7 +394,7 @@ namespace TalleNia.TorririxCall
                     }
                 }
                 if (debug[DebugLvl.TORRIRIX_CLP])
-                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "TE list parsed as {0}", StateWatcher.Value == PromptState.WaitingForPin ? (object)"****" : valueEntered);
+                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "TE list parsed as {0}", StateWatcher.Value == PromptState.WaitingForPin ? (object)"****" : valueEntered);
             }
             return valueEntered;
         }
@@ -472,7 +472,7 @@ namespace TalleNia.TorririxCall
             // The state is set before sending, so the timeout measures the wait for the reply.
             StateWatcher.Value = PromptState.WaitingForStreamingServerReply;
             if (debug[DebugLvl.TORRIRIX_CLP])
-                debug.LogClpLine(sipSession != null ? sipSession.CallId : null, CallId, TorririxCallType.UNKNOWN, "Sending Streaming Server Request for Call Setup {0}", request.ToString());
+                debug.LogClpLine(sipSession != null ? sipSession.CallId : null, CallId, TorririxCallType.Unknown, "Sending Streaming Server Request for Call Setup {0}", request.ToString());
             streamingServerTransaction.Send(request);
         }
 
@@ -485,24 +485,24 @@ namespace TalleNia.TorririxCall
             switch (state)
             {
                 case TorririxNamedPipeServer.TransactionState.Done:
-                    if (sender.Received.OpCode == XssSetupPcmToIpscResp.opCode)
+                    if (sender.Received.OpCode == XssSetupPcmToIpscResp.OP_CODE)
                     {
                         XssSetupPcmToIpscResp response = sender.Received as XssSetupPcmToIpscResp;
                         if (response != null)
                         {
-                            if (response.Result == XssSetupPcmToIpscResp.RESULT_OK)
+                            if (response.Result == XssSetupPcmToIpscResp.SESSION_RESPONSE_OK)
                             {
                                 // The server id must be set before any prompt plays, because every
                                 // prompt and every event filter uses it.
                                 StreamingServerId = response.ServerId;
                                 success = isStreamingServerCreated = true;
                                 if (debug[DebugLvl.TORRIRIX_CLP])
-                                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Streaming Server successfully setup {0}", ToString());
+                                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Streaming Server successfully setup {0}", ToString());
                             }
                             else
                             {
                                 if (debug[DebugLvl.TORRIRIX_CLP])
-                                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Streaming Server Denied setup! {0}", ToString());
+                                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Streaming Server Denied setup! {0}", ToString());
                                 Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.UNKNOWN_CAUSE);                                
                             }
                         }
@@ -510,7 +510,7 @@ namespace TalleNia.TorririxCall
                     break;
                 case TorririxNamedPipeServer.TransactionState.Timeout:
                     if (debug[DebugLvl.TORRIRIX_CLP])
-                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Streaming Server Timedout! {0}", ToString());
+                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Streaming Server Timedout! {0}", ToString());
                     Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.UNKNOWN_CAUSE);
                     break;
             }
@@ -532,7 +532,7 @@ namespace TalleNia.TorririxCall
             if (StateWatcher.Milliseconds >= TORRIRIX_STREAMING_SERVER_TIMEOUT_MS)
             {
                 if (debug[DebugLvl.TORRIRIX_CLP])
-                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.UNKNOWN, "XIG: Shutting down due to TORRIRIX_STREAMING_SERVER_TIMEOUT_MS");
+                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "XIG: Shutting down due to TORRIRIX_STREAMING_SERVER_TIMEOUT_MS");
                 Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.UNKNOWN_CAUSE);
             }
         }
@@ -558,30 +558,30 @@ namespace TalleNia.TorririxCall
         protected void OnStreamingServerSetupSuccessful()
         {
             if (debug[DebugLvl.TORRIRIX_CLP])
-                debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Sending ACCEPT to SIP side.");
+                debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Sending ACCEPT to SIP side.");
             if (sipSession != null)
             {
                 ((TorririxSipInboundSession)sipSession).AcceptRequest(AssignedPcmInUdpPort);
                 // The welcome prompt interrupts anything already playing, and every prompt after
                 // it is queued behind it.
-                PlayPrompt(PROMPT_ID_WELCOME, false);
+                PlayPrompt(TorririxStreamingServerMessage.PROMPT_GREETING, false);
                 if (TorririxConfiguration.GetInstance().RequirePin)
                 {
                     StateWatcher.Value = PromptState.WaitingForPin;
-                    PlayPrompt(PROMPT_ID_ENTER_YOUR_CODE, true);
+                    PlayPrompt(TorririxStreamingServerMessage.PROMPT_ENTER_PIN, true);
                 }
                 else
                 {
                     StateWatcher.Value = PromptState.WaitingForCallType;
-                    PlayPrompt(PROMPT_ID_CALL_TYPE, true);
-                    PlayPrompt(PROMPT_ID_THEN_DIAL, true);
+                    PlayPrompt(TorririxStreamingServerMessage.PROMPT_ENTER_CALL_TYPE, true);
+                    PlayPrompt(TorririxStreamingServerMessage.PROMPT_ENTER_CALL_TYPE_DETAILS, true);
                 }
             }
             else
             {
                 if (debug[DebugLvl.TORRIRIX_CLP])
                 {
-                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "The world just exploded.  Tried to send Accept to the sip and it was null!", ToString());
+                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "The world just exploded.  Tried to send Accept to the sip and it was null!", ToString());
                     Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.UNKNOWN_CAUSE);
                 }
             }
@@ -630,16 +630,16 @@ namespace TalleNia.TorririxCall
                     TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_CLP, "Sending custom prompt file {0}", promptId);
                 XssPlayWaveFile xpw = new XssPlayWaveFile(promptId);
                 xpw.ServerId = StreamingServerId;
-                xpw.PlayDirection = XssPlayWaveFile.TO_PHONE;
+                xpw.PlayDirection = XssPlayWaveFile.WAV_DIR_PHONE;
                 TorririxNamedPipeServer.GetInstance().Send(xpw);
             }
             else
             {
                 if (debug[DebugLvl.TORRIRIX_CLP])
-                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Sending prompt ID: {0}", promptId);
+                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Sending prompt ID: {0}", promptId);
                 XssPlayWave xpw = new XssPlayWave(promptId);
                 xpw.ServerId = StreamingServerId;
-                xpw.PlayDirection = XssPlayWave.TO_PHONE;
+                xpw.PlayDirection = XssPlayWave.WAV_DIR_PHONE;
                 TorririxNamedPipeServer.GetInstance().Send(xpw);
             }
         }
@@ -653,11 +653,11 @@ namespace TalleNia.TorririxCall
             if (AudioPromptState.Value == EnumAudioPromptState.Playing)
             {
                 if (debug[DebugLvl.TORRIRIX_CLP])
-                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Stopping Prompts.");
+                    debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Stopping Prompts.");
 
                 XssStopWave sw = new XssStopWave();
                 sw.ServerId = StreamingServerId;
-                sw.PlayDirection = XssStopWave.TO_PHONE;
+                sw.PlayDirection = XssStopWave.WAV_DIR_PHONE;
                 controller.GetStreamingServerTransaction().Send(sw);
                 AudioPromptState.Value = EnumAudioPromptState.Stopped;
             }
@@ -665,7 +665,7 @@ namespace TalleNia.TorririxCall
 
         private void ProcessStreamingServerMessage(TorririxStreamingServerMessage msg)
         {
-            if (msg.OpCode == XssEvent.opCode)
+            if (msg.OpCode == XssEvent.OP_CODE)
             {
                 XssEvent evt = msg as XssEvent;
                 if (evt != null)
@@ -679,7 +679,7 @@ namespace TalleNia.TorririxCall
                     if (evt is XssSendBufferDry)
                     {
                         if (debug[DebugLvl.TORRIRIX_CLP])
-                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Audio done playing back.");
+                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Audio done playing back.");
                         // An event that runs dry within 50 ms of a prompt starting is treated as
                         // belonging to the previous prompt, so the queue does not skip ahead.
                         if (AudioPromptState.Value == EnumAudioPromptState.Playing && AudioPromptState.Milliseconds >= PROMPT_STOP_RECEIVE_THRESHOLD)
@@ -712,13 +712,13 @@ namespace TalleNia.TorririxCall
                         XssPhoneDtmfEvent dtmfEvent = (XssPhoneDtmfEvent)evt; 
                         if (debug[DebugLvl.TORRIRIX_CLP])
                         {
-                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Key Pressed: {0}", StateWatcher.Value == PromptState.WaitingForPin ? "*" : dtmfEvent.TelephoneEvent.ToString());
+                            debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Key Pressed: {0}", StateWatcher.Value == PromptState.WaitingForPin ? "*" : dtmfEvent.TelephoneEvent.ToString());
                         }
 
                         switch (StateWatcher.Value)
                         {
                             case PromptState.WaitingForPin:
-                                if (dtmfEvent.TelephoneEvent == XssTelephoneEvents.KEY_POUND)
+                                if (dtmfEvent.TelephoneEvent == XssTelephoneEvents.TE_POUND)
                                 {
                                     ValidatePin();
                                 }
@@ -752,27 +752,27 @@ namespace TalleNia.TorririxCall
                                 }
                                 break;
                             case PromptState.WaitingForCallType:
-                                if (dtmfEvent.TelephoneEvent == XssTelephoneEvents.KEY_PRIVATE)
+                                if (dtmfEvent.TelephoneEvent == XssTelephoneEvents.TE_1)
                                 {
                                     CallTypeSelected = EnumCallTypes.Private;
                                     StateWatcher.Value = PromptState.WaitingForTargetId;
-                                    PlayPrompt(PROMPT_ID_ENTER_PRIVATE_NUMBER, false);
+                                    PlayPrompt(TorririxStreamingServerMessage.PROMPT_ENTER_RADIO_ID, false);
                                 }
-                                else if (dtmfEvent.TelephoneEvent == XssTelephoneEvents.KEY_GROUP)
+                                else if (dtmfEvent.TelephoneEvent == XssTelephoneEvents.TE_2)
                                 {
                                     CallTypeSelected = EnumCallTypes.Group;
                                     StateWatcher.Value = PromptState.WaitingForTargetId;
-                                    PlayPrompt(PROMPT_ID_ENTER_GROUP_NUMBER, false);
+                                    PlayPrompt(TorririxStreamingServerMessage.PROMPT_ENTER_NUMBER, false);
                                 }
                                 else // invalid call type
                                 {
-                                    PlayPrompt(PROMPT_ID_INVALID_TYPE, false);
-                                    PlayPrompt(PROMPT_ID_ERROR_TONE, true);
+                                    PlayPrompt(TorririxStreamingServerMessage.PROMPT_PLEASE_TRY_AGAIN, false);
+                                    PlayPrompt(TorririxStreamingServerMessage.TONE_440_HZ_250_MS, true);
                                 }
                                 break;
                             case PromptState.WaitingForTargetId:
                                 bool targetIdAttemptMaxedOut = false;
-                                if (dtmfEvent.TelephoneEvent == XssTelephoneEvents.KEY_POUND)
+                                if (dtmfEvent.TelephoneEvent == XssTelephoneEvents.TE_POUND)
                                 {
                                     // # only moves to ValidateTarget. The check itself runs on the
                                     // next timer tick.
@@ -821,8 +821,8 @@ namespace TalleNia.TorririxCall
                 if (State != TorririxSessionState.Shutdown)
                 {
                     if (debug[DebugLvl.TORRIRIX_CLP])
-                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.UNKNOWN, "Shutting down session {0}", ToString());
-                    PlayPrompt(PROMPT_ID_GOODBYE, false);
+                        debug.LogClpLine(sipSession != null ? sipSession.CallId : "unknown", CallId, TorririxCallType.Unknown, "Shutting down session {0}", ToString());
+                    PlayPrompt(TorririxStreamingServerMessage.PROMPT_GOODBYE, false);
                     DateTime startTime = DateTime.UtcNow;
                     // This waits up to 50 * 10 * 3 = 1500 ms, polling every 50 ms, so the goodbye
                     // prompt can drain before the SIP leg is closed. If the streaming server was
@@ -859,12 +859,12 @@ namespace TalleNia.TorririxCall
             switch(callType)
             {
                 case EnumCallTypes.Private:
-                    return TorririxConfigurationLib.UnitType.PERSONAL;
+                    return TorririxConfigurationLib.UnitType.Su;
                 case EnumCallTypes.Group:
-                    return TorririxConfigurationLib.UnitType.TALK_GROUP;
+                    return TorririxConfigurationLib.UnitType.Group;
                 default:
                     // An unset call type is looked up as a personal unit.
-                    return TorririxConfigurationLib.UnitType.PERSONAL;
+                    return TorririxConfigurationLib.UnitType.Su;
 
             }
         }
@@ -879,14 +879,14 @@ namespace TalleNia.TorririxCall
 
         public void RejectRequest()
         {
-            RejectRequest(new uint[] { PROMPT_ID_GOODBYE });
+            RejectRequest(new uint[] { TorririxStreamingServerMessage.PROMPT_GOODBYE });
         }
 
         /// <summary>
         /// This only records the prompts and marks the session Rejected. The prompts are played and
         /// the session is shut down on the next timer tick.
         /// </summary>
-        public void RejectRequest(uint[] promptList)
+        public void RejectRequest(params uint[] promptList)
         {
             if (TorririxDebug.GetInstance()[DebugLvl.TORRIRIX_CLP])
                 TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_CLP, "Rejecting Call Request with prompts:{0}", promptList);

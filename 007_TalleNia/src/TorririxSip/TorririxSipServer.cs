@@ -418,7 +418,7 @@ namespace TalleNia.TorririxSip
                         
                         if (debug[DebugLvl.TORRIRIX_CLP])
                         {
-                            debug.LogClpLine(sipSession.CallId, null, TorririxConfigurationLib.TorririxCallType.UNKNOWN,
+                            debug.LogClpLine(sipSession.CallId, null, TorririxConfigurationLib.TorririxCallType.Unknown,
                                 "Inbound SIP Session created {0}",
                                 sipSession.ToString());
                         }
@@ -439,7 +439,7 @@ namespace TalleNia.TorririxSip
                             // A session with target 0 is handed to the controller only for an
                             // all-call; otherwise it stays registered but is not announced.
                             if (sipSession.TargetId != 0
-                                || sipSession.InviteTargetType == TorririxConfigurationLib.UnitType.ALL_CALL)
+                                || sipSession.InviteTargetType == TorririxConfigurationLib.UnitType.Prompt)
                             {
                                 handler(sipSession);
                             }
@@ -459,14 +459,14 @@ namespace TalleNia.TorririxSip
                         {
                             // a lot of stuff went wrong since we created an TorririxSipInboundSession and
                             // still are here at the Invite Request Handler.  Log this
-                            TorririxConfigurationLib.TorririxCallType type = TorririxConfigurationLib.TorririxCallType.UNKNOWN;
+                            TorririxConfigurationLib.TorririxCallType type = TorririxConfigurationLib.TorririxCallType.Unknown;
                             switch (sipSession.InviteTargetType)
                             {
-                                case TorririxConfigurationLib.UnitType.GROUP:
-                                    type = TorririxConfigurationLib.TorririxCallType.GROUP;
+                                case TorririxConfigurationLib.UnitType.Group:
+                                    type = TorririxConfigurationLib.TorririxCallType.InboundGroup;
                                     break;
-                                case TorririxConfigurationLib.UnitType.RADIO_ID:
-                                    type = TorririxConfigurationLib.TorririxCallType.UNIT;
+                                case TorririxConfigurationLib.UnitType.Su:
+                                    type = TorririxConfigurationLib.TorririxCallType.InboundPrivate;
                                     break;
                             }
 
@@ -511,7 +511,7 @@ namespace TalleNia.TorririxSip
                 // guess our client is done
                 if (debug[DebugLvl.TORRIRIX_CLP])
                 {
-                    debug.LogClpLine(session.CallId, null, TorririxConfigurationLib.TorririxCallType.UNKNOWN,
+                    debug.LogClpLine(session.CallId, null, TorririxConfigurationLib.TorririxCallType.Unknown,
                         "Sip Server deregistering SIP session {0}",
                         session.ToString());
 

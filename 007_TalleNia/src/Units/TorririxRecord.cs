@@ -2,14 +2,9 @@ using System;
 using System.Linq;
 using System.Text;
 
-using TalleNia.Xrc.SIP;
 using TalleNia.Xrc.Site;
-using TalleNia.Xrc.Sites.Messaging;
-using TalleNia.Xrc.Units.Messaging;
-using TalleNia.Xrc.Database;
 
 
-using TalleNia.Converters;
 using System.Net.Sockets;
 
 

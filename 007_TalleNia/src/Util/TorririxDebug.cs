@@ -465,7 +465,7 @@ namespace TalleNia.Util
                         {
                             Time = System.DateTime.UtcNow,
                             TorririxVersion = TorririxVersion.DisplayVersion,
-                            Status = TorririxBootStatus.STARTED
+                            Status = TorririxBootStatus.Started
                         });
                     }
                     break;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using TalleNia.Xss;
 using TorririxConfigurationLib;
 
 namespace TalleNia.TorririxPipes.Messages

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Net.Sockets;
 using System.IO;
-using TalleNia.Xss;
 using TorririxConfigurationLib;
 
 namespace TalleNia.Xrc.TrustedConnection.Messages
