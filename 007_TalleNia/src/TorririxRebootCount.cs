@@ -11,7 +11,7 @@ namespace TalleNia
     {
         private static TorririxRebootCount instance;
 
-        private readonly ulong count;
+        private readonly long count;
 
         public static TorririxRebootCount GetInstance()
         {
@@ -27,7 +27,7 @@ namespace TalleNia
             {
                 if (File.Exists(TorririxController.REBOOT_COUNT_LOC))
                 {
-                    count = BitConverter.ToUInt64(File.ReadAllBytes(TorririxController.REBOOT_COUNT_LOC), 0);
+                    count = BitConverter.ToInt64(File.ReadAllBytes(TorririxController.REBOOT_COUNT_LOC), 0);
                 }
             }
             catch (Exception e)
@@ -38,7 +38,7 @@ namespace TalleNia
             File.WriteAllBytes(TorririxController.REBOOT_COUNT_LOC, BitConverter.GetBytes(count));
         }
 
-        public ulong Count
+        public long Count
         {
             get { return count; }
         }

@@ -20,14 +20,18 @@ namespace TalleNia.Xrc.NetworkManager
         }
 
         /// <summary>
-        /// The file version of client\nml; empty when there is none
+        /// The file version of client\nml, packed like TorririxVersion.Version; 0 when there is none
         /// </summary>
-        public string Version
+        public long Version
         {
             get
             {
-                string path = TorririxController.NETWORK_MANAGER_PATH;
-                return File.Exists(path) ? FileVersionInfo.GetVersionInfo(path).FileVersion ?? string.Empty : string.Empty;
+                if (!File.Exists(TorririxController.NETWORK_MANAGER_PATH))
+                {
+                    return 0;
+                }
+                FileVersionInfo info = FileVersionInfo.GetVersionInfo(TorririxController.NETWORK_MANAGER_PATH);
+                return ((long)info.FileMajorPart << 40) | ((long)info.FileMinorPart << 32) | ((long)info.FileBuildPart << 24) | (long)info.FilePrivatePart;
             }
         }
     }
