@@ -16,14 +16,14 @@ namespace TalleNia.Tests
 {
     public class ServiceBaseTests
     {
-        private static string ReadAll(TorririxLog log)
+        internal static string ReadAll(TorririxLog log)
         {
             var ms = new MemoryStream();
             log.ReadAllLogs(ms);
             return Encoding.UTF8.GetString(ms.ToArray());
         }
 
-        private static string LoggedText(TorririxLog log, string expected)
+        internal static string LoggedText(TorririxLog log, string expected)
         {
             for (int i = 0; i < 100 && !ReadAll(log).Contains(expected); i++)
                 Thread.Sleep(50);

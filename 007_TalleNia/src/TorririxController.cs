@@ -2625,7 +2625,15 @@ namespace TalleNia
                         }
                     };
                     streamingServer.Start();
-                    streamingServer.PriorityClass = ProcessPriorityClass.RealTime;
+                    try
+                    {
+                        streamingServer.PriorityClass = ProcessPriorityClass.RealTime;
+                    }
+                    catch (System.ComponentModel.Win32Exception e)
+                    {
+                        // Only a privileged user may raise a process to real-time priority
+                        TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_WARN, "Streaming Server priority not raised: {0}", e.Message);
+                    }
                     streamingServer.PriorityBoostEnabled = true;
                     streamingServer.BeginOutputReadLine();
                     streamingServer.BeginErrorReadLine();
