@@ -12,10 +12,8 @@ namespace Konnetic.Signalling.Sip
     public enum SipStatusCode
     {
         Trying = 100,
-        Ringing = 180,
         Ok = 200,
         MethodNotAllowed = 405,
-        BusyHere = 486,
         RequestTerminated = 487,
         Decline = 603
     }
@@ -335,7 +333,7 @@ namespace Konnetic.Signalling.Sip
             this.reason = reason;
         }
 
-        /// <summary>"Ok" gives "OK"; other names are split into words ("Busy Here").</summary>
+        /// <summary>"Ok" gives "OK"; other names are split into words ("Request Terminated").</summary>
         private static string ReasonPhrase(SipStatusCode code)
         {
             return code == SipStatusCode.Ok ? "OK"
