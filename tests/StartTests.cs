@@ -5,6 +5,7 @@ using TalleNia.TorririxPipes;
 using TalleNia.TorririxPipes.Messages;
 using TalleNia.Util;
 using TalleNia.XmlLogger;
+using TorririxConfigurationLib;
 using TorririxConfigurationLib.Logging;
 using Xunit;
 
@@ -18,6 +19,8 @@ namespace TalleNia.Tests
         {
             TorririxController controller = TorririxController.GetInstance();
             TorririxEventLog.GetInstance().ClearAllLogs();
+            // Stop saves the configuration: let it save the defaults, not another test's settings
+            TorririxConfiguration.Default();
             File.Delete(TorririxController.CONFIG_FILE_LOC);
 
             controller.Start(false);
