@@ -455,7 +455,7 @@ namespace TalleNia
                         new Thread(ShowConsoleMenu).Start();
                     }
                     debug.RegisterOutput(new DebugOutputTcp());
-                    debug.SetAll(false);
+                    debug.SetAll(true);
                     
                     //END DEBUG
 

@@ -150,7 +150,7 @@ namespace TalleNia.Util
         {
             if (this[lvl] && debugWriter != null)
             {
-                debugWriter.Write(line);
+                debugWriter.Write("{0}", line);
                 debugWriter.Write(Environment.NewLine);
             }
         }
