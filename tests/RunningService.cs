@@ -1,0 +1,105 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using TorririxConfigurationLib;
+using Xunit;
+
+namespace TalleNia.Tests
+{
+    /// <summary>
+    /// TalleNiaService.exe started in console mode as its own process, over a configuration file
+    /// the test writes first, and killed when disposed. With no key, the service stops itself 60 s
+    /// after start: a test does its work well inside that.
+    /// </summary>
+    public sealed class RunningService : IDisposable
+    {
+        private readonly Process process;
+        private readonly StringBuilder output = new StringBuilder();
+
+        /// <summary>
+        /// Writes the default configuration, changed by configure, and the given logs cleared,
+        /// then starts the service and waits for its running banner.
+        /// </summary>
+        public RunningService(Action<TorririxConfiguration> configure)
+        {
+            TorririxConfiguration.Default();
+            configure(TorririxConfiguration.GetInstance());
+            Directory.CreateDirectory(TorririxController.CONFIG_FOLDER);
+            File.Delete(TorririxController.OLD_CONFIG_FILE_LOC);
+            using (var file = new FileStream(TorririxController.CONFIG_FILE_LOC, FileMode.Create))
+            {
+                TorririxConfiguration.GetInstance().SaveToFile(file);
+            }
+            foreach (string folder in new[] { TorririxController.EVENTLOG_FOLDER, TorririxController.CALL_LOG_FOLDER })
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+
+            string dir = Path.GetDirectoryName(typeof(TorririxController).Assembly.Location);
+            process = Process.Start(new ProcessStartInfo("mono", "TalleNiaService.exe -console")
+            {
+                WorkingDirectory = dir,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            process.OutputDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            WaitForOutput("Now Running");
+            Thread.Sleep(500);
+        }
+
+        public string Output
+        {
+            get { lock (output) return output.ToString(); }
+        }
+
+        /// <summary>
+        /// Types a console command.
+        /// </summary>
+        public void Command(string command)
+        {
+            process.StandardInput.WriteLine(command);
+        }
+
+        public string WaitForOutput(string text, int seconds = 15)
+        {
+            WaitFor(() => Output.Contains(text), seconds, "service output: " + text);
+            return Output;
+        }
+
+        public static void WaitFor(Func<bool> condition, int seconds, string what)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
+                Thread.Sleep(50);
+            Assert.True(condition(), "Waited in vain for " + what);
+        }
+
+        /// <summary>
+        /// The text of a log folder (event log or call log), as it is on disk.
+        /// </summary>
+        public static string LogText(string folder)
+        {
+            var text = new StringBuilder();
+            if (Directory.Exists(folder))
+            {
+                foreach (string file in Directory.GetFiles(folder))
+                    text.Append(File.ReadAllText(file));
+            }
+            return text.ToString();
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit(10000);
+        }
+    }
+}
