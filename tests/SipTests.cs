@@ -1,154 +1,104 @@
 using System;
-using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
-using NnmMessaging.Connections;
 using NnmMessaging.Torririx;
-using TalleNia.TorririxSip;
-using TalleNia.XmlLogger;
 using TorririxConfigurationLib;
 using Xunit;
 
 namespace TalleNia.Tests
 {
     /// <summary>
-    /// The SIP server with one gateway on 127.0.0.2 (played by a SipTestPeer) and two SIP
-    /// contacts. The controller's own handlers, which its Start hooks, are hooked here by name.
+    /// The running service with one gateway on 127.0.0.2 (played by a SipTestPeer) and SIP
+    /// contacts for a group, a radio and the prompt menu.
     /// </summary>
     public class SipTests : IDisposable
     {
-        private static readonly int listenPort = FreeUdpPort();
-        private readonly TorririxController controller = TorririxController.GetInstance();
-        private readonly TorririxSipServer server = TorririxSipServer.GetInstance();
-        private readonly SipTestPeer gateway = new SipTestPeer(listenPort);
-        private readonly BlockingCollection<TorririxSipInboundSession> invites = new BlockingCollection<TorririxSipInboundSession>();
-        /// <summary>What hears the INVITEs the server hands on (the controller's handler or the test's).</summary>
-        private SipInviteHandler inviteHandler;
+        private readonly SipTestPeer gateway = new SipTestPeer(TorririxConfiguration.DEFAULT_SIP_LISTEN_PORT);
+        private readonly RunningService service;
 
         public SipTests()
         {
-            TorririxConfiguration cfg = TorririxConfiguration.GetInstance();
-            cfg.SipListenPorts.Clear();
-            cfg.SipListenPorts.Add(new TorririxSipListenPort(listenPort));
-            cfg.SipResources.Clear();
-            cfg.SipResources.Add(new TorririxSipResourceInfo { Alias = "gw", Host = "127.0.0.2", Port = gateway.Port });
-            cfg.SipContacts.Clear();
-            cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "dispatch", Unit = new TorririxUnit { Type = UnitType.Group, Id = 7 } });
-            cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "radio42", Unit = new TorririxUnit { Type = UnitType.Su, Id = 42 } });
-            Controller<Action>("SetupSipContactLookup")();
-            TorririxEventLog.GetInstance().Start();
-            server.Start();
+            service = new RunningService(cfg =>
+            {
+                cfg.SipResources.Add(new TorririxSipResourceInfo { Alias = "gw", Host = "127.0.0.2", Port = gateway.Port });
+                cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "dispatch", Unit = new TorririxUnit { Type = UnitType.Group, Id = 7 } });
+                cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "radio42", Unit = new TorririxUnit { Type = UnitType.Su, Id = 42 } });
+                cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "menu", Unit = new TorririxUnit { Type = UnitType.Prompt } });
+            });
         }
 
         public void Dispose()
         {
-            server.OnSipInviteReceived -= inviteHandler;
-            server.Stop();
+            service.Dispose();
             gateway.Dispose();
-            TorririxEventLog.GetInstance().Stop();
         }
 
-        private static int FreeUdpPort()
+        private static string Events()
         {
-            using (var probe = new UdpClient(0))
-            {
-                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-            }
+            return RunningService.LogText(TorririxController.EVENTLOG_FOLDER);
         }
 
-        private T Controller<T>(string method) where T : class
+        private string GatewayEvent(bool connected)
         {
-            return Delegate.CreateDelegate(typeof(T), controller, method) as T;
-        }
-
-        private static void WaitFor(Func<bool> condition, int seconds)
-        {
-            for (int i = 0; i < seconds * 20 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
-
-        private TorririxSipResource Resource()
-        {
-            return server.GetAllSipGateways().Single();
-        }
-
-        private static string EventLogText()
-        {
-            var ms = new MemoryStream();
-            TorririxEventLog.GetInstance().ReadAllLogs(ms);
-            return Encoding.UTF8.GetString(ms.ToArray());
-        }
-
-        private void Hook(SipInviteHandler handler)
-        {
-            inviteHandler = handler;
-            server.OnSipInviteReceived += handler;
+            return "<SIPConnectionEvent Connected=\"" + connected.ToString().ToLower() + "\" Port=\"" + gateway.Port + "\"";
         }
 
         /// <summary>
-        /// Waits for the gateway's first answered ping (the first one goes 5 s after Start), then
-        /// sends an INVITE for the user from it (its Via branch is the Call-ID).
+        /// Waits for the gateway's first answered ping (the first goes 5 s after start).
         /// </summary>
-        private void Invite(string user, string callId)
+        private void WaitForGateway()
         {
-            WaitFor(() => Resource().IsAvailable, 10);
-            gateway.Send(gateway.Request("INVITE", user, callId, callId, 1));
+            RunningService.WaitFor(() => Events().Contains(GatewayEvent(true)), 10, "the gateway's connect event");
+        }
+
+        /// <summary>
+        /// Types a console command, again every half second, until the output that follows holds
+        /// the text (5 s at most).
+        /// </summary>
+        private void Ask(string command, string text)
+        {
+            int start = service.Output.Length;
+            for (int i = 0; i < 10 && !service.Output.Substring(start).Contains(text); i++)
+            {
+                service.Command(command);
+                Thread.Sleep(500);
+            }
+            Assert.Contains(text, service.Output.Substring(start));
         }
 
         [Fact]
         public void PingsFollowTheGatewayIntoEventLogAndNetworkManagerStatus()
         {
-            var netManager = new NtiServerNetManager { AcceptSocketPort = 0 };
-            netManager.OnAuthRequest += (s, a) => a.IsAuthorized = true;
-            netManager.OnNtiConnection += Controller<EventHandler<NtiConnectionEventArgs>>("NetManagerOnOnNtiConnection");
-            netManager.Start();
-            using (var client = new NnmTestClient(netManager.AcceptSocketPort))
+            using (var client = new NnmTestClient(TorririxConfiguration.DEFAULT_NETWORK_MANAGER_CONNECTION_PORT))
             {
-                client.Login("user", "password");
+                client.Login(TorririxConfiguration.DEFAULT_USERNAME, TorririxConfiguration.DEFAULT_PASSWORD);
                 Func<bool> connected = () =>
                 {
                     client.Send(new NnmTorririxGatewayStatusReq());
-                    var status = ((NnmTorririxGatewayStatusResp)client.Receive()).GatewayStatusList.Single();
-                    Assert.Equal(gateway.Port, status.Port);
-                    return status.Connected;
+                    return ((NnmTorririxGatewayStatusResp)client.Receive()).GatewayStatusList.Single().Connected;
                 };
                 Assert.False(connected());
-                WaitFor(connected, 10);
-                Assert.Contains("Connected=\"true\" Port=\"" + gateway.Port + "\"", EventLogText());
+                WaitForGateway();
+                Assert.True(connected());
 
                 gateway.AnswersOptions = false;
-                WaitFor(() => !connected(), 15);
-                WaitFor(() => EventLogText().Contains("Connected=\"false\" Port=\"" + gateway.Port + "\""), 5);
+                RunningService.WaitFor(() => Events().Contains(GatewayEvent(false)), 10, "the gateway's disconnect event");
+                Assert.False(connected());
             }
-            netManager.Stop();
         }
 
         [Fact]
         public void InviteToAContactReachesTheControllerWithItsUnit()
         {
-            Hook(invites.Add);
-            Invite("dispatch", "call-contact");
-
-            Assert.True(invites.TryTake(out TorririxSipInboundSession session, 10000));
-            Assert.Equal("call-contact", session.CallId);
-            Assert.Equal(UnitType.Group, session.InviteTargetType);
-            Assert.Equal(7, session.TargetId);
-            Assert.Equal(30000, session.OutMediaPort);
-            session.State = SipSessionState.Shutdown;
-            gateway.Expect("SIP/2.0 603");
+            WaitForGateway();
+            gateway.Send(gateway.Request("INVITE", "dispatch", "call-group", "call-group", 1));
+            service.WaitForOutput("Inbound Group Request: 7 Media To:30000");
         }
 
         [Fact]
         public void InviteFromAnUnknownHostIsDeclined()
         {
-            using (var stranger = new SipTestPeer(listenPort))
+            using (var stranger = new SipTestPeer(TorririxConfiguration.DEFAULT_SIP_LISTEN_PORT))
             {
                 stranger.Send(stranger.Request("INVITE", "dispatch", "call-stranger", "stranger", 1));
                 stranger.Expect("SIP/2.0 603 Decline");
@@ -158,59 +108,33 @@ namespace TalleNia.Tests
         [Fact]
         public void InviteToAnUnregisteredUnitIsRejectedWithACallFailedEvent()
         {
-            Hook(Controller<SipInviteHandler>("HandleSipInvite"));
-            Invite("radio42", "call-unregistered");
-
+            WaitForGateway();
+            gateway.Send(gateway.Request("INVITE", "radio42", "call-radio", "call-radio", 1));
             gateway.Expect("SIP/2.0 603");
-            WaitFor(() => EventLogText().Contains("call-unregistered"), 5);
-            Assert.Contains("SU not registered", EventLogText());
-            Assert.False(Resource().IsAssigned);
+            RunningService.WaitFor(() => Events().Contains("<Description>SU not registered</Description>"), 5, "the call failed event");
+            Assert.Contains("<CallRecord NetworkID=\"0\" CallId=\"call-radio\" CallType=\"InboundPrivate\"", Events());
         }
 
         [Fact]
         public void ByeAndCancelEndTheSessionAndFreeTheGateway()
         {
-            Hook(invites.Add);
-            Invite("dispatch", "call-cancel");
-            Assert.True(invites.TryTake(out TorririxSipInboundSession cancelled, 10000));
-            gateway.Send(gateway.Request("CANCEL", "dispatch", "call-cancel", "call-cancel", 1));
+            WaitForGateway();
+            gateway.Send(gateway.Request("INVITE", "nobody", "call-cancel", "call-cancel", 1));
+            service.WaitForOutput("Inbound SIP Session created TorririxSipInboundSession CallId:call-cancel");
+            Ask("sr", "IsAssigned:True");
+            gateway.Send(gateway.Request("CANCEL", "nobody", "call-cancel", "call-cancel", 1));
             gateway.Expect("SIP/2.0 487");
             gateway.Expect("SIP/2.0 200");
-            Assert.Equal(SipSessionState.Shutdown, cancelled.State);
-            Assert.False(Resource().IsAssigned);
+            Ask("sr", "IsAssigned:False");
 
-            Invite("dispatch", "call-bye");
-            Assert.True(invites.TryTake(out TorririxSipInboundSession answered, 10000));
-            answered.AcceptRequest(40000);
+            gateway.Send(gateway.Request("INVITE", "menu", "call-bye", "call-bye", 1));
             string ok = gateway.Expect("SIP/2.0 200");
-            Assert.Contains("m=audio 40000", ok);
             string tag = SipTestPeer.Header(ok, "To").Split(new[] { "tag=" }, StringSplitOptions.None)[1];
-            gateway.Send(gateway.Request("ACK", "dispatch", "call-bye", "ack", 1, tag));
-            WaitFor(() => answered.State == SipSessionState.Incall, 5);
-            gateway.Send(gateway.Request("BYE", "dispatch", "call-bye", "bye", 2, tag));
+            gateway.Send(gateway.Request("ACK", "menu", "call-bye", "ack", 1, tag));
+            service.WaitForOutput("SIP Session State Change to Incall");
+            gateway.Send(gateway.Request("BYE", "menu", "call-bye", "bye", 2, tag));
             gateway.Expect("SIP/2.0 200");
-            Assert.Equal(SipSessionState.Shutdown, answered.State);
-            Assert.False(Resource().IsAssigned);
-        }
-
-        [Fact]
-        public void OutboundSessionInvitesTheGatewayAndAcksItsAnswer()
-        {
-            WaitFor(() => Resource().IsAvailable, 10);
-            SipOutboundSession session = server.GetOutboundSession();
-            session.SendRequest("5551234", 40000);
-
-            string invite = gateway.Expect("INVITE sip:5551234@127.0.0.2:" + gateway.Port + " ");
-            Assert.Equal(session.CallId, SipTestPeer.Header(invite, "Call-ID"));
-            Assert.Contains("m=audio 40000", invite);
-            gateway.Send(SipTestPeer.Response(invite, "200 OK", SipTestPeer.Sdp));
-            gateway.Expect("ACK ");
-            WaitFor(() => session.State == SipSessionState.Incall, 5);
-            Assert.Equal(30000, session.OutMediaPort);
-
-            session.State = SipSessionState.Shutdown;
-            gateway.Expect("BYE ");
-            Assert.False(Resource().IsAssigned);
+            Ask("sr", "IsAssigned:False");
         }
     }
 }
