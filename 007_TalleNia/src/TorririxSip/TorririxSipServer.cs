@@ -566,7 +566,7 @@ namespace TalleNia.TorririxSip
 
                 lock (resourceTab)
                 {
-                    // Gateways are dropped from the table without StopPinging being called here.
+                    resourceTab.ForEach(resource => resource.StopPinging());
                     resourceTab.Clear();
                 }
             }
