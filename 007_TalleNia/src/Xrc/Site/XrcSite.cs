@@ -21,7 +21,7 @@ namespace TalleNia.Xrc.Site
         private readonly object statusLock = new object();
         private XrcTrustedNetServer.XrcTcTrans registration;
         private volatile bool isConnected;
-        // Set once a failed attempt has been reported, so retries do not report it again.
+        // Set once a loss or a failed attempt has been reported, so retries do not report it again.
         private bool isErrorReported;
 
         public event XrcTcMessageHandler OnTcMessage;
@@ -124,6 +124,7 @@ namespace TalleNia.Xrc.Site
                 if (isConnected)
                 {
                     isConnected = false;
+                    isErrorReported = true;
                     status = SiteConnectionStatus.Disconnected;
                 }
                 else if (isErrorReported == false)
