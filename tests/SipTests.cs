@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using NnmMessaging.Torririx;
+using TalleNia.Xrc.TrustedConnection.Messages;
 using TorririxConfigurationLib;
 using Xunit;
 
@@ -14,12 +15,14 @@ namespace TalleNia.Tests
     public class SipTests : IDisposable
     {
         private readonly SipTestPeer gateway = new SipTestPeer(TorririxConfiguration.DEFAULT_SIP_LISTEN_PORT);
+        private readonly SiteTestPeer site = new SiteTestPeer();
         private readonly RunningService service;
 
         public SipTests()
         {
             service = new RunningService(cfg =>
             {
+                cfg.SiteInfoList.Add(new TorririxSiteInfo { SiteId = 5, Alias = "Hill", Host = "127.0.0.1", Port = site.Port });
                 cfg.SipResources.Add(new TorririxSipResourceInfo { Alias = "gw", Host = "127.0.0.2", Port = gateway.Port });
                 cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "dispatch", Unit = new TorririxUnit { Type = UnitType.Group, Id = 7 } });
                 cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "radio42", Unit = new TorririxUnit { Type = UnitType.Su, Id = 42 } });
@@ -30,6 +33,7 @@ namespace TalleNia.Tests
         public void Dispose()
         {
             service.Dispose();
+            site.Dispose();
             gateway.Dispose();
         }
 
@@ -135,6 +139,23 @@ namespace TalleNia.Tests
             gateway.Send(gateway.Request("BYE", "menu", "call-bye", "bye", 2, tag));
             gateway.Expect("SIP/2.0 200");
             Ask("sr", "IsAssigned:False");
+        }
+
+        [Fact]
+        public void ARadiosCallInvitesTheGatewayAndIsIncallOnItsAnswer()
+        {
+            var radio = new TorririxUnit { Type = UnitType.Su, Id = 100 };
+            WaitForGateway();
+            site.Expect<XrcTcWatchCall>();
+            site.Send(new XrcTcNetCallRequest { Radio = radio, Port = 40000 });
+            Ask("running", "InterconnectState:WaitingForPhoneNumber");
+            site.Send(new XrcTcDialString { From = radio, DialString = "5551234" });
+
+            string invite = gateway.Expect("INVITE sip:5551234@127.0.0.2:" + gateway.Port + " ");
+            Assert.Contains("m=audio ", invite);
+            gateway.Send(SipTestPeer.Response(invite, "200 OK", SipTestPeer.Sdp));
+            gateway.Expect("ACK ");
+            service.WaitForOutput(SipTestPeer.Header(invite, "Call-ID") + "|CALL ID?|Unknown|SIP Session State Change to Incall");
         }
     }
 }
