@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -20,9 +21,10 @@ namespace TalleNia.Tests
 
         /// <summary>
         /// Writes the default configuration, changed by configure, and the given logs cleared,
-        /// then starts the service and waits for its running banner.
+        /// then starts the service (with the given environment variables set) and waits for its
+        /// running banner.
         /// </summary>
-        public RunningService(Action<TorririxConfiguration> configure)
+        public RunningService(Action<TorririxConfiguration> configure, IDictionary<string, string> environment = null)
         {
             TorririxConfiguration.Default();
             configure(TorririxConfiguration.GetInstance());
@@ -39,14 +41,17 @@ namespace TalleNia.Tests
             }
 
             string dir = Path.GetDirectoryName(typeof(TorririxController).Assembly.Location);
-            process = Process.Start(new ProcessStartInfo("mono", "TalleNiaService.exe -console")
+            var startInfo = new ProcessStartInfo("mono", "TalleNiaService.exe -console")
             {
                 WorkingDirectory = dir,
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
-            });
+            };
+            foreach (var variable in environment ?? new Dictionary<string, string>())
+                startInfo.EnvironmentVariables[variable.Key] = variable.Value;
+            process = Process.Start(startInfo);
             process.OutputDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
             process.ErrorDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
             process.BeginOutputReadLine();
