@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using NnmMessaging.Connections;
@@ -21,7 +19,9 @@ namespace TalleNia.Tests
     /// </summary>
     public class SipTests : IDisposable
     {
-        private static readonly int listenPort = FreeUdpPort();
+        // The SIP core binds its port on the first Start in this process only (StartTests' controller
+        // may come first, with the default configuration): every test uses the default port.
+        private static readonly int listenPort = TorririxConfiguration.DEFAULT_SIP_LISTEN_PORT;
         private readonly TorririxController controller = TorririxController.GetInstance();
         private readonly TorririxSipServer server = TorririxSipServer.GetInstance();
         private readonly SipTestPeer gateway = new SipTestPeer(listenPort);
@@ -50,14 +50,6 @@ namespace TalleNia.Tests
             server.Stop();
             gateway.Dispose();
             TorririxEventLog.GetInstance().Stop();
-        }
-
-        private static int FreeUdpPort()
-        {
-            using (var probe = new UdpClient(0))
-            {
-                return ((IPEndPoint)probe.Client.LocalEndPoint).Port;
-            }
         }
 
         private T Controller<T>(string method) where T : class
