@@ -105,9 +105,17 @@ namespace TorririxStreamingServer
                     Console.WriteLine("Teardown {0}", BitConverter.ToString(teardown.StreamingServerId));
                     break;
                 case XssAddTarget.OP_CODE:
+                    // It moves no audio: audio targets and dialled digits are only logged
+                    XssAddTarget target = new XssAddTarget();
+                    target.Decode(br);
+                    Console.WriteLine("Add target type {0} {1}:{2}", target.TargetType, target.IpAddr.TrimEnd('\0'), target.Port);
+                    break;
                 case XssDial.OP_CODE:
+                    XssDial dial = new XssDial();
+                    dial.Decode(br);
+                    Console.WriteLine("Dial {0}", dial.DialString);
+                    break;
                 case XssAck.OP_CODE:
-                    // Audio targets and dialled digits concern audio this stand-in does not move
                     Console.WriteLine("Op code {0} taken.", opCode);
                     break;
                 default:

@@ -1,21 +1,30 @@
-using System;
 using System.Collections.Generic;
 using TalleNia.TorririxPipes.Messages;
 using TalleNia.TorririxSip;
+using TalleNia.Util;
 using TalleNia.Xrc.Site;
 using TorririxConfigurationLib;
 
 namespace TalleNia.TorririxCall
 {
     /// <summary>
-    /// A phone calling a talk group. Declared with the members the code calls; the [calls] issue
-    /// writes it.
+    /// A phone calling a talk group, straight through its SIP contact or handed over by a prompt
+    /// session: the streaming server is set up, the phone is answered (unless the prompt session
+    /// did) and every site the group is registered at is asked for the call.
     /// </summary>
     public class TorririxInboundGroupInterconnect : TorririxInterconnectSession
     {
+        /// <summary>
+        /// The prompt session's streaming server, which this call takes over; null for a direct
+        /// call. Read here: the prompt session clears its own once the controller has taken the
+        /// call.
+        /// </summary>
+        private readonly byte[] promptStreamingServerId;
+
         public TorririxInboundGroupInterconnect(TorririxPromptInterconnectSession req, int sourceId, List<XrcSite> sites, int pcmInUdpPort)
             : base((TorririxSipInboundSession)req.sipSession, sourceId, UnitType.Group, sites, pcmInUdpPort, 0)
         {
+            this.promptStreamingServerId = req.StreamingServerId;
         }
 
         public TorririxInboundGroupInterconnect(TorririxSipInboundSession inv, int sourceId, List<XrcSite> sites)
@@ -23,29 +32,93 @@ namespace TalleNia.TorririxCall
         {
         }
 
+        /// <summary>
+        /// The streaming server keys and unkeys the group on the phone's keys itself (key mode and
+        /// buttons in the setup) and limits the call time: nothing for the session to do.
+        /// </summary>
         protected override void ProcessStreamingServerMessage(TorririxStreamingServerMessage msg)
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound group interconnect.");
         }
 
         protected override XssSetupRequest GetStreamingServerSetupRequest()
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound group interconnect.");
+            TorririxConfiguration cfg = TorririxConfiguration.GetInstance();
+            if (promptStreamingServerId != null)
+            {
+                return new XssPromptToInterconnectGroupCall()
+                {
+                    SessionId = promptStreamingServerId,
+                    EncodeSrcId = (uint)this.AssignedSourceId,
+                    EncodeTgtId = (uint)this.UnitId,
+                    IpscReceivePort = (ushort)this.AssignedIpscInUdpPort,
+                    MaxKeyTimeMs = cfg.MaxKeyupTimeMs,
+                    MaxCallTimeMs = cfg.MaxCallTimeMs,
+                    KeyMode = cfg.GroupKeyMode,
+                    KeyButton = (uint)cfg.GroupKeyButton,
+                    UnkeyButton = (uint)cfg.GroupUnkeyButton,
+                    VoxSensitivity = (uint)cfg.VoxSensitivity,
+                    VoxKeyDecayMs = (uint)cfg.VoxDecayMs
+                };
+            }
+            return new XssSetupGroupInterconnect()
+            {
+                EncodeSrcId = (uint)this.AssignedSourceId,
+                EncodeTgtId = (uint)this.UnitId,
+                PcmReceivePort = (ushort)this.AssignedPcmInUdpPort,
+                IpscReceivePort = (ushort)this.AssignedIpscInUdpPort,
+                MaxKeyTimeMs = cfg.MaxKeyupTimeMs,
+                MaxCallTimeMs = cfg.MaxCallTimeMs,
+                KeyMode = cfg.GroupKeyMode,
+                KeyButton = (uint)cfg.GroupKeyButton,
+                UnkeyButton = (uint)cfg.GroupUnkeyButton,
+                VoxSensitivity = (uint)cfg.VoxSensitivity,
+                VoxKeyDecayMs = (uint)cfg.VoxDecayMs
+            };
         }
 
+        /// <summary>
+        /// The audio path is ready: the phone is answered (a prompt session's phone already is)
+        /// and the sites asked for the group; the XssAddTarget sent on each reply needs the
+        /// streaming server id.
+        /// </summary>
         protected override void OnStreamingServerSetupSuccessful()
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound group interconnect.");
+            if (promptStreamingServerId == null)
+            {
+                ((TorririxSipInboundSession)sipSession).AcceptRequest(this.AssignedPcmInUdpPort);
+            }
+            SendXrcRequest();
         }
 
+        /// <summary>
+        /// The first site is in the call.
+        /// </summary>
         protected override void OnXrcSiteReplyReceived()
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound group interconnect.");
+            IctState.Value = InterconnectState.Incall;
         }
 
+        /// <summary>
+        /// The phone took the call: the group setup has no phone address, so the streaming server
+        /// gets it as a PCM target.
+        /// </summary>
         protected override void OnSipSessionSetupSuccessful()
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound group interconnect.");
+            if (StreamingServerId != null)
+            {
+                XssAddTarget msg = new XssAddTarget();
+                msg.ServerId = StreamingServerId;
+                msg.IpAddr = sipSession.Host;
+                msg.Port = (ushort)this.AssignedPcmOutUdpPort;
+                msg.TargetType = 1;
+
+                if (debug[DebugLvl.TORRIRIX_CLP])
+                {
+                    debug.LogClpLine(sipSession.CallId, this.CallId, TorririxCallType.InboundGroup, "Sip Setup Successful.  Sending Streaming Server pcm target: {0}", msg.ToString());
+                }
+
+                controller.StreamingServerSend(msg);
+            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using TalleNia.TorririxPipes.Messages;
 using TalleNia.TorririxSip;
 using TalleNia.Xrc.Site;
@@ -7,39 +6,86 @@ using TorririxConfigurationLib;
 namespace TalleNia.TorririxCall
 {
     /// <summary>
-    /// A phone calling a radio. Declared with the members the code calls; the [calls] issue
-    /// writes it.
+    /// A phone calling a radio, straight through its SIP contact or handed over by a prompt
+    /// session: the streaming server is set up, the phone is answered (unless the prompt session
+    /// did) and the radio's site is asked for the call.
     /// </summary>
     public class TorririxInboundPrivateInterconnect : TorririxPrivateInterconnectSession
     {
+        /// <summary>
+        /// The prompt session's streaming server, which this call takes over; null for a direct
+        /// call. Read here: the prompt session clears its own once the controller has taken the
+        /// call.
+        /// </summary>
+        private readonly byte[] promptStreamingServerId;
+
         public TorririxInboundPrivateInterconnect(TorririxPromptInterconnectSession req, int sourceId, XrcSite site)
-            : base((TorririxSipInboundSession)req.sipSession, sourceId, UnitType.Su, site)
+            : this((TorririxSipInboundSession)req.sipSession, sourceId, site)
         {
+            this.promptStreamingServerId = req.StreamingServerId;
+            TorririxPortCollection.GetInstance().ReassignPcmPort(req, this);
         }
 
         public TorririxInboundPrivateInterconnect(TorririxSipInboundSession inv, int sourceId, XrcSite site)
             : base(inv, sourceId, UnitType.Su, site)
         {
+            this.xrcSite = site;
         }
 
         protected override XssSetupRequest GetStreamingServerSetupRequest()
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound private interconnect.");
+            if (promptStreamingServerId != null)
+            {
+                return new XssPromptToInterconnectPriavteCall()
+                {
+                    SessionId = promptStreamingServerId,
+                    EncodeSrcId = this.AssignedSourceId,
+                    EncodeTgtId = this.UnitId,
+                    IpscReceivePort = this.AssignedIpscInUdpPort,
+                    IpscSendHost = this.xrcSite.HostAddress,
+                    IpscSendPort = this.AssignedIpscOutUpdPort
+                };
+            }
+            return new XssSetupPrivateInterconnect()
+            {
+                EncodeSrcId = this.AssignedSourceId,
+                EncodeTgtId = this.UnitId,
+                IpscReceivePort = this.AssignedIpscInUdpPort,
+                PcmReceivePort = this.AssignedPcmInUdpPort,
+                IpscSendHost = this.xrcSite.HostAddress,
+                IpscSendPort = this.AssignedIpscOutUpdPort,
+                PcmSendHost = sipSession.Host,
+                PcmSendPort = this.AssignedPcmOutUdpPort
+            };
         }
 
+        /// <summary>
+        /// The audio path is ready: the phone is answered (a prompt session's phone already is)
+        /// and the site asked for the radio; the XssAddTarget sent on its reply needs the
+        /// streaming server id.
+        /// </summary>
         protected override void OnStreamingServerSetupSuccessful()
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound private interconnect.");
+            if (promptStreamingServerId == null)
+            {
+                ((TorririxSipInboundSession)sipSession).AcceptRequest(this.AssignedPcmInUdpPort);
+            }
+            SendXrcRequest();
         }
 
+        /// <summary>
+        /// The radio is in the call.
+        /// </summary>
         protected override void OnXrcSiteReplyReceived()
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound private interconnect.");
+            IctState.Value = InterconnectState.Incall;
         }
 
+        /// <summary>
+        /// The phone's audio target went with the setup request.
+        /// </summary>
         protected override void OnSipSessionSetupSuccessful()
         {
-            throw new NotImplementedException("The [calls] issue writes the inbound private interconnect.");
         }
     }
 }

@@ -94,6 +94,8 @@ namespace TalleNia.TorririxCall
 
             // set line for logging
             this.Line = sipInboundSession.Host + ":" + sipInboundSession.Port;
+            this.Dialed = sipInboundSession.To;
+            sipInboundSession.OnSessionStateChange += new SipSessionStateHandler(OnSipSessionStateChange);
         }
 
         protected TorririxInterconnectSession(TorririxSipInboundSession sipInboundSession, int sourceId, UnitType unitType, List<XrcSite> siteList)
@@ -605,7 +607,7 @@ namespace TalleNia.TorririxCall
                         if (msg.Result == TcCallRequestResultCode.Incall)
                         {
                             // incall - create add target message
-                            if (this.IctState.Value == InterconnectState.WaitingForXrcSiteReply)
+                            if (this.IctState.Value == InterconnectState.WaitingForXrcSiteReply || this.IctState.Value == InterconnectState.WaitingForUserAnswer)
                             {
                                 this.OnXrcSiteReplyReceived();
                             }
@@ -919,6 +921,80 @@ namespace TalleNia.TorririxCall
                 if (debug[DebugLvl.TORRIRIX_CLP])
                 {
                     debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Ringing phone.");
+                }
+                // The phone hears the ring until the site's final reply or the ring timeout.
+                this.IctState.Value = InterconnectState.WaitingForUserAnswer;
+                this.RingPhone();
+            }
+        }
+
+        /// <summary>
+        /// A call from a phone (inbound private or group), before the session takes the new state:
+        /// Incall asks the streaming server for the setup; Shutdown lets go of the SIP side, the
+        /// ports and the streaming server, and tells the site(s) still in the call that it is
+        /// over. A call to a phone does its own.
+        /// </summary>
+        public override TorririxSessionState State
+        {
+            get
+            {
+                return base.State;
+            }
+
+            set
+            {
+                if (this.sipSession is TorririxSipInboundSession)
+                {
+                    ChangeInboundState(value);
+                }
+                base.State = value;
+            }
+        }
+
+        private void ChangeInboundState(TorririxSessionState value)
+        {
+            if (value == TorririxSessionState.Incall)
+            {
+                this.SendStreamingServerRequest();
+            }
+            else if (value == TorririxSessionState.Shutdown)
+            {
+                this.sipSession.OnSessionStateChange -= this.OnSipSessionStateChange;
+                if (this.sipSession.State != SipSessionState.Shutdown)
+                {
+                    this.sipSession.State = SipSessionState.Shutdown;
+                }
+
+                TorririxPortCollection.GetInstance().UnassignPcmPort(this.AssignedPcmInUdpPort);
+                TorririxPortCollection.GetInstance().UnassignIpscPort(this.AssignedIpscInUdpPort);
+
+                if (this.StreamingServerId != null)
+                {
+                    controller.StreamingServerSend(new XssTeardown(this.StreamingServerId));
+                }
+
+                List<XrcSite> sites;
+                lock (siteList)
+                {
+                    sites = new List<XrcSite>(siteList);
+                }
+                foreach (XrcSite site in sites)
+                {
+                    XrcTcNetCallDisconnect ncd = new XrcTcNetCallDisconnect();
+                    ncd.Target.Type = this.unitType;
+                    ncd.Target.Id = this.UnitId;
+                    if (debug[DebugLvl.TORRIRIX_CLP])
+                    {
+                        debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Sending TC Net Call Disconnect to {0}", site.Key);
+                    }
+                    // A site whose link is down gets nothing; the call still ends.
+                    try
+                    {
+                        site.Send(ncd);
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }

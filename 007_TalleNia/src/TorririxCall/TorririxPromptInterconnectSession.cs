@@ -704,10 +704,11 @@ namespace TalleNia.TorririxCall
                             }
                         }
                     }
-                    else if (evt is XssPhoneDtmfEvent)
+                    else if (evt is XssPhoneDtmfEvent && ((XssPhoneDtmfEvent)evt).End)
                     {
-                        // Any keypress cuts off the current prompt and throws away the queued
-                        // ones, so the caller can dial over the prompts.
+                        // A key is reported when pressed and again when released; it counts once,
+                        // at its release. Any keypress cuts off the current prompt and throws
+                        // away the queued ones, so the caller can dial over the prompts.
                         StopPrompt();
                         XssPhoneDtmfEvent dtmfEvent = (XssPhoneDtmfEvent)evt; 
                         if (debug[DebugLvl.TORRIRIX_CLP])
