@@ -21,6 +21,8 @@ namespace TalleNia.Tests
         private readonly IPEndPoint service;
         private readonly BlockingCollection<string> received = new BlockingCollection<string>();
         public volatile bool AnswersOptions = true;
+        private uint rtpTimestamp;
+        private byte rtpSequence;
 
         public SipTestPeer(int servicePort)
         {
@@ -115,6 +117,35 @@ namespace TalleNia.Tests
             }
             while (!message.StartsWith(start));
             return message;
+        }
+
+        /// <summary>
+        /// Presses keys (0-9, *, #) on the phone: for each, RTP telephone-events (RFC 4733) to the
+        /// service's media port, a start packet and three end packets, as phones send them.
+        /// </summary>
+        public void SendDigits(string digits, int mediaPort)
+        {
+            using (var rtp = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+            {
+                foreach (char key in digits)
+                {
+                    rtpTimestamp += 1000;
+                    for (int i = 0; i < 4; i++)
+                    {
+                        byte[] packet = new byte[16];
+                        packet[0] = 0x80;
+                        packet[1] = 101;
+                        packet[3] = (byte)rtpSequence++;
+                        BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)rtpTimestamp)).CopyTo(packet, 4);
+                        packet[12] = (byte)(key == '*' ? 10 : key == '#' ? 11 : key - '0');
+                        packet[13] = (byte)(i == 0 ? 10 : 0x80 | 10);
+                        packet[15] = (byte)(i == 0 ? 0 : 160);
+                        rtp.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, mediaPort));
+                        Thread.Sleep(i == 0 ? 60 : 10);
+                    }
+                    Thread.Sleep(150);
+                }
+            }
         }
 
         public void Dispose()
