@@ -59,18 +59,9 @@ namespace TalleNia.TorririxCall
             };
         }
 
-        /// <summary>
-        /// The audio path is ready: the phone is answered (a prompt session's phone already is)
-        /// and the site asked for the radio; the XssAddTarget sent on its reply needs the
-        /// streaming server id.
-        /// </summary>
         protected override void OnStreamingServerSetupSuccessful()
         {
-            if (promptStreamingServerId == null)
-            {
-                ((TorririxSipInboundSession)sipSession).AcceptRequest(this.AssignedPcmInUdpPort);
-            }
-            SendXrcRequest();
+            AnswerPhoneAndAskSites(promptStreamingServerId != null);
         }
 
         /// <summary>

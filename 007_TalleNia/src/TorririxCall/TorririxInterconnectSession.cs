@@ -951,6 +951,20 @@ namespace TalleNia.TorririxCall
             }
         }
 
+        /// <summary>
+        /// A call from a phone whose audio path is ready: the phone is answered, unless the prompt
+        /// session whose streaming server the call took over answered it already, and the site(s)
+        /// asked for the call; the XssAddTarget sent on each reply needs the streaming server id.
+        /// </summary>
+        protected void AnswerPhoneAndAskSites(bool isAnsweredByPrompt)
+        {
+            if (!isAnsweredByPrompt)
+            {
+                ((TorririxSipInboundSession)this.sipSession).AcceptRequest(this.AssignedPcmInUdpPort);
+            }
+            this.SendXrcRequest();
+        }
+
         private void ChangeInboundState(TorririxSessionState value)
         {
             if (value == TorririxSessionState.Incall)
