@@ -135,13 +135,7 @@ namespace TalleNia.Tests
         public void RebootIsAckedThenRunsShutdown()
         {
             string toolLog = Path.GetTempFileName();
-            string stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(NmJobsTests).Assembly.Location), "../../../../stubs/bin"));
-            var environment = new Dictionary<string, string>
-            {
-                { "PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH") },
-                { "TALLENIA_TOOL_LOG", toolLog }
-            };
-            using (Service(null, environment))
+            using (Service(null, RunningService.ToolLog(toolLog)))
             using (var client = LoggedIn())
             {
                 Ask<NnmAck>(client, new NnmReboot());

@@ -21,10 +21,11 @@ namespace TalleNia.Tests
 
         /// <summary>
         /// Writes the default configuration, changed by configure, and the given logs cleared,
-        /// then starts the service (with the given environment variables set) and waits for its
-        /// running banner.
+        /// then starts the service (with the given environment variables set; in a network
+        /// namespace of its own, made by the network commands, when they are given) and waits for
+        /// its running banner.
         /// </summary>
-        public RunningService(Action<TorririxConfiguration> configure, IDictionary<string, string> environment = null)
+        public RunningService(Action<TorririxConfiguration> configure, IDictionary<string, string> environment = null, string network = null)
         {
             TorririxConfiguration.Default();
             configure(TorririxConfiguration.GetInstance());
@@ -41,7 +42,9 @@ namespace TalleNia.Tests
             }
 
             string dir = Path.GetDirectoryName(typeof(TorririxController).Assembly.Location);
-            var startInfo = new ProcessStartInfo("mono", "TalleNiaService.exe -console")
+            var startInfo = new ProcessStartInfo(network == null ? "mono" : "unshare", network == null
+                ? "TalleNiaService.exe -console"
+                : "-rn sh -c \"" + network + " && exec mono TalleNiaService.exe -console\"")
             {
                 WorkingDirectory = dir,
                 UseShellExecute = false,
@@ -58,6 +61,19 @@ namespace TalleNia.Tests
             process.BeginErrorReadLine();
             WaitForOutput("Now Running");
             Thread.Sleep(500);
+        }
+
+        /// <summary>
+        /// The environment of a run whose Windows tool stand-ins (stubs/bin) log to toolLog.
+        /// </summary>
+        public static IDictionary<string, string> ToolLog(string toolLog)
+        {
+            string stubs = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(RunningService).Assembly.Location), "../../../../stubs/bin"));
+            return new Dictionary<string, string>
+            {
+                { "PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH") },
+                { "TALLENIA_TOOL_LOG", toolLog }
+            };
         }
 
         public string Output

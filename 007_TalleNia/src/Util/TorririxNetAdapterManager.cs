@@ -22,15 +22,7 @@ namespace TalleNia.Util
 
         TorririxNetAdapterManager()
         {
-            try
-            {
-                PopulateLantoMac();
-            }
-            catch (NotImplementedException e)
-            {
-                // No WMI on this host (Mono): the manager knows no adapters
-                TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_ERR, "Network adapters cannot be listed here: {0}", e.Message);
-            }
+            PopulateLantoMac();
         }
 
         public void PopulateLantoMac()

@@ -1,0 +1,40 @@
+using System.IO;
+using System.Linq;
+using TorririxConfigurationLib;
+using Xunit;
+
+namespace TalleNia.Tests
+{
+    /// <summary>
+    /// Console commands typed to the running service.
+    /// </summary>
+    public class ConsoleTests
+    {
+        // An Ethernet interface with an address, a default route and a MAC that makes it LAN 1
+        private const string Lan = "ip link add veth0 address 02:00:00:00:00:01 type veth peer name veth1 address 02:00:00:00:00:02"
+                                   + " && ip addr add 10.77.0.2/24 dev veth0 && ip link set veth0 up && ip link set veth1 up"
+                                   + " && ip route add default via 10.77.0.1";
+
+        [Fact]
+        public void NetworkAdaptersAreListedResetAndSetFromTheConfiguration()
+        {
+            string toolLog = Path.GetTempFileName();
+            var lan1 = new NetIfSettings { IpAddress = "10.77.0.5", NetMask = "255.255.255.0", Gateway = "10.77.0.1", DNS = "10.77.0.1" };
+            using (var service = new RunningService(c => c.Lan1 = lan1, RunningService.ToolLog(toolLog), Lan))
+            {
+                service.Command("listnetif");
+                service.WaitForOutput("veth0,02:00:00:00:00:01,veth0");
+                service.Command("resetnetif 9");
+                service.Command("resetnetif 1");
+                service.WaitForOutput("Reset");
+
+                Assert.Single(service.Output.Split('\n'), line => line.Trim() == "Reset");
+                string tools = File.ReadAllText(toolLog);
+                Assert.Contains("Win32_NetworkAdapter 02:00:00:00:00:01 Disable\nWin32_NetworkAdapter 02:00:00:00:00:01 Enable", tools);
+                Assert.Contains("netsh interface ip set address veth0 static 10.77.0.5 255.255.255.0 10.77.0.1 1", tools);
+                Assert.Contains("netsh interface ip set dns veth0 static 10.77.0.1 primary", tools);
+            }
+            File.Delete(toolLog);
+        }
+    }
+}
