@@ -1,5 +1,5 @@
 using System.IO;
-using System.Linq;
+using System.Text.RegularExpressions;
 using TorririxConfigurationLib;
 using Xunit;
 
@@ -35,6 +35,20 @@ namespace TalleNia.Tests
                 Assert.Contains("netsh interface ip set dns veth0 static 10.77.0.1 primary", tools);
             }
             File.Delete(toolLog);
+        }
+
+        [Fact]
+        public void RestartBringsTheServiceBackRunning()
+        {
+            using (var service = new RunningService(c => { }))
+            {
+                for (int started = 2; started <= 4; started++)
+                {
+                    service.Command("restart");
+                    RunningService.WaitFor(() => Regex.Matches(service.Output, "Now Running").Count == started, 20, "running banner " + started);
+                    Assert.True(RunningService.DebugPortAnswers());
+                }
+            }
         }
     }
 }

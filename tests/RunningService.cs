@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using TorririxConfigurationLib;
@@ -74,6 +75,26 @@ namespace TalleNia.Tests
                 { "PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH") },
                 { "TALLENIA_TOOL_LOG", toolLog }
             };
+        }
+
+        /// <summary>
+        /// Whether the service's debug port greets a new connection with its login prompt.
+        /// </summary>
+        public static bool DebugPortAnswers()
+        {
+            try
+            {
+                using (var tcp = new TcpClient("127.0.0.1", TorririxConfiguration.DEFAULT_DEBUG_PORT) { ReceiveTimeout = 5000 })
+                {
+                    var buffer = new byte[64];
+                    int n = tcp.GetStream().Read(buffer, 0, buffer.Length);
+                    return Encoding.ASCII.GetString(buffer, 0, n).Contains("User Name");
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public string Output

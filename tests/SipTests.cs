@@ -152,7 +152,9 @@ namespace TalleNia.Tests
             site.Send(new XrcTcDialString { From = radio, DialString = "5551234" });
 
             string invite = gateway.Expect("INVITE sip:5551234@127.0.0.2:" + gateway.Port + " ");
-            Assert.Contains("m=audio ", invite);
+            // The offer carries the phone's keys as telephone-events as well as PCMU audio
+            Assert.Matches(@"m=audio \d+ RTP/AVP 0 101\r\n", invite);
+            Assert.Contains("a=rtpmap:101 telephone-event/8000\r\na=fmtp:101 0-15\r\n", invite);
             gateway.Send(SipTestPeer.Response(invite, "200 OK", SipTestPeer.Sdp));
             gateway.Expect("ACK ");
             service.WaitForOutput(SipTestPeer.Header(invite, "Call-ID") + "|CALL ID?|Unknown|SIP Session State Change to Incall");

@@ -50,6 +50,22 @@ namespace TalleNia.Tests
             return output.Substring(output.LastIndexOf("<UnitRegistry>"));
         }
 
+        // r walks the unit registry while the site's mass registrations add to it
+        [Fact]
+        public void TheUnitRegistryPrintsWhileMassRegsAddUnits()
+        {
+            site.Expect<XrcTcWatchReg>();
+            for (int round = 0; round < 20; round++)
+            {
+                var mass = new XrcTcMassReg();
+                for (int id = 1000 + round * 300; id < 1300 + round * 300; id++)
+                    mass.RegisteredIds.Add(new TorririxRegRecord { Unit = Su(id), Timestamp = 10 });
+                site.Send(mass);
+                service.Command("r");
+            }
+            RunningService.WaitFor(() => UnitRegistry().Contains("SU:6999 Reg Site:3-5"), 10, "the last mass registration");
+        }
+
         [Fact]
         public void TheServiceRegistersWatchesAndLogsTheConnection()
         {

@@ -981,7 +981,7 @@ namespace TalleNia
         {
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("<UnitRegistry>");
-            lock (unitRegistry)
+            lock (siteUnitLock)
             {
                 foreach (TorririxUnitRegRecord record in unitRegistry.Values)
                 {

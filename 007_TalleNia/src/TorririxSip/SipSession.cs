@@ -140,7 +140,9 @@ namespace TalleNia.TorririxSip
         }
 
         /// <summary>
-        /// An SDP body offering (or answering with) PCMU audio on this machine at the given port.
+        /// An SDP body offering (or answering with) PCMU audio on this machine at the given port,
+        /// and telephone-events (RFC 4733), the form in which the phone's keys reach the streaming
+        /// server.
         /// </summary>
         protected byte[] MakeSdp(int localPort)
         {
@@ -151,8 +153,10 @@ namespace TalleNia.TorririxSip
                                            "s=-\r\n" +
                                            "c=IN IP4 " + address + "\r\n" +
                                            "t=0 0\r\n" +
-                                           "m=audio " + localPort + " RTP/AVP 0\r\n" +
+                                           "m=audio " + localPort + " RTP/AVP 0 101\r\n" +
                                            "a=rtpmap:0 PCMU/8000\r\n" +
+                                           "a=rtpmap:101 telephone-event/8000\r\n" +
+                                           "a=fmtp:101 0-15\r\n" +
                                            "a=ptime:30\r\n" +
                                            "a=sendrecv\r\n");
         }

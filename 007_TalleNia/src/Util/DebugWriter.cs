@@ -69,6 +69,7 @@ namespace TalleNia.Util
 
         private void WriteBuffer(string toWrite)
         {
+            lock (registeredOutputs)
             registeredOutputs.ForEach(delegate(TextWriter output)
             {
                 try

@@ -676,6 +676,7 @@ namespace TalleNia.Util
 
         public void RegisterOutput(TextWriter textWriter)
         {
+            lock (this.debugWriter.registeredOutputs)
             if (!this.debugWriter.registeredOutputs.Contains(textWriter))
             {
                 this.debugWriter.registeredOutputs.Add(textWriter);
@@ -701,8 +702,11 @@ namespace TalleNia.Util
 
         public void UnregisterAllOutputs()
         {
-            this.debugWriter.registeredOutputs.ForEach(textWriter => textWriter.Close());
-            this.debugWriter.registeredOutputs.Clear();
+            lock (this.debugWriter.registeredOutputs)
+            {
+                this.debugWriter.registeredOutputs.ForEach(textWriter => textWriter.Close());
+                this.debugWriter.registeredOutputs.Clear();
+            }
         }
     }
 
