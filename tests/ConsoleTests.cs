@@ -38,6 +38,24 @@ namespace TalleNia.Tests
         }
 
         [Fact]
+        public void UninstallAndUpgradeRunTheSetupHelper()
+        {
+            string toolLog = Path.GetTempFileName();
+            using (var service = new RunningService(c => { }, RunningService.ToolLog(toolLog)))
+            {
+                service.Command("uninstall");
+                service.Command("upgrade");
+                RunningService.WaitFor(() => Regex.IsMatch(File.ReadAllText(toolLog), RunningService.SetupHelperUpgrade), 10, "the upgrade in " + toolLog);
+                Assert.Contains("TorririxSetupHelper.exe -u\n", File.ReadAllText(toolLog));
+
+                // The service goes on
+                service.Command("ver");
+                service.WaitForOutput(TorririxVersion.Version.ToString());
+            }
+            File.Delete(toolLog);
+        }
+
+        [Fact]
         public void RestartBringsTheServiceBackRunning()
         {
             using (var service = new RunningService(c => { }))

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Ionic.Zip;
 using NnmMessaging;
 using NnmMessaging.auth;
@@ -250,7 +251,7 @@ namespace TalleNia.Tests
         }
 
         [Fact]
-        public void FirmwareUpgradeExtractsAZipToTheInstallFolderAndNaksAnythingElse()
+        public void FirmwareUpgradeExtractsAZipToTheInstallFolderRunsTheSetupHelperAndNaksAnythingElse()
         {
             FolderWith(TorririxController.FIRMWARE_FILE_FOLDER, "notzip.zip");
             using (var zip = new ZipFile())
@@ -258,17 +259,21 @@ namespace TalleNia.Tests
                 zip.AddEntry("TalleNiaSetup.msi", file);
                 zip.Save(Path.Combine(TorririxController.FIRMWARE_FILE_FOLDER, "fw.zip"));
             }
-            using (Service())
+            string toolLog = Path.GetTempFileName();
+            using (Service(null, RunningService.ToolLog(toolLog)))
             using (var client = LoggedIn())
             {
-                Assert.Equal(NnmNak.NakReason.Invalid, NakReason(client, new NnmFirmwareUpgrade { FileName = "notzip.zip" }));
-
                 Ask<NnmAck>(client, new NnmFirmwareUpgrade { FileName = "fw.zip" });
                 string setup = Path.Combine(TorririxController.PROGRAM_INSTALL_FILES_FOLDER, "TalleNiaSetup.msi");
                 Assert.Equal(file, File.ReadAllBytes(setup));
+                RunningService.WaitFor(() => Regex.IsMatch(File.ReadAllText(toolLog), RunningService.SetupHelperUpgrade), 10, "the setup helper in " + toolLog);
+
+                // No Nak followed the upgrade's Ack: the next answer is this request's own
+                Assert.Equal(NnmNak.NakReason.Invalid, NakReason(client, new NnmFirmwareUpgrade { FileName = "notzip.zip" }));
                 // The Install folder is not private to a test run
                 File.Delete(setup);
             }
+            File.Delete(toolLog);
         }
 
         [Fact]

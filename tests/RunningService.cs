@@ -65,6 +65,12 @@ namespace TalleNia.Tests
         }
 
         /// <summary>
+        /// The setup helper's upgrade run in the tool log. Mono splits a program's argument string
+        /// as a POSIX shell does, so the backslashes of the installer's path do not reach it.
+        /// </summary>
+        public const string SetupHelperUpgrade = @"TorririxSetupHelper\.exe -up E:\\?Install\\?TalleNiaSetup\.msi";
+
+        /// <summary>
         /// The environment of a run whose Windows tool stand-ins (stubs/bin) log to toolLog.
         /// </summary>
         public static IDictionary<string, string> ToolLog(string toolLog)
