@@ -28,19 +28,7 @@ namespace TalleNia.Tests
         /// </summary>
         public RunningService(Action<TorririxConfiguration> configure, IDictionary<string, string> environment = null, string network = null)
         {
-            TorririxConfiguration.Default();
-            configure(TorririxConfiguration.GetInstance());
-            Directory.CreateDirectory(TorririxController.CONFIG_FOLDER);
-            File.Delete(TorririxController.OLD_CONFIG_FILE_LOC);
-            using (var file = new FileStream(TorririxController.CONFIG_FILE_LOC, FileMode.Create))
-            {
-                TorririxConfiguration.GetInstance().SaveToFile(file);
-            }
-            foreach (string folder in new[] { TorririxController.EVENTLOG_FOLDER, TorririxController.CALL_LOG_FOLDER })
-            {
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
-            }
+            Configure(configure);
 
             string dir = Path.GetDirectoryName(typeof(TorririxController).Assembly.Location);
             var startInfo = new ProcessStartInfo(network == null ? "mono" : "unshare", network == null
@@ -62,6 +50,27 @@ namespace TalleNia.Tests
             process.BeginErrorReadLine();
             WaitForOutput("Now Running");
             Thread.Sleep(500);
+        }
+
+        /// <summary>
+        /// Writes the default configuration, changed by configure, for the next start of the
+        /// service, and clears the event and call logs.
+        /// </summary>
+        public static void Configure(Action<TorririxConfiguration> configure)
+        {
+            TorririxConfiguration.Default();
+            configure(TorririxConfiguration.GetInstance());
+            Directory.CreateDirectory(TorririxController.CONFIG_FOLDER);
+            File.Delete(TorririxController.OLD_CONFIG_FILE_LOC);
+            using (var file = new FileStream(TorririxController.CONFIG_FILE_LOC, FileMode.Create))
+            {
+                TorririxConfiguration.GetInstance().SaveToFile(file);
+            }
+            foreach (string folder in new[] { TorririxController.EVENTLOG_FOLDER, TorririxController.CALL_LOG_FOLDER })
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
         }
 
         /// <summary>

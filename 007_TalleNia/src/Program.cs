@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Configuration.Install;
 using System.Reflection;
 using System.ServiceProcess;
@@ -16,10 +17,18 @@ namespace TalleNia
             switch (mode)
             {
                 case "-install":
-                    ManagedInstallerClass.InstallHelper(new[] { Assembly.GetExecutingAssembly().Location });
+                    using (var installer = new AssemblyInstaller(Assembly.GetExecutingAssembly(), null) { UseNewContext = true })
+                    {
+                        IDictionary state = new Hashtable();
+                        installer.Install(state);
+                        installer.Commit(state);
+                    }
                     break;
                 case "-uninstall":
-                    ManagedInstallerClass.InstallHelper(new[] { "/u", Assembly.GetExecutingAssembly().Location });
+                    using (var installer = new AssemblyInstaller(Assembly.GetExecutingAssembly(), null) { UseNewContext = true })
+                    {
+                        installer.Uninstall(null);
+                    }
                     break;
                 case "-console":
                     TorririxController.GetInstance().Start(true);
