@@ -60,6 +60,20 @@ namespace TalleNia.Tests
         }
 
         [Fact]
+        public void LipsInfoSetAfterASnapshotWithoutItMakesTheConfigurationCriticallyDirty()
+        {
+            TorririxConfiguration.Default();
+            TorririxConfiguration.GetInstance().LipsInfo = null;
+            TorririxConfiguration.SnapShot();
+
+            var lips = new TorririxLipsInfo();
+            lips.AllowedIpAddr.Add(new TorririxAllowedIpAddr("10.0.0.1"));
+            TorririxConfiguration.GetInstance().LipsInfo = lips;
+            Assert.True(TorririxConfiguration.IsCriticalDirty());
+            Assert.StartsWith("Call Manager Type:", lips.ToString());
+        }
+
+        [Fact]
         public void SiteListSortsByAColumnBothWays()
         {
             var list = new TorririxSiteInfoListDataSource();
@@ -93,6 +107,11 @@ namespace TalleNia.Tests
             Assert.True(read.IsConnected);
             Assert.Equal(record.Time, read.Time);
             Assert.Contains("@TorririxEventLogConnectionEvent", read.DisplayDetails);
+
+            var failed = new TorririxEventLogCallFailedEvent();
+            failed.FromChildXmlElement(new TorririxEventLogCallFailedEvent { Description = "SU not registered" }.GetXmlElement());
+            Assert.Equal("SU not registered", failed.Description);
+            Assert.Contains("@TorririxEventLogSaveKeyEvent", new TorririxEventLogSaveKeyEvent().DisplayDetails);
         }
     }
 

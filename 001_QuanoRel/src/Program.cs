@@ -22,6 +22,8 @@ namespace QuanoRel
             }
             catch (Exception)
             {
+                // The restart failed: the exit code says so
+                Environment.ExitCode = 1;
             }
         }
 

@@ -117,9 +117,8 @@ namespace TorririxConfigurationLib
         {
             int len = buf.ReadByte();
             StringBuilder sb = new StringBuilder();
-            // The pre-decrement reads len-1 bytes, so the last byte counted by the prefix stays
-            // unread in the stream.
-            while ((--len) > 0)
+            // Reads as many bytes as the prefix counts, as PutXrcString writes them.
+            while (len-- > 0)
             {
                 sb.Append((char)buf.ReadByte());
             }
@@ -171,9 +170,8 @@ namespace TorririxConfigurationLib
 
             int length = GetUshort(str);
             int utf_c;
-            // The loop runs once per prefix unit, but the prefix is a byte count, so twice as many
-            // characters are read as PutWideString wrote.
-            for (int ii = 0; ii < length; ii++)
+            // The prefix is a byte count, two per character, as PutWideString writes it.
+            for (int ii = 0; ii < length / 2; ii++)
             {
                 utf_c = (char)str.ReadByte();
                 utf_c = utf_c | ((char)str.ReadByte() << 8);

@@ -311,7 +311,9 @@ namespace TorririxConfigurationLib
 
             if (TorririxConfiguration.instance.LipsInfo != null)
             {
-                if (TorririxConfiguration.instance.LipsInfo.Type != TorririxConfiguration.snapShot.LipsInfo.Type)
+                // A snapshot taken without LipsInfo differs from one that has it
+                if (TorririxConfiguration.snapShot.LipsInfo == null
+                    || TorririxConfiguration.instance.LipsInfo.Type != TorririxConfiguration.snapShot.LipsInfo.Type)
                 {
                     return true;
                 }

@@ -1,6 +1,7 @@
 namespace TorririxConfigurationLib
 {
   using System.Collections.Generic;
+  using System.Linq;
 
   /// <summary>
   /// Call-manager type plus the addresses allowed to reach it.
@@ -30,8 +31,8 @@ namespace TorririxConfigurationLib
     /// <returns> A string of the class</returns>
     public override string ToString()
     {
-      // Reads four entries by index, so the list needs at least four items or this throws.
-      return string.Format("Call Manager Type:{0} IPAddr1:{1} IP Addr1:{2} IP Addr3:{3} IP Addr4:{4}", this.Type, this.AllowedIpAddr[0], this.AllowedIpAddr[1], this.AllowedIpAddr[2], this.AllowedIpAddr[3]);
+      // Shows the first four entries; a missing one shows empty.
+      return string.Format("Call Manager Type:{0} IPAddr1:{1} IP Addr1:{2} IP Addr3:{3} IP Addr4:{4}", this.Type, this.AllowedIpAddr.ElementAtOrDefault(0), this.AllowedIpAddr.ElementAtOrDefault(1), this.AllowedIpAddr.ElementAtOrDefault(2), this.AllowedIpAddr.ElementAtOrDefault(3));
     }
 
     /// <summary>

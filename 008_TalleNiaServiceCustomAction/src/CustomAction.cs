@@ -44,11 +44,13 @@ namespace TalleNiaServiceCustomAction
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
                 p = Process.Start(psi);
                 p.WaitForExit(30000);
+                p.Dispose();
 
                 psi = new ProcessStartInfo("sc", "delete TalleNiaService");
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
                 p = Process.Start(psi);
                 p.WaitForExit(5000);
+                p.Dispose();
             }
             catch (Exception)
             {
@@ -61,12 +63,13 @@ namespace TalleNiaServiceCustomAction
         {
             try
             {
-                //Set the file permissions to Full Control for everyone
+                //Let everyone read and run the installed files; only administrators may change the
+                //service's program
                 String path = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 Directory.SetCurrentDirectory(path);
 
                 DirectorySecurity ds = Directory.GetAccessControl(path);
-                FileSystemAccessRule fsa = new FileSystemAccessRule(@"BUILTIN\Everyone", FileSystemRights.FullControl, AccessControlType.Allow);
+                FileSystemAccessRule fsa = new FileSystemAccessRule(@"BUILTIN\Everyone", FileSystemRights.ReadAndExecute, AccessControlType.Allow);
                 ds.AddAccessRule(fsa);
                 Directory.SetAccessControl(path, ds);
             }
@@ -84,8 +87,19 @@ namespace TalleNiaServiceCustomAction
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
                 p = Process.Start(psi);
                 p.WaitForExit(10000);
+                // ExitCode throws where the program has not ended
+                int exitCode = p.ExitCode;
+                p.Dispose();
+                if (exitCode != 0)
+                {
+                    throw new InstallException("TalleNiaService.exe -install ended with " + exitCode);
+                }
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                // The installation fails where the service was not installed
+                throw new InstallException("The service could not be installed: " + e.Message, e);
+            }
 
             base.OnCommitted(savedState);
         }

@@ -47,10 +47,9 @@ namespace TorririxConfigurationLib.Logging.EventLogs
             // only the first is read.
             if (calls.Any())
             {
-                // Description is written by GetChildXmlElement but never read back here, so it
-                // keeps its current value after loading.
                 CallLogRecord.FromChildXmlElement (calls.First ());
             }
+            Description = (string)element.Element("Description") ?? string.Empty;
         }
 
         public override string DisplayEventType

@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TorririxConfigurationLib.Logging.EventLogs
 {
@@ -23,12 +24,11 @@ namespace TorririxConfigurationLib.Logging.EventLogs
             get 
             { 
                 string outStr = "";
-                // The first address fills the format placeholder, and the rest are appended
-                // separated by commas. An empty list throws ArgumentOutOfRangeException on
-                // AvailableIpAddr[0].
+                // The first address fills the format placeholder (empty when there is none), and
+                // the rest are appended separated by commas.
                 outStr = string.Format(Translator.Lang.GetString("@TorririxEventLogSaveKeyEvent.DisplayDetails"), 
                     Xcmt.Description(),
-                    AvailableIpAddr[0]);
+                    AvailableIpAddr.FirstOrDefault());
 
                 if (AvailableIpAddr.Count > 1)
                 {
