@@ -12,12 +12,14 @@ namespace TalleNia.Tests
     /// <summary>
     /// Calls through the running service, with a radio site (network 3, site 5) played by a
     /// SiteTestPeer, a SIP gateway on 127.0.0.2 played by a SipTestPeer, and the streaming-server
-    /// stand-in. SU 42 and group 7 register at the site.
+    /// stand-in. SU 42 and group 7 register at the site. A second phone calls through a gateway on
+    /// 127.0.0.1, which the service keeps out of its outbound calls and gateway lists.
     /// </summary>
     public class CallsTests : IDisposable
     {
         private readonly SiteTestPeer site = new SiteTestPeer();
         private readonly SipTestPeer gateway = new SipTestPeer(TorririxConfiguration.DEFAULT_SIP_LISTEN_PORT);
+        private readonly SipTestPeer phone = new SipTestPeer(TorririxConfiguration.DEFAULT_SIP_LISTEN_PORT, "127.0.0.1");
         private readonly RunningService service;
 
         public CallsTests()
@@ -27,6 +29,7 @@ namespace TalleNia.Tests
                 cfg.NetworkId = 3;
                 cfg.SiteInfoList.Add(new TorririxSiteInfo { SiteId = 5, Alias = "Hill", Host = "127.0.0.1", Port = site.Port });
                 cfg.SipResources.Add(new TorririxSipResourceInfo { Alias = "gw", Host = "127.0.0.2", Port = gateway.Port });
+                cfg.SipResources.Add(new TorririxSipResourceInfo { Alias = "phone", Host = "127.0.0.1", Port = phone.Port });
                 cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "dispatch", Unit = Unit(UnitType.Group, 7) });
                 cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "radio42", Unit = Unit(UnitType.Su, 42) });
                 cfg.SipContacts.Add(new SipContactLookupEntry { Alias = "menu", Unit = Unit(UnitType.Prompt, 0) });
@@ -43,6 +46,7 @@ namespace TalleNia.Tests
         {
             service.Dispose();
             gateway.Dispose();
+            phone.Dispose();
             site.Dispose();
         }
 
@@ -82,15 +86,33 @@ namespace TalleNia.Tests
         }
 
         /// <summary>
-        /// The phone calls the contact and acks the answer; returns the answer.
+        /// The phone (through the gateway, once it takes calls, unless another is given) calls the
+        /// contact and acks the answer; returns the answer.
         /// </summary>
-        private string Call(string contact, string callId)
+        private string Call(string contact, string callId, SipTestPeer from = null)
         {
-            WaitForGateway();
-            gateway.Send(gateway.Request("INVITE", contact, callId, callId, 1));
-            string ok = gateway.Expect("SIP/2.0 200");
-            gateway.Send(gateway.Request("ACK", contact, callId, callId + "ack", 1, Tag(ok)));
+            if (from == null)
+            {
+                WaitForGateway();
+                from = gateway;
+            }
+            from.Send(from.Request("INVITE", contact, callId, callId, 1));
+            string ok = from.Expect("SIP/2.0 200");
+            from.Send(from.Request("ACK", contact, callId, callId + "ack", 1, Tag(ok)));
             return ok;
+        }
+
+        /// <summary>
+        /// On a prompt menu call, the phone keys in the PIN, a private call and the radio, each after
+        /// its prompt.
+        /// </summary>
+        private void KeyInAPrivateCall(SipTestPeer from, int media, string radio)
+        {
+            from.SendDigits("1234#1", media);
+            service.WaitForOutput("Sending prompt ID: 9");
+            from.SendDigits("77#", media);
+            service.WaitForOutput("Sending prompt ID: 15");
+            from.SendDigits(radio + "#", media);
         }
 
         private static string Tag(string response)
@@ -132,6 +154,16 @@ namespace TalleNia.Tests
             SiteAnswers(UnitType.Su, 42, 6002);
             WaitForShown("running", "InterconnectState:Incall");
             Assert.Matches(@"Setup \d+ type 3", service.Output);
+
+            // Another phone's call to the radio in that call is declined, or, through the prompts,
+            // turned away with their reject prompt and hung up
+            RunningService.WaitFor(() => RunningService.LogText(TorririxController.EVENTLOG_FOLDER).Contains("Connected=\"true\" Port=\"" + phone.Port + "\""), 10, "the second gateway's connect event");
+            phone.Send(phone.Request("INVITE", "radio42", "call-su-2", "call-su-2", 1));
+            phone.Expect("SIP/2.0 603");
+            int media = MediaPort(Call("menu", "call-menu", phone));
+            service.WaitForOutput("Sending prompt ID: 2");
+            KeyInAPrivateCall(phone, media, "42");
+            phone.Expect("BYE ");
         }
 
         [Fact]
@@ -154,11 +186,7 @@ namespace TalleNia.Tests
             service.WaitForOutput("Sending prompt ID: 2");
             gateway.SendDigits("99#", media);
             service.WaitForOutput("Sending prompt ID: 18");
-            gateway.SendDigits("1234#1", media);
-            service.WaitForOutput("Sending prompt ID: 9");
-            gateway.SendDigits("77#", media);
-            service.WaitForOutput("Sending prompt ID: 15");
-            gateway.SendDigits("42#", media);
+            KeyInAPrivateCall(gateway, media, "42");
 
             SiteAnswers(UnitType.Su, 42, 6000);
             WaitForShown("running", "InterconnectState:Incall");

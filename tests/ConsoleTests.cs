@@ -1,5 +1,7 @@
 using System.IO;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using TorririxConfigurationLib;
 using Xunit;
 
@@ -10,10 +12,11 @@ namespace TalleNia.Tests
     /// </summary>
     public class ConsoleTests
     {
-        // An Ethernet interface with an address, a default route and a MAC that makes it LAN 1
-        private const string Lan = "ip link add veth0 address 02:00:00:00:00:01 type veth peer name veth1 address 02:00:00:00:00:02"
-                                   + " && ip addr add 10.77.0.2/24 dev veth0 && ip link set veth0 up && ip link set veth1 up"
-                                   + " && ip route add default via 10.77.0.1";
+        // Loopback and an Ethernet interface with a MAC that makes it LAN 1; on the LAN, it has an
+        // address and a default route
+        private const string Link = "ip link set lo up && ip link add veth0 address 02:00:00:00:00:01 type veth peer name veth1 address 02:00:00:00:00:02"
+                                    + " && ip link set veth0 up && ip link set veth1 up";
+        private const string Lan = Link + " && ip addr add 10.77.0.2/24 dev veth0 && ip route add default via 10.77.0.1";
 
         [Fact]
         public void NetworkAdaptersAreListedResetAndSetFromTheConfiguration()
@@ -34,6 +37,13 @@ namespace TalleNia.Tests
                 Assert.Contains("netsh interface ip set address veth0 static 10.77.0.5 255.255.255.0 10.77.0.1 1", tools);
                 Assert.Contains("netsh interface ip set dns veth0 static 10.77.0.1 primary", tools);
             }
+
+            // An adapter with no address, gateway or DNS server yet gets the configured ones too
+            File.WriteAllText(toolLog, "");
+            using (new RunningService(c => c.Lan1 = lan1, RunningService.ToolLog(toolLog), Link))
+            {
+                Assert.Contains("netsh interface ip set address veth0 static 10.77.0.5 255.255.255.0 10.77.0.1 1", File.ReadAllText(toolLog));
+            }
             File.Delete(toolLog);
         }
 
@@ -53,6 +63,23 @@ namespace TalleNia.Tests
                 service.WaitForOutput(TorririxVersion.Version.ToString());
             }
             File.Delete(toolLog);
+        }
+
+        [Fact]
+        public void DebugOutputGoesOnWhileAClientWaitsAtTheLoginAndTheDebugFileIsSwitched()
+        {
+            using (var service = new RunningService(c => { }))
+            using (new TcpClient("127.0.0.1", TorririxConfiguration.DEFAULT_DEBUG_PORT))
+            {
+                Thread.Sleep(1000);
+                for (int shown = 1; shown <= 50; shown++)
+                {
+                    service.Command("save debug on");
+                    service.Command("d");
+                    service.Command("save debug off");
+                    RunningService.WaitFor(() => Regex.Matches(service.Output, "Debug Levels:").Count >= shown, 10, "debug levels " + shown);
+                }
+            }
         }
 
         [Fact]

@@ -9,6 +9,7 @@ using NnmMessaging;
 using NnmMessaging.EventLog;
 using TorririxConfigurationLib;
 using TorririxConfigurationLib.Logging.EventLogs;
+using TalleNia.TorririxPipes.Messages;
 using Xunit;
 
 namespace TalleNia.Tests
@@ -112,6 +113,42 @@ namespace TalleNia.Tests
             failed.FromChildXmlElement(new TorririxEventLogCallFailedEvent { Description = "SU not registered" }.GetXmlElement());
             Assert.Equal("SU not registered", failed.Description);
             Assert.Contains("@TorririxEventLogSaveKeyEvent", new TorririxEventLogSaveKeyEvent().DisplayDetails);
+        }
+    }
+
+    public class CodecTests
+    {
+        [Fact]
+        public void XrcAndWideStringsReadBackAsWrittenAndInStep()
+        {
+            var ms = new MemoryStream();
+            TorririxConfigurationLib.ByteShift.PutXrcString("5551234", ms);
+            TorririxConfigurationLib.ByteShift.PutWideString("Hill", ms);
+            TalleNia.ByteShift.PutXrcString("42", ms);
+            TalleNia.ByteShift.PutWideString("Lake", ms);
+            ms.WriteByte(0x7E);
+
+            ms.Position = 0;
+            Assert.Equal("5551234", TorririxConfigurationLib.ByteShift.GetXrcString(ms));
+            Assert.Equal("Hill", TorririxConfigurationLib.ByteShift.GetWideString(ms));
+            Assert.Equal("42", TalleNia.ByteShift.GetXrcString(ms));
+            Assert.Equal("Lake", TalleNia.ByteShift.GetWideString(ms));
+            Assert.Equal(0x7E, ms.ReadByte());
+        }
+
+        [Fact]
+        public void PromptToPrivateSetupDecodesAllThatItEncodes()
+        {
+            var ms = new MemoryStream();
+            new XssPromptToInterconnectPriavteCall { EncodeTgtId = 42, IpscReceivePort = 6000, IpscSendHost = "10.0.0.7", IpscSendPort = 6002 }.Encode(new BinaryWriter(ms));
+
+            ms.Position = 2;
+            var read = new XssPromptToInterconnectPriavteCall();
+            read.Decode(new BinaryReader(ms));
+            Assert.Equal(42, read.EncodeTgtId);
+            Assert.Equal("10.0.0.7", read.IpscSendHost.TrimEnd('\0'));
+            Assert.Equal(6002, read.IpscSendPort);
+            Assert.Equal(ms.Length, ms.Position);
         }
     }
 

@@ -270,6 +270,8 @@ namespace TalleNia.Tests
 
                 // No Nak followed the upgrade's Ack: the next answer is this request's own
                 Assert.Equal(NnmNak.NakReason.Invalid, NakReason(client, new NnmFirmwareUpgrade { FileName = "notzip.zip" }));
+                // A refused upgrade leaves the install files alone
+                Assert.True(File.Exists(setup));
                 // The Install folder is not private to a test run
                 File.Delete(setup);
             }

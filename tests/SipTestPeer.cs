@@ -10,22 +10,25 @@ using Xunit;
 namespace TalleNia.Tests
 {
     /// <summary>
-    /// A SIP gateway played in raw SIP text over UDP on 127.0.0.2, talking to the service's SIP
-    /// port on 127.0.0.1. It answers OPTIONS with 200 OK while AnswersOptions is set and queues
-    /// every other message it gets.
+    /// A SIP gateway played in raw SIP text over UDP on 127.0.0.2 (or another address), talking to
+    /// the service's SIP port on 127.0.0.1. It answers OPTIONS with 200 OK while AnswersOptions is
+    /// set and queues every other message it gets.
     /// </summary>
     public class SipTestPeer : IDisposable
     {
         public const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.2\r\ns=-\r\nc=IN IP4 127.0.0.2\r\nt=0 0\r\nm=audio 30000 RTP/AVP 0\r\n";
-        private readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0));
+        private readonly UdpClient udp;
+        private readonly string address;
         private readonly IPEndPoint service;
         private readonly BlockingCollection<string> received = new BlockingCollection<string>();
         public volatile bool AnswersOptions = true;
         private uint rtpTimestamp;
         private byte rtpSequence;
 
-        public SipTestPeer(int servicePort)
+        public SipTestPeer(int servicePort, string address = "127.0.0.2")
         {
+            this.address = address;
+            udp = new UdpClient(new IPEndPoint(IPAddress.Parse(address), 0));
             service = new IPEndPoint(IPAddress.Loopback, servicePort);
             new Thread(Receive) { IsBackground = true }.Start();
         }
@@ -74,12 +77,12 @@ namespace TalleNia.Tests
         {
             string body = method == "INVITE" ? Sdp : "";
             return method + " sip:" + user + "@127.0.0.1:" + service.Port + " SIP/2.0\r\n" +
-                   "Via: SIP/2.0/UDP 127.0.0.2:" + Port + ";branch=z9hG4bK" + branch + "\r\n" +
-                   "From: <sip:gw@127.0.0.2>;tag=peer\r\n" +
+                   "Via: SIP/2.0/UDP " + address + ":" + Port + ";branch=z9hG4bK" + branch + "\r\n" +
+                   "From: <sip:gw@" + address + ">;tag=peer\r\n" +
                    "To: <sip:" + user + "@127.0.0.1>" + (toTag == null ? "" : ";tag=" + toTag) + "\r\n" +
                    "Call-ID: " + callId + "\r\n" +
                    "CSeq: " + cseq + " " + method + "\r\n" +
-                   "Contact: <sip:gw@127.0.0.2:" + Port + ">\r\n" +
+                   "Contact: <sip:gw@" + address + ":" + Port + ">\r\n" +
                    (body == "" ? "" : "Content-Type: application/sdp\r\n") +
                    "Content-Length: " + body.Length + "\r\n\r\n" + body;
         }

@@ -86,7 +86,11 @@ namespace TalleNia.Tests
                 Assert.True(connected());
 
                 gateway.AnswersOptions = false;
-                RunningService.WaitFor(() => Events().Contains(GatewayEvent(false)), 10, "the gateway's disconnect event");
+                // An unanswered ping or two is no disconnection: the gateway has 20 s to answer
+                Thread.Sleep(8000);
+                Assert.DoesNotContain(GatewayEvent(false), Events());
+                Assert.True(connected());
+                RunningService.WaitFor(() => Events().Contains(GatewayEvent(false)), 30, "the gateway's disconnect event");
                 Assert.False(connected());
             }
         }
@@ -106,6 +110,14 @@ namespace TalleNia.Tests
             {
                 stranger.Send(stranger.Request("INVITE", "dispatch", "call-stranger", "stranger", 1));
                 stranger.Expect("SIP/2.0 603 Decline");
+            }
+
+            // Nor is a host that writes the gateway's address into its Via
+            WaitForGateway();
+            using (var stranger = new SipTestPeer(TorririxConfiguration.DEFAULT_SIP_LISTEN_PORT, "127.0.0.3"))
+            {
+                stranger.Send(gateway.Request("INVITE", "menu", "call-via", "via", 1));
+                Assert.StartsWith("SIP/2.0 603 Decline", stranger.Expect("SIP/2.0 "));
             }
         }
 

@@ -353,10 +353,8 @@ namespace TalleNia
         {
             int length = buf.ReadByte();
             StringBuilder sb = new StringBuilder();
-            // The pre-decrement reads one byte fewer than the prefix says, so a prefix of 5 yields
-            // 4 characters. This matches the summary's note that no null terminator is included,
-            // with the prefix counting it.
-            while (--length > 0)
+            // Reads as many bytes as the prefix says, as PutXrcString writes them.
+            while (length-- > 0)
             {
                 sb.Append((char)buf.ReadByte());
             }
@@ -398,11 +396,11 @@ namespace TalleNia
         {
             StringBuilder retVal = new StringBuilder();
             char c;
-            // The prefix is treated here as a number of characters, and each character reads two
-            // bytes.
+            // The prefix is a byte count, as PutWideString writes it, and each character reads
+            // two bytes.
             int length = GetUshort(str);
 
-            for (int i = 0; i < length; i++)
+            for (int i = 0; i < length / 2; i++)
             {
                 c = (char)str.ReadByte();
                 c = (char)(c | (str.ReadByte() << 8));
@@ -458,9 +456,9 @@ namespace TalleNia
         public static void StringToBuf(string val, char* buf, int bufLen)
         {
             char[] tmp = val.ToCharArray();
-            // When val does not fit, valLen becomes bufLen. In that case the whole buffer is
-            // filled and no null terminator is left.
-            int valLen = val.Length <= bufLen - 1 ? val.Length : bufLen;
+            // When val does not fit, it is cut to bufLen - 1 characters, so the null terminator
+            // still fits.
+            int valLen = val.Length <= bufLen - 1 ? val.Length : bufLen - 1;
             int i;
 
             for (i = 0; i < valLen; i++)
@@ -483,8 +481,9 @@ namespace TalleNia
         public static string StringFromBuf(char* buf, int bufLen)
         {
             StringBuilder sb = new StringBuilder();
-            // Stops at the first null or after bufLen characters, whichever comes first.
-            while (*buf != 0 && ((bufLen = bufLen - 1) >= 0))
+            // Stops at the first null or after bufLen characters, whichever comes first; the
+            // length is checked first, so no character past the buffer is read.
+            while (((bufLen = bufLen - 1) >= 0) && *buf != 0)
             {
                 sb.Append(*buf++);
             }

@@ -636,7 +636,11 @@ namespace TalleNia
             TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_GEN, "TORRIRIX Shutting down...");
 
             runKeyCheck = false;
-            keyCheckThread.Join(TimeSpan.FromSeconds(10));
+            // No key worker runs under a debugger, nor after a first Stop
+            if (keyCheckThread != null)
+            {
+                keyCheckThread.Join(TimeSpan.FromSeconds(10));
+            }
             keyCheckThread = null;
 
             status.Value = EnumControllerStatus.Stopping;
@@ -679,7 +683,11 @@ namespace TalleNia
             TorririxDebug.GetInstance().StopDebugFileWriter();
 
             TorririxDebug.GetInstance().UnregisterAllOutputs();
-            netManager.Stop();
+            // A first Stop has already stopped it
+            if (netManager != null)
+            {
+                netManager.Stop();
+            }
             netManager = null;
             status.Value = EnumControllerStatus.Stopped; 
         }
@@ -1205,7 +1213,9 @@ namespace TalleNia
                         }
 
                         //check for allready inbound reqeusts 
-                        var res = activeSessions.Find(x => x is TorririxInboundPrivateInterconnect && ((TorririxInboundPrivateInterconnect)x).UnitId == req.TargetId);
+                        TorririxSession res;
+                        lock (activeSessions)
+                        res = activeSessions.Find(x => x is TorririxInboundPrivateInterconnect && ((TorririxInboundPrivateInterconnect)x).UnitId == req.TargetId);
                         if (res != null)
                         {
                             req.RejectRequest(0x13);
@@ -1285,6 +1295,9 @@ namespace TalleNia
                         var existing = activeSessions.Find(x => x is TorririxInboundPrivateInterconnect && ((TorririxInboundPrivateInterconnect)x).UnitId == inv.TargetId);
                         if (existing != null)
                         {
+                            // The unit is already in a call from a phone: this caller is turned away
+                            inv.RejectRequest();
+                            inv.State = SipSessionState.Shutdown;
                             return;
                         }
 
@@ -1392,6 +1405,7 @@ namespace TalleNia
                             Time = DateTime.UtcNow
                         });
                         TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_CLP, "CTL: Group not registered {0}", inv.TargetId);
+                        inv.RejectRequest();
                         inv.State = SipSessionState.Shutdown;
                     }
                 }
@@ -1682,6 +1696,7 @@ namespace TalleNia
             }
             else
             {
+                lock (trackingConnections)
                 if (trackingConnections.Contains(connection))
                 {
                     connection.NnmReceived -= OnNnmReceived;
@@ -2064,16 +2079,8 @@ namespace TalleNia
         private void HandleFirmwareFileUpgrade(NtiConnection connection, NnmFirmwareUpgrade req)
         {
             isUpgrading = true;
-            //delete all old firmware files to keep extranious files from installing
-            foreach (string file in Directory.GetFiles(PROGRAM_INSTALL_FILES_FOLDER))
-            {
-                string fileName = file;
-                File.Delete(fileName);
-            }
-
             try
             {
-                StopAllCalls();
                 string sourceFile = Path.Combine(FIRMWARE_FILE_FOLDER, req.FileName);
                 if (!IsInsideFolder(FIRMWARE_FILE_FOLDER, sourceFile))
                 {
@@ -2094,6 +2101,14 @@ namespace TalleNia
                     return;
                 }
 
+                // Only a valid upgrade file ends the calls and replaces the install files
+                //delete all old firmware files to keep extranious files from installing
+                foreach (string file in Directory.GetFiles(PROGRAM_INSTALL_FILES_FOLDER))
+                {
+                    string fileName = file;
+                    File.Delete(fileName);
+                }
+                StopAllCalls();
                 using (ZipFile currentNtiFile = ZipFile.Read(sourceFile))
                 {
                     currentNtiFile.ExtractAll(PROGRAM_INSTALL_FILES_FOLDER);
@@ -2272,7 +2287,7 @@ namespace TalleNia
 
         private void ReceivePromptFile(NtiConnection sender, NnmFileXferReq req)
         {
-            string tempFilePath = TEMP_FOLDER_PATH + Guid.NewGuid().ToString();
+            string tempFilePath = Path.Combine(TEMP_FOLDER_PATH, Guid.NewGuid().ToString());
             CheckTempDirectory();
             var tempFileStream = new BufferedStream(new FileStream(tempFilePath, FileMode.OpenOrCreate));
             var fileDownload = new NtiServerFileDownload(sender, tempFileStream);
@@ -2648,6 +2663,8 @@ namespace TalleNia
 
         private void StopStraemingServer()
         {
+            // The instance indicator goes with the streaming server; the next start makes a new one
+            talleNiaMutex.Close();
             if (Debugger.IsAttached) return;
             runStreamingServer = false;
             Process[] runningProcs = Process.GetProcessesByName(STREAMING_SERVER_CONSOLE_NAME);

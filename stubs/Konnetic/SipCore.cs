@@ -315,10 +315,12 @@ namespace Konnetic.Signalling
     public class RequestReceivedEventArgs : EventArgs
     {
         public SipRequest Request { get; private set; }
+        public TransportAddress Sender { get; private set; }
 
         internal RequestReceivedEventArgs(SipRequest request)
         {
             Request = request;
+            Sender = new TransportAddress(request.Source);
         }
     }
 

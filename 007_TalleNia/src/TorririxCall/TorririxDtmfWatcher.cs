@@ -43,8 +43,8 @@ namespace TalleNia.TorririxCall
         int trackingButtonIdx = 0;
 
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread, so the reset can run
-        /// alongside a key event.
+        /// System.Timers.Timer raises Elapsed on a thread-pool thread, so the reset and a key
+        /// event both lock the timer.
         /// </summary>
         Timer interdigitTimer = new Timer(INTER_DIGIT_TIMEOUT_MS);
 
@@ -87,6 +87,8 @@ namespace TalleNia.TorririxCall
         {
             bool matched = false;
             TorririxConfigurationLib.TorririxDtmfButtonPress p;
+            // The timer's reset takes the same lock, so it never runs in the middle of a key event
+            lock (interdigitTimer)
             if (ev == DtmfPressEventType.Start)
             {
                 if (debug[Util.DebugLvl.TORRIRIX_DTE])
@@ -159,6 +161,12 @@ namespace TalleNia.TorririxCall
                     // Reset the current button watch list, because we failed to find a match.
                     
                     trackingButtonIdx = 0;
+                    // The press that broke the sequence may start it again
+                    if (p.Equals(WatchSequence[0]))
+                    {
+                        trackingButtonIdx = 1;
+                        interdigitTimer.Start();
+                    }
                 }
             }
 
@@ -175,10 +183,18 @@ namespace TalleNia.TorririxCall
                 debug.LogLine(Util.DebugLvl.TORRIRIX_DTE, "DTMF interdigit timeout reset.");
             }
 
-            // Stopped so that a single timeout does not keep firing on later intervals.
-            interdigitTimer.Stop();
+            lock (interdigitTimer)
+            {
+                // A key pressed since the timeout fired has stopped the timer and keeps its progress
+                if (!interdigitTimer.Enabled)
+                {
+                    return;
+                }
+                // Stopped so that a single timeout does not keep firing on later intervals.
+                interdigitTimer.Stop();
 
-            trackingButtonIdx = 0;
+                trackingButtonIdx = 0;
+            }
         }
     }
 }

@@ -68,6 +68,8 @@ namespace TalleNia.TorririxCall
 
         public static TorririxPortCollection GetInstance()
         {
+            // One instance only, so its reload cannot clear the shared lists under ports in use
+            lock (pcmPortList)
             if (TorririxPortCollection.instance == null)
             {
                 TorririxPortCollection.instance = new TorririxPortCollection();

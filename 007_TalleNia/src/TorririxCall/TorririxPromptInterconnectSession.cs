@@ -277,7 +277,8 @@ namespace TalleNia.TorririxCall
                             debug.LogClpLine(sipSession != null ? sipSession.CallId : "Unknown", CallId, TorririxCallType.Unknown, "Valid Id Entered for Prompt Session.  Prompt session will attempt to convert and shutdown. {0}", ToString());
                         HandleCallRequest();
                         // HandleCallRequest can call back into RejectRequest, which sets the state
-                        // to Rejected; any other state means the controller took the call, so this
+                        // to Rejected: the next timer tick then plays its prompts and shuts the
+                        // session down. Any other state means the controller took the call, so this
                         // session lets go of its resources without tearing them down.
                         if (StateWatcher.Value != PromptState.Rejected)
                         {
@@ -297,13 +298,6 @@ namespace TalleNia.TorririxCall
                             // BYE.
                             State = TorririxSessionState.Shutdown;
 
-                        }
-                        else
-                        {
-                            // A rejected request sends the session back to digit entry. The next
-                            // timer tick then sees Rejected only if RejectRequest set it after
-                            // this line.
-                            StateWatcher.Value = PromptState.WaitingForTargetId;
                         }
                     }
                     else

@@ -72,8 +72,8 @@ namespace TalleNia.TorririxSip
         }
 
         /// <summary>
-        /// Null when Host is not a literal IP address; callers such as RequestOptions and Filename
-        /// dereference it without a check.
+        /// Null when Host is not a literal IP address; RequestOptions then sends no probe, while
+        /// Filename dereferences it without a check.
         /// </summary>
         public IPEndPoint SipEndPoint
         {
@@ -218,9 +218,9 @@ namespace TalleNia.TorririxSip
 
         public void RequestOptions()
         {
-            // Nothing is sent while the SIP server is down, and the wait state is left untouched
-            // so no timeout starts from an unsent probe.
-            if (TorririxSipServer.GetInstance().IsRunning)
+            // Nothing is sent while the SIP server is down or the host is no IP address, and the
+            // wait state is left untouched so no timeout starts from an unsent probe.
+            if (TorririxSipServer.GetInstance().IsRunning && this.SipEndPoint != null)
             {
                 OptionsRequest request = OptionsRequest.CreateOptionsRequest(
                     new SipUri("sip:" + this.SipEndPoint.ToString()),
@@ -263,7 +263,13 @@ namespace TalleNia.TorririxSip
         {
             TorririxDebug.GetInstance().LogLine(DebugLvl.SIP_SVR, 
                 "SIP Gateway unreachable From:" + SipEndPoint.ToString());
-            
+
+            // One expired probe is not enough: as in OnPingTimer, the gateway is dead only once
+            // no reply has come for PING_TIMOUT_MS.
+            if (pingStateTimer.Milliseconds < PING_TIMOUT_MS)
+            {
+                return;
+            }
             if (IsAlive)
             {
                 TorririxEventLog.GetInstance().Log(new TorririxEventLogSipConnectionEvent()

@@ -343,11 +343,10 @@ namespace TalleNia.TorririxSip
             object sender, RequestReceivedEventArgs args)
         {
             SipRequest req = args.Request;
-            // The gateway is identified by the first Via header's sent-by address, not by the
-            // packet's source address.
-            string hostText = req.ViaHeaders[0].SentBy.AddressText;
-            // A Via without a port gives 0, which matches only a resource configured with port 0.
-            int port = req.ViaHeaders[0].SentBy.Port ?? 0;
+            // The gateway is identified by the packet's source address, which the sender cannot
+            // write as it can its Via header.
+            string hostText = args.Sender.Address;
+            int port = args.Sender.Port;
 
             // don't log init messages because they are VERY MANY
             if (args.Request.CallId.CallId != TorririxSipServer.INIT_CALL_ID)
@@ -378,8 +377,7 @@ namespace TalleNia.TorririxSip
 
                     lock (resourceTab)
                     {
-                        // A sent-by host that is not a literal IP address, or an endpoint not in
-                        // the table, gets Decline.
+                        // A source endpoint not in the table gets Decline.
                         if (FindSipGateway(hostText, port, out resource) != ModifyResult.Ok)
                         {
                             debug.LogLine(DebugLvl.SIP_SVR,
@@ -390,8 +388,9 @@ namespace TalleNia.TorririxSip
                             return;
                         }
 
-                        // The availability check holds the table lock and the resource lock, so an
-                        // outbound search cannot take the same gateway meanwhile.
+                        // The availability check and the session that takes the gateway hold the
+                        // table lock and the resource lock, so an outbound search cannot take the
+                        // same gateway meanwhile.
                         lock (resource)
                         {
                             // if the resource isn't available, let the client know
@@ -402,6 +401,8 @@ namespace TalleNia.TorririxSip
                                 req.SendResponse(SipStatusCode.Decline);
                                 return;
                             }
+                            // create the Sip Client
+                            sipSession = new TorririxSipInboundSession(this, args.Request,  resource);
                         }
 
                     }
@@ -413,9 +414,6 @@ namespace TalleNia.TorririxSip
 
                     try
                     {
-                        // create the Sip Client
-                        sipSession = new TorririxSipInboundSession(this, args.Request,  resource);
-                        
                         if (debug[DebugLvl.TORRIRIX_CLP])
                         {
                             debug.LogClpLine(sipSession.CallId, null, TorririxConfigurationLib.TorririxCallType.Unknown,
@@ -742,8 +740,8 @@ namespace TalleNia.TorririxSip
         {
             get
             {
-                // Reads the table without the table lock, and counts the same entries
-                // GetAllSipGateways returns.
+                // Counts the same entries GetAllSipGateways returns, under the same lock.
+                lock (resourceTab)
                 return resourceTab.Count(
                     (action) => (!action.IsPendingRemoval && action.Host != "127.0.0.1"));
             }

@@ -34,10 +34,10 @@ namespace TalleNia.Util
         #region overload operators
 
         public static bool operator ==(StateStopwatch<T> a, T b)
-        { return a.Value.Equals(b); }
+        { return object.Equals(a.Value, b); }
 
         public static bool operator !=(StateStopwatch<T> a, T b)
-        { return !a.Value.Equals(b); }
+        { return !object.Equals(a.Value, b); }
 
         /// <summary>
         /// Holder-to-holder equality stays reference-based.

@@ -256,7 +256,8 @@ namespace TalleNia.Util
                         else
                         {
                             int bit = 0;
-                            if (Int32.TryParse(param, out bit))
+                            // A number past the levels is no level, and no name matches it
+                            if (Int32.TryParse(param, out bit) && bit >= 0 && bit < NO_DEBUG_LEVELS)
                             {
                                 this[bit] = !this[bit];
                             }
@@ -340,10 +341,12 @@ namespace TalleNia.Util
                     {
                         retMsg = "Need number.\r\n";
                     }
+                    debugWriter.WriteLine(retMsg);
                     break;
                 case "stopallcalls":
                     TorririxController.GetInstance().StopAllCalls();
                     retMsg = "All calls stopped.";
+                    debugWriter.WriteLine(retMsg);
                     break;
 
                 case "siteadd":
@@ -642,14 +645,16 @@ namespace TalleNia.Util
                 //Open while once its a copy
                 Stream file = File.OpenRead(copy_file);
 
-                if (file != null)
+                try
                 {
                     file.CopyTo(s);
-                    file.Close();
                 }
-
-                //remove the copy once we are done
-                File.Delete(copy_file);
+                finally
+                {
+                    file.Close();
+                    //remove the copy once we are done, even where the copy failed
+                    File.Delete(copy_file);
+                }
             }
         }
 
@@ -689,6 +694,7 @@ namespace TalleNia.Util
 
         public void UnregisterOutput(TextWriter textWriter)
         {
+            lock (this.debugWriter.registeredOutputs)
             if (this.debugWriter.registeredOutputs.Contains(textWriter))
             {
                 this.debugWriter.registeredOutputs.Remove(textWriter);
@@ -790,22 +796,24 @@ namespace TalleNia.Util
                     if (listener != null && listener.Pending())
                     {
                         Socket clientSocket = listener.AcceptSocket();
-                        lock (clients)
-                        {
-                            DebugClient client = new DebugClient();
-                            client.socket = clientSocket;
-                            client.command = String.Empty;
+                        DebugClient client = new DebugClient();
+                        client.socket = clientSocket;
+                        client.command = String.Empty;
 
-                            if (PassAuthentication(client))
+                        // The login waits on the client, so it runs outside the clients lock
+                        // that Reader and Send take
+                        if (PassAuthentication(client))
+                        {
+                            lock (clients)
                             {
                                 clients.Add(client);
-                                // Trigger refresh display
-                                TorririxDebug.GetInstance().ParseDebugCommand("\r\n");
                             }
-                            else
-                            {
-                                client.socket.Close();
-                            }
+                            // Trigger refresh display
+                            TorririxDebug.GetInstance().ParseDebugCommand("\r\n");
+                        }
+                        else
+                        {
+                            client.socket.Close();
                         }
                     }
                 }
@@ -837,14 +845,15 @@ namespace TalleNia.Util
             writer.Flush();
             string userName = reader.ReadLine();
 
-            if (userName.Equals(DEBUG_USER_ID))
+            // A client that leaves before sending a line reads as null
+            if (DEBUG_USER_ID.Equals(userName))
             {
                 // operation when user name is correct
                 writer.Write("Password : ");
                 writer.Flush();
                 string password = reader.ReadLine();
 
-                if (!password.Equals(DEBUG_PASSWORD))
+                if (!DEBUG_PASSWORD.Equals(password))
                 {
                     // operation when password is wrong
                     isAuthenticated = false;

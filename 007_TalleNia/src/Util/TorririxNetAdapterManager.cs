@@ -70,7 +70,7 @@ namespace TalleNia.Util
             ManagementObjectCollection tmpMOC = networkAdapters.GetInstances();
             foreach (ManagementObject mo in tmpMOC)
             {
-                if ((bool)mo["PhysicalAdapter"])
+                if ((bool)(mo["PhysicalAdapter"] ?? false))
                 {
                     ret.Add((string)mo["Description"] + "," + (string)mo["MACAddress"] + "," + GetInterfaceName((string)mo["MACAddress"]));
                 }
@@ -85,7 +85,7 @@ namespace TalleNia.Util
             ManagementObjectCollection tmpMOC = networkAdapters.GetInstances();
             foreach (ManagementObject mo in tmpMOC)
             {
-                if ((bool)mo["PhysicalAdapter"])
+                if ((bool)(mo["PhysicalAdapter"] ?? false))
                 {
                     ret.Add((string)mo["MACAddress"]);
                 }
@@ -152,13 +152,13 @@ namespace TalleNia.Util
             {
                 if (networkAdapter["MACAddress"] != null && ((string)networkAdapter["MACAddress"]).Equals(adapterMac))
                 {
-                    // Only the first entry of each array is compared. A null array property throws
-                    // here, and the caller taking NetIfSettings catches that and returns false.
+                    // Only the first entry of each array is compared. An adapter on DHCP or without
+                    // a gateway or DNS server has a null or empty array there, which differs.
                     if (
-                        ((string[])networkAdapter["IPAddress"])[0].Equals(ipAddress)
-                         && ((string[])networkAdapter["DefaultIPGateway"])[0].Equals(gateway)
-                         && ((string[])networkAdapter["DNSServerSearchOrder"])[0].Equals(dns)
-                         && ((string[])networkAdapter["IPSubnet"])[0].Equals(netMask))
+                        string.Equals(((string[])networkAdapter["IPAddress"])?.FirstOrDefault(), ipAddress)
+                         && string.Equals(((string[])networkAdapter["DefaultIPGateway"])?.FirstOrDefault(), gateway)
+                         && string.Equals(((string[])networkAdapter["DNSServerSearchOrder"])?.FirstOrDefault(), dns)
+                         && string.Equals(((string[])networkAdapter["IPSubnet"])?.FirstOrDefault(), netMask))
                     {
                         if (TorririxDebug.GetInstance()[DebugLvl.TORRIRIX_GEN]) TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_GEN, "mac address already has these values.");
                         return true;
@@ -182,16 +182,20 @@ namespace TalleNia.Util
             p = new Process();
             p.StartInfo.FileName = SET_IP_COMMAND;
             // The trailing "1" in the template is the gateway metric. The DNS command runs only
-            // after the address command has exited.
+            // after the address command has exited, and either one failing gives false.
             p.StartInfo.Arguments = string.Format(SET_IP_TEMPLATE, interfaceName, ipAddress, netMask, gateway);
             p.Start();
             p.WaitForExit();
+            bool ret = p.ExitCode == 0;
+            p.Dispose();
             p = new Process();
             p.StartInfo.FileName = SET_IP_COMMAND;
             p.StartInfo.Arguments = string.Format(SET_DNS_TEMPLATE, interfaceName, dns);
             p.Start();
             p.WaitForExit();
-            return true;
+            ret = ret && p.ExitCode == 0;
+            p.Dispose();
+            return ret;
         }
 
         public bool ResetNetworkAdapter(int lanPort)
@@ -209,7 +213,7 @@ namespace TalleNia.Util
             ManagementObjectCollection networkAdapterConfigurations = networkAdapterConfiguration.GetInstances();
             foreach (ManagementObject networkAdapter in networkAdapterConfigurations)
             {
-                if ((bool)networkAdapter["PhysicalAdapter"])
+                if ((bool)(networkAdapter["PhysicalAdapter"] ?? false))
                 {
                     if (((string)networkAdapter["MACAddress"]).Equals(adapterMac))
                     {

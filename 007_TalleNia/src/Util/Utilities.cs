@@ -214,8 +214,9 @@ namespace TalleNia.Util
                     // Advance the boundary bytes
                     Array.Copy(buffer, len - boundaryLen, buffer, 0, boundaryLen);
 
-                    // Read more
-                    len = stream.Read(buffer, boundaryLen, 1024 - boundaryLen);
+                    // Read more; len counts the carried-over bytes too, and is 0 at the end
+                    int read = stream.Read(buffer, boundaryLen, 1024 - boundaryLen);
+                    len = read > 0 ? read + boundaryLen : 0;
                 }
 
                 // Skip four lines (Boundary, Content-Disposition, Content-Type, and a blank)
@@ -228,9 +229,9 @@ namespace TalleNia.Util
                             throw new Exception("Preamble not found");
                         }
 
-                        // The search starts from startPos, so each pass moves past the next
-                        // newline.
-                        startPos = Array.IndexOf(buffer, enc.GetBytes("\n")[0], startPos);
+                        // The search starts from startPos and ends at len, so each pass moves past
+                        // the next newline of the data read.
+                        startPos = Array.IndexOf(buffer, enc.GetBytes("\n")[0], startPos, len - startPos);
                         if (startPos >= 0)
                         {
                             startPos++;
@@ -239,6 +240,7 @@ namespace TalleNia.Util
                         else
                         {
                             len = stream.Read(buffer, 0, 1024);
+                            startPos = 0;
                         }
                     }
                 }
@@ -246,6 +248,10 @@ namespace TalleNia.Util
                 // Write the rest to the file
                 Array.Copy(buffer, startPos, buffer, 0, len - startPos);
                 len = len - startPos;
+
+                // The line break before the closing boundary belongs to the boundary, not the file
+                boundaryBytes = enc.GetBytes("\r\n" + s);
+                boundaryLen = boundaryBytes.Length;
 
                 while (true)
                 {
@@ -260,7 +266,14 @@ namespace TalleNia.Util
                     }
                     else if (len <= boundaryLen)
                     {
-                        throw new Exception("End boundary not found");
+                        // Too little is buffered to hold the boundary: more is read, unless the
+                        // stream has ended
+                        int read = stream.Read(buffer, len, 1024 - len);
+                        if (read == 0)
+                        {
+                            throw new Exception("End boundary not found");
+                        }
+                        len += read;
                     }
                     else
                     {

@@ -271,14 +271,16 @@ namespace TalleNia.XmlLogger
 				Stream fileToDownload = File.OpenRead(LogDownloadingFileLocation);
 
 				//Copy to provided stream
-				if (fileToDownload != null) 
+				try
 				{ 
 					fileToDownload.CopyTo(s); 
-					fileToDownload.Close();
 				}
-
-				//Delete temp file
-				File.Delete(LogDownloadingFileLocation);
+				finally
+				{
+					fileToDownload.Close();
+					//Delete temp file, even where the copy failed
+					File.Delete(LogDownloadingFileLocation);
+				}
 			}
 		}
 
@@ -360,10 +362,10 @@ namespace TalleNia.XmlLogger
 
 				lock (pendingItems)
 				{
-					if (pause)
+					while (pause)
 					{
-						// Waits until Resume pulses. A pulse from LogItem also wakes this wait, so
-						// one pass of the loop can run while the logger is paused.
+						// Waits until Resume pulses. A pulse from LogItem also wakes this wait, and
+						// the loop then waits again, so no pass runs while the logger is paused.
 						Monitor.Wait(pendingItems);
 					}
 
@@ -411,7 +413,10 @@ namespace TalleNia.XmlLogger
 						}
 					}
 				}
-				if (isNewPendingItems && !isLogSaveRunning)
+				// Decided under the lock that Pause holds, so a main save never starts beside the
+				// merge that Pause runs, nor while the logger is paused.
+				lock (pendingItems)
+				if (isNewPendingItems && !isLogSaveRunning && !pause)
 				{
 					if ((DateTime.UtcNow - logSavedTimestamp).TotalSeconds > saveIntervalInSeconds)
 					{
@@ -668,7 +673,9 @@ namespace TalleNia.XmlLogger
 					{
 						//System ran out of memory trying to write/read...not much to do here but give memory back to system
 						debug.LogLine(DebugLevel, "An out of memory exception occurred while reading from file {0} - Exception: {1}", fromFile, ex.ToString());
-						break;
+						// A partial copy must not replace the log: SaveDocument keeps the old log
+						// and the pending file for the next save
+						throw;
 					}
 
 					CheckElementSleep();
@@ -713,7 +720,8 @@ namespace TalleNia.XmlLogger
 			string LOG_FILE = Path.GetFileName(fileLocation);
 			string LOG_FOLDER = Path.GetDirectoryName(fileLocation);
 
-			if (!Directory.Exists(LOG_FOLDER))
+			// A bare file name has no folder part to create
+			if (LOG_FOLDER != string.Empty && !Directory.Exists(LOG_FOLDER))
 			{
 				Directory.CreateDirectory(LOG_FOLDER);
 			}

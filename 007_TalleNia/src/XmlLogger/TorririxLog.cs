@@ -159,9 +159,10 @@ namespace TalleNia.XmlLogger
                 EnsureFoldersExist();
                 lock (logEntries)
                 {
-                    // Waits only when the queue is empty; a Pulse sent while the writer was busy
-                    // writing is not lost, because the Count check comes first.
-                    if (logEntries.Count == 0)
+                    // Waits only when the queue is empty and no Stop has come; a Pulse sent while
+                    // the writer was busy is not lost, because both checks come first under the
+                    // lock that Stop pulses under.
+                    if (logEntries.Count == 0 && runLogThread)
                     {
                         // Wait until we are asked to wake up
                         Monitor.Wait(logEntries);

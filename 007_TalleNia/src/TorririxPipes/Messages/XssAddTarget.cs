@@ -76,8 +76,8 @@ namespace TalleNia.TorririxPipes.Messages
 
             base.Decode(br);
             TargetType = br.ReadByte();
-            br.BaseStream.Read(ServerId, 0, ServerId.Length);
-            br.BaseStream.Read(ipBuffer, 0, ipBuffer.Length);
+            ServerId = br.ReadBytes(ServerId.Length);
+            ipBuffer = br.ReadBytes(ipBuffer.Length);
 
             // The decoded address keeps its NUL padding out to 16 characters.
             IpAddr = ASCIIEncoding.ASCII.GetString(ipBuffer);

@@ -62,8 +62,8 @@ namespace TalleNia.TorririxPipes.Messages
         {
             base.Decode(br);
 
-            br.Read(ServerId, 0, 16);
-            br.Read(dialBytes, 0, 22);
+            ServerId = br.ReadBytes(16);
+            dialBytes = br.ReadBytes(22);
 
         }
 

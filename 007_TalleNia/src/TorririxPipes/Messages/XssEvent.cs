@@ -46,7 +46,7 @@ namespace TalleNia.TorririxPipes.Messages
         public virtual void Decode(int messageId, BinaryReader br)
         {
             base.Decode(messageId);
-            br.Read(ServerId, 0, ServerId.Length);
+            ServerId = br.ReadBytes(ServerId.Length);
         }
         #endregion
     }

@@ -56,9 +56,9 @@ namespace TalleNia.TorririxPipes.Messages
         {
             base.Decode(br);
             WaveId = br.ReadUInt32();
-            // Fills ServerId in place. A short stream leaves its tail unchanged rather than
-            // throwing.
-            br.Read(ServerId, 0, ServerId.Length);
+            // ReadBytes reads on until all 16 bytes are in; a stream that ends first gives a
+            // shorter id rather than throwing.
+            ServerId = br.ReadBytes(ServerId.Length);
             PlayDirection = br.ReadUInt32();
         }
 

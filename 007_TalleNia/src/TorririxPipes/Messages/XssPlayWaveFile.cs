@@ -55,8 +55,8 @@ namespace TalleNia.TorririxPipes.Messages
         {
             base.Decode(br);
             WaveId = br.ReadUInt32();
-            // Reads into the existing 16-byte array, so a short stream leaves stale bytes behind.
-            br.Read(ServerId, 0, ServerId.Length);
+            // ReadBytes reads on until all 16 bytes are in, however the stream splits them.
+            ServerId = br.ReadBytes(ServerId.Length);
             PlayDirection = br.ReadUInt32();
         }
 

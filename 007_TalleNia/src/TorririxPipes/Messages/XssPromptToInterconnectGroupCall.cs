@@ -127,9 +127,8 @@ namespace TalleNia.TorririxPipes.Messages
         public override void Decode(BinaryReader br)
         {
             base.Decode(br);
-            // Reads from the base stream directly. A short read leaves the tail of SessionId
-            // unchanged.
-            br.BaseStream.Read(SessionId, 0, SessionId.Length);
+            // ReadBytes reads on until all 16 bytes are in, however the stream splits them.
+            SessionId = br.ReadBytes(SessionId.Length);
             EncodeSrcId = br.ReadUInt32();
             EncodeTgtId = br.ReadUInt32();
             IpscReceivePort = br.ReadUInt16();

@@ -93,12 +93,15 @@ namespace TalleNia.TorririxPipes.Messages
         public override void Decode(BinaryReader br)
         {
             base.Decode(br);
-            // Decode stops after the receive port. The host and send-port fields that Encode
-            // writes are not read here.
-            br.BaseStream.Read(SessionId, 0, SessionId.Length);
+            SessionId = br.ReadBytes(SessionId.Length);
             EncodeSrcId = br.ReadInt32();
             EncodeTgtId = br.ReadInt32();
             IpscReceivePort = br.ReadInt32();
+            byte[] buffer = br.ReadBytes(256);
+
+            // Decoded hosts keep their NUL padding out to 256 characters.
+            IpscSendHost = ASCIIEncoding.ASCII.GetString(buffer);
+            IpscSendPort = br.ReadInt32();
         }
 
         #endregion

@@ -54,7 +54,7 @@ namespace TalleNia.TorririxPipes.Messages
             base.Decode(br);
             ServerType = br.ReadByte();
             Result = br.ReadByte();
-            br.BaseStream.Read(ServerId, 0, ServerId.Length);
+            ServerId = br.ReadBytes(ServerId.Length);
         }
 
         public override string ToString()

@@ -133,14 +133,14 @@ namespace TalleNia.TorririxPipes.Messages
             IpscReceivePort = br.ReadInt32();
             byte[] buffer = new byte[256];
 
-            br.Read(buffer, 0, buffer.Length);
+            buffer = br.ReadBytes(buffer.Length);
 
             // Decoded hosts keep their NUL padding out to 256 characters.
             IpscSendHost = ASCIIEncoding.ASCII.GetString(buffer);
             IpscSendPort = br.ReadInt32();
             PcmReceivePort = br.ReadInt32();
 
-            br.Read(buffer, 0, buffer.Length);
+            buffer = br.ReadBytes(buffer.Length);
 
             PcmSendHost = ASCIIEncoding.ASCII.GetString(buffer);
             PcmSendPort = br.ReadInt32();

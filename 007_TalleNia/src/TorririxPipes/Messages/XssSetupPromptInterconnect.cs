@@ -74,7 +74,7 @@ namespace TalleNia.TorririxPipes.Messages
             PcmReceivePort = br.ReadInt32();
             byte[] buffer = new byte[256];
 
-            br.Read(buffer, 0, buffer.Length);
+            buffer = br.ReadBytes(buffer.Length);
 
             // The trailing zero padding is kept in the decoded string, so "abc" comes back as
             // "abc" followed by 253 NUL characters.

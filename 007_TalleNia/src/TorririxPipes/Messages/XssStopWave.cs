@@ -45,7 +45,7 @@ namespace TalleNia.TorririxPipes.Messages
         {
             base.Decode(br);
 
-            br.Read(ServerId, 0, ServerId.Length);
+            ServerId = br.ReadBytes(ServerId.Length);
 
             PlayDirection = br.ReadUInt32();
         }

@@ -50,7 +50,7 @@ namespace TalleNia.TorririxPipes.Messages
         public override void Decode(BinaryReader br)
         {
             base.Decode(br);
-            br.Read(StreamingServerId, 0, StreamingServerId.Length);
+            StreamingServerId = br.ReadBytes(StreamingServerId.Length);
         }
         #endregion
     }

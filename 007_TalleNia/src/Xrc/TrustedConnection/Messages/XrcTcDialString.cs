@@ -6,9 +6,7 @@ using TorririxConfigurationLib;
 namespace TalleNia.Xrc.TrustedConnection.Messages
 {
     /// <summary>
-    /// Digits dialled by a radio. Body: the radio, then the digits as an XRC string whose length
-    /// prefix counts a terminating zero byte, which follows the digits (ByteShift.GetXrcString
-    /// reads one byte fewer than the prefix).
+    /// Digits dialled by a radio. Body: the radio, then the digits as an XRC string.
     /// </summary>
     public class XrcTcDialString : XrcTcMsg
     {
@@ -27,7 +25,7 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
         {
             MemoryStream msg = new MemoryStream();
             From.Encode(msg);
-            ByteShift.PutXrcString(DialString + "\0", msg);
+            ByteShift.PutXrcString(DialString, msg);
             return msg.ToArray();
         }
 
@@ -36,8 +34,6 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
             base.Decode(str);
             From.Decode(str);
             DialString = ByteShift.GetXrcString(str);
-            // The terminator the prefix counted.
-            str.ReadByte();
         }
 
         public override string ToString()

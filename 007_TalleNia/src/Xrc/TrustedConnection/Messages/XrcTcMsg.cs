@@ -143,8 +143,9 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
         /// </summary>
         public virtual void Decode(Stream str)
         {
-            // The 16-byte id is filled from a single Read call.
-            str.Read(MessageId, 0, MessageId.Length);
+            // ReadBytes reads on until all 16 bytes of the id are in, however the stream splits
+            // them.
+            MessageId = new BinaryReader(str).ReadBytes(MessageId.Length);
 
             FromId = ByteShift.GetUshort(str);
             Len = ByteShift.GetUint(str);
