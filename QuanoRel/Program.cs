@@ -37,8 +37,8 @@ namespace QuanoRel
                     sc.Stop();
                 }
 
-                // Runs even if the service was already stopping, so StartService only follows a
-                // full stop; after thirty seconds this throws and Close is skipped.
+                // Runs even if the service was already stopping, so StartService follows a full
+                // stop; after thirty seconds this throws, Close is skipped and the start is still tried.
                 sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                 sc.Close();
             }
