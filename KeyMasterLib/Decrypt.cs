@@ -7,19 +7,18 @@ namespace KeyMasterLib
     {
         public static string DoDecrypt(byte[] prmArray, byte[] key, byte[] iv)
         {
-            ICryptoTransform ct = null;
             string ret;
 
-            using(AesCryptoServiceProvider cs = new AesCryptoServiceProvider())
+            using(AesCryptoServiceProvider csp = new AesCryptoServiceProvider())
             {
-                cs.IV = iv;
-                cs.Padding = PaddingMode.PKCS7;
-                ct = cs.CreateDecryptor(key, cs.IV);
+                csp.IV = iv;
+                csp.Padding = PaddingMode.PKCS7;
+                ICryptoTransform ct = csp.CreateDecryptor(key, csp.IV);
                 using(MemoryStream ms = new MemoryStream(prmArray))
                 {
-                    using(CryptoStream crytoSteam = new CryptoStream(ms, ct, CryptoStreamMode.Read))
+                    using(CryptoStream cryptoStream = new CryptoStream(ms, ct, CryptoStreamMode.Read))
                     {
-                        using(StreamReader sr = new StreamReader(crytoSteam))
+                        using(StreamReader sr = new StreamReader(cryptoStream))
                         {
                             ret = sr.ReadToEnd();
                         }
