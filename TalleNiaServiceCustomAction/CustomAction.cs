@@ -39,10 +39,9 @@ namespace TalleNiaServiceCustomAction
                 String fileName = fileDir + "\\TalleNiaService.exe";
                 Directory.SetCurrentDirectory(fileDir);
 
-                Process p = null;
                 ProcessStartInfo psi = new ProcessStartInfo(fileName, "-uninstall");
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
-                p = Process.Start(psi);
+                Process p = Process.Start(psi);
                 p.WaitForExit(30000);
                 p.Dispose();
 
@@ -82,10 +81,9 @@ namespace TalleNiaServiceCustomAction
                 String fileName = fileDir + "\\TalleNiaService.exe";
                 Directory.SetCurrentDirectory(fileDir);
                 
-                Process p = null;
                 ProcessStartInfo psi = new ProcessStartInfo(fileName, "-install");
                 psi.WindowStyle = ProcessWindowStyle.Hidden;
-                p = Process.Start(psi);
+                Process p = Process.Start(psi);
                 p.WaitForExit(10000);
                 // ExitCode throws where the program has not ended
                 int exitCode = p.ExitCode;
