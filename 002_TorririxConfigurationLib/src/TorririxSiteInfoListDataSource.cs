@@ -39,24 +39,24 @@ namespace TorririxConfigurationLib
         switch (prop.Name)
         {
           case @"SiteId":
-            this.Items.InsertionSort(item => item.SiteId, Comparer<int>.Default.ToInvertable(ascendingSort));
+            this.Items.InsertionSort(item => item.SiteId, Comparer<int>.Default.ToInvertible(ascendingSort));
             break;
 
           case @"Alias":
             // Text columns use an alphanumeric comparer, so "Site2" sorts before "Site10".
-            this.Items.InsertionSort(item => item.Alias, AlphanumComparatorFast.Default.ToInvertable(ascendingSort));
+            this.Items.InsertionSort(item => item.Alias, AlphanumComparatorFast.Default.ToInvertible(ascendingSort));
             break;
 
           case @"Host":
-            this.Items.InsertionSort(item => item.Host, AlphanumComparatorFast.Default.ToInvertable(ascendingSort));
+            this.Items.InsertionSort(item => item.Host, AlphanumComparatorFast.Default.ToInvertible(ascendingSort));
             break;
 
           case @"Note":
-            this.Items.InsertionSort(item => item.Note, AlphanumComparatorFast.Default.ToInvertable(ascendingSort));
+            this.Items.InsertionSort(item => item.Note, AlphanumComparatorFast.Default.ToInvertible(ascendingSort));
             break;
 
           case @"Port":
-            this.Items.InsertionSort(item => item.Port, Comparer<int>.Default.ToInvertable(ascendingSort));
+            this.Items.InsertionSort(item => item.Port, Comparer<int>.Default.ToInvertible(ascendingSort));
             break;
         }
       }

@@ -42,7 +42,7 @@ namespace CalvoTor
         /// <summary>
         /// The comparer as it is for an ascending sort, inverted for a descending one.
         /// </summary>
-        public static IComparer<T> ToInvertable<T>( this IComparer<T> comparer, bool ascending )
+        public static IComparer<T> ToInvertible<T>( this IComparer<T> comparer, bool ascending )
         {
             return ascending ? comparer : Comparer<T>.Create( ( x, y ) => comparer.Compare( y, x ) );
         }
