@@ -14,7 +14,8 @@ namespace NnmMessaging {
     /// encoding and reads it when decoding. Numbers are big-endian (Trident.ByteShift): int 32
     /// bits, long 64 bits, bool 1 byte, DateTime its ticks as a long; a string is a 16-bit byte
     /// count and its bytes; byte[] and lists a 32-bit count and the items. Strings of user roles
-    /// use the second (I18N) encoding, all others the first.
+    /// and of the user messages (login, signed user role) use the second (I18N) encoding, all others
+    /// the first.
     /// </summary>
     public abstract class NtiNetMsgVisitor : INtiNetMsgElementVisitor {
         private readonly Encoding encoding;
@@ -84,7 +85,7 @@ namespace NnmMessaging {
             msg.XrtVersion = Long(msg.XrtVersion);
             msg.NtiKey = Str(msg.NtiKey);
             msg.NtiReboots = (ulong)Long((long)msg.NtiReboots);
-            msg.NtiVersionTyepNum = Int(msg.NtiVersionTyepNum);
+            msg.NtiVersionTypeNum = Int(msg.NtiVersionTypeNum);
             msg.AdccNoTalkpaths = Int(msg.AdccNoTalkpaths);
             msg.WindRiverVersion = Str(msg.WindRiverVersion);
             msg.Role = (FailoverRole)Int((int)msg.Role);

@@ -23,24 +23,23 @@ namespace NnmMessaging.Localization
         public ProjResourceMgr(Assembly assembly)
         {
             this.localAssembly = assembly;
-            string[] resourceNamespaces = assembly.GetManifestResourceNames();
-            String currentResourceNamespace;
-            // Single throws when there is no matching resource or more than one, and that surfaces
-            // as the IOException below because it runs outside the try block.
-            currentResourceNamespace = resourceNamespaces.Single(p => p.Contains(LOCALIZATION_RESOURCES_PATH));
+            string[] resourceNames = assembly.GetManifestResourceNames();
+            // Single throws InvalidOperationException when there is no matching resource or more
+            // than one; it runs outside the try block, so that is not turned into the IOException below.
+            String resourceName = resourceNames.Single(p => p.Contains(LOCALIZATION_RESOURCES_PATH));
             try
             {
-                if (!currentResourceNamespace.Equals(String.Empty))
+                if (!resourceName.Equals(String.Empty))
                 {
                     // ResourceManager takes the base name without the ".resources" extension, e.g.
                     // "X.Properties.LocalizationResources.resources" becomes
                     // "X.Properties.LocalizationResources".
-                    if (currentResourceNamespace.EndsWith(COMPILED_RESOURCES_EXTENSION))
+                    if (resourceName.EndsWith(COMPILED_RESOURCES_EXTENSION))
                     {
-                        currentResourceNamespace = currentResourceNamespace.Replace(COMPILED_RESOURCES_EXTENSION, String.Empty);
+                        resourceName = resourceName.Replace(COMPILED_RESOURCES_EXTENSION, String.Empty);
                     }
 
-                    this.resourceManager = new System.Resources.ResourceManager(currentResourceNamespace, this.localAssembly);
+                    this.resourceManager = new System.Resources.ResourceManager(resourceName, this.localAssembly);
                 }
                 else
                 {
@@ -96,19 +95,19 @@ namespace NnmMessaging.Localization
         public string GetDotNetGeneratedString(string key)
         {
             string value = string.Empty;
-            StringBuilder sbKeyIndentifier = new StringBuilder();
+            StringBuilder sbKeyIdentifier = new StringBuilder();
             // The lookup key becomes "@CSharpGenerated_" plus the key, e.g. "Cancel" becomes
             // "@CSharpGenerated_Cancel". When no entry exists, the plain key is returned.
-            sbKeyIndentifier.Append(KEY_START_CHAR);
-            sbKeyIndentifier.Append(CSHARP_GENERATED_PREFIX);
-            sbKeyIndentifier.Append(key);
-            if (this.resourceManager.GetString(sbKeyIndentifier.ToString()) == null)
+            sbKeyIdentifier.Append(KEY_START_CHAR);
+            sbKeyIdentifier.Append(CSHARP_GENERATED_PREFIX);
+            sbKeyIdentifier.Append(key);
+            if (this.resourceManager.GetString(sbKeyIdentifier.ToString()) == null)
             {
                 value = key;
             }
             else
             {
-                value = this.resourceManager.GetString(sbKeyIndentifier.ToString());
+                value = this.resourceManager.GetString(sbKeyIdentifier.ToString());
             }
             return value;
         }

@@ -47,10 +47,10 @@ namespace NnmMessaging.EventLog {
         public override void DecodeBody(Stream ios) {
             // Any nonzero byte reads as connected. ReadByte returns -1 at end of stream, which
             // also reads as connected.
-            IsConnected = (ios.ReadByte() == 0 ? 0 : 1) != 0;
+            IsConnected = ios.ReadByte() != 0;
             RepeaterNo = ByteShift.GetUint32(ios);
             // At end of stream this gives -1 rather than failing.
-            SlotNo = (int)ios.ReadByte();
+            SlotNo = ios.ReadByte();
             IpAddress = StringByteShift.GetString(ios);
             Port = ByteShift.GetUint16(ios);
         }

@@ -15,7 +15,7 @@ namespace NnmMessaging {
         public long XrtVersion = 0;
         public string NtiKey = "";
         public ulong NtiReboots = 0;
-        public int NtiVersionTyepNum = 0;
+        public int NtiVersionTypeNum = 0;
         public int AdccNoTalkpaths = 0;
         public string WindRiverVersion = "";
 
@@ -43,24 +43,16 @@ namespace NnmMessaging {
 
         public string GetXrtVersion {
             get {
-                int Version = 0;
-                int Revision = 0;
-                int Release = 0;
-                int MinorVersion = 0;
-                int MinorRelease = 0;
-                string XrtVersionString = "";
                 // Layout from the shifts: bits 40 and up give Version, then one byte each for
                 // Revision, Release and MinorVersion, and the low 16 bits give MinorRelease.
-                Version = (int)(XrtVersion >> 40);
-                Revision = (int) ((XrtVersion >> 32) & 0xff);
-                Release = (int) ((XrtVersion >> 24) & 0xff);
-                MinorVersion = (int) ((XrtVersion >> 16) & 0xff);
-                MinorRelease = (int) (XrtVersion & 0xffff);
+                int Version = (int)(XrtVersion >> 40);
+                int Revision = (int) ((XrtVersion >> 32) & 0xff);
+                int Release = (int) ((XrtVersion >> 24) & 0xff);
+                int MinorVersion = (int) ((XrtVersion >> 16) & 0xff);
+                int MinorRelease = (int) (XrtVersion & 0xffff);
                 // Only Version, Revision and MinorRelease are shown; Release and MinorVersion are
                 // decoded but left out. Example: 0x0102_0304_0005 gives "1.2.5".
-                XrtVersionString = String.Format("{0}.{1}.{2}", Version, Revision, MinorRelease);
-
-                return XrtVersionString;
+                return String.Format("{0}.{1}.{2}", Version, Revision, MinorRelease);
             }
         }
 
