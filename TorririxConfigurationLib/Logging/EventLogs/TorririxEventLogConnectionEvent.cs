@@ -15,11 +15,10 @@ namespace TorririxConfigurationLib.Logging.EventLogs
 
         public override XElement GetChildXmlElement()
         {
-            XElement entry = new XElement("ConnectionEvent",
+            return new XElement("ConnectionEvent",
                                     new XAttribute("Connected", IsConnected),
                                     new XAttribute("SiteID", SiteId),
                                     new XElement("EndPoint", EndPoint));
-            return entry;
         }
 
         public override void FromChildXmlElement(XElement element)
@@ -37,10 +36,10 @@ namespace TorririxConfigurationLib.Logging.EventLogs
                 int.TryParse(attSiteId.Value, out SiteId);
             }
 
-            XElement attEp = element.Element("EndPoint");
-            if (attEp != null)
+            XElement endPoint = element.Element("EndPoint");
+            if (endPoint != null)
             {
-                EndPoint = attEp.Value;
+                EndPoint = endPoint.Value;
             }
 
         }

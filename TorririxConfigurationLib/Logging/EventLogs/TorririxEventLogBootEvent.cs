@@ -12,10 +12,9 @@ namespace TorririxConfigurationLib.Logging.EventLogs
 
         public override XElement GetChildXmlElement()
         {
-            XElement element = new XElement("BootEvent",
+            return new XElement("BootEvent",
                 new XAttribute("TorririxVersion", TorririxVersion),
                 new XAttribute("Status", Status));
-            return element;
         }
 
         public override void FromChildXmlElement(XElement element)

@@ -28,12 +28,10 @@ namespace TorririxConfigurationLib.Logging.EventLogs
     {
       // The target ID is written under the name held by TARGET_ID_ELEMENT. Reading it back uses
       // that same name, so the two must stay paired.
-      var childElement = new XElement
+      return new XElement
         (TorririxXmlLogConstants.TORRIRIX_RESOURCE_REQUEST_DENIED_ELEMENT,
         new XAttribute(TorririxXmlLogConstants.SITE_ID_ATTRIBUTE, this.SiteId),
         new XAttribute(TorririxXmlLogConstants.TARGET_ID_ELEMENT, this.TargetId));
-
-      return childElement;
     }
 
     public override void FromChildXmlElement(XElement element)
@@ -51,7 +49,7 @@ namespace TorririxConfigurationLib.Logging.EventLogs
       }
       #endregion
 
-      #region TARGET_ID_ATTRIBUTE
+      #region TARGET_ID_ELEMENT
       // Looked up with the same constant that GetChildXmlElement used when writing.
       XAttribute targetIdAttr = element.Attribute(TorririxXmlLogConstants.TARGET_ID_ELEMENT);
       if (targetIdAttr != null)

@@ -18,16 +18,16 @@ namespace TorririxConfigurationLib.Logging
 
         public TorririxUserAccount()
         {
-            StartSessionTimer();
+            SetUpSessionTimer();
         }
 
         public TorririxUserAccount(string sessionId)
         {
             SessionId = sessionId;
-            StartSessionTimer();
+            SetUpSessionTimer();
         }
 
-        private void StartSessionTimer()
+        private void SetUpSessionTimer()
         {
             // 20 minutes
             sessionTimer.Interval = 20 * 60 * 1000;

@@ -34,13 +34,13 @@ namespace TorririxConfigurationLib.Logging.EventLogs
             // base
             base.FromChildXmlElement (element);
             //
-            XAttribute subEv = element.Attribute ("Reason");
-            RemovedSipEntryReason subEventType;
+            XAttribute reasonAttr = element.Attribute ("Reason");
+            RemovedSipEntryReason reason;
             // The reason is updated only when the attribute exists and parses, ignoring case.
             // Otherwise the previous value stays.
-            if (subEv != null && System.Enum.TryParse<RemovedSipEntryReason>(subEv.Value, true, out subEventType))
+            if (reasonAttr != null && System.Enum.TryParse<RemovedSipEntryReason>(reasonAttr.Value, true, out reason))
             {
-                Reason = subEventType;
+                Reason = reason;
             }
         }
     }

@@ -8,11 +8,11 @@ namespace TorririxConfigurationLib
         /// <summary>
         /// Returns the localized label for a SIP resource type from the embedded resources.
         /// </summary>
-        public static string Description(this TorririxSipResourceType tm)
+        public static string Description(this TorririxSipResourceType resourceType)
         {
             string _Description = String.Empty;
 
-            switch (tm)
+            switch (resourceType)
             {
                 case TorririxSipResourceType.GATEWAY_DEVICE:
                     _Description = Translator.Lang.GetString("@TorririxSipResourceType_KEY_1");

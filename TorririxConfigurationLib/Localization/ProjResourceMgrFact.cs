@@ -45,8 +45,8 @@ namespace TorririxConfigurationLib.Localization
         private static readonly object SyncRoot = new Object();
 
         /// <summary>
-        /// The resource manager is built once from this assembly, and the constructor throws
-        /// IOException when the localization resources cannot be found.
+        /// The resource manager is built once from this assembly; its constructor throws when the
+        /// assembly does not hold exactly one localization resource.
         /// </summary>
         static ProjResourceMgr projResourceMgr = new ProjResourceMgr(Assembly.GetAssembly(typeof(ProjResourceMgrFact)));
 

@@ -16,12 +16,11 @@ namespace TorririxConfigurationLib.Logging.EventLogs
 
         public override XElement GetChildXmlElement()
         {
-            XElement entry = new XElement("SIPConnectionEvent",
+            return new XElement("SIPConnectionEvent",
                                     new XAttribute("Connected", IsConnected),
                                     new XAttribute("Port", Port),
                                     new XElement("IPAddress", EndPoint),
                                     new XElement("CallManagerType", Type.ToString()));
-            return entry;
         }
 
         public override void FromChildXmlElement(XElement element)
@@ -39,15 +38,15 @@ namespace TorririxConfigurationLib.Logging.EventLogs
                 int.TryParse(portAtt.Value, out Port);
             }
 
-            XElement epAtt = element.Element("IPAddress");
-            if (epAtt != null)
+            XElement ipAddress = element.Element("IPAddress");
+            if (ipAddress != null)
             {
-                EndPoint = epAtt.Value;
+                EndPoint = ipAddress.Value;
             }
 
-            XElement typeAtt = element.Element("CallManagerType");
+            XElement callManagerType = element.Element("CallManagerType");
             TorririxSipResourceType type;
-            if (typeAtt != null && Enum.TryParse(typeAtt.Value, true, out type))
+            if (callManagerType != null && Enum.TryParse(callManagerType.Value, true, out type))
             {
                 Type = type; 
             }

@@ -23,10 +23,9 @@ namespace TorririxConfigurationLib.Logging.EventLogs
         {
             get 
             { 
-                string outStr = "";
                 // The first address fills the format placeholder (empty when there is none), and
                 // the rest are appended separated by commas.
-                outStr = string.Format(Translator.Lang.GetString("@TorririxEventLogSaveKeyEvent.DisplayDetails"), 
+                string outStr = string.Format(Translator.Lang.GetString("@TorririxEventLogSaveKeyEvent.DisplayDetails"), 
                     Xcmt.Description(),
                     AvailableIpAddr.FirstOrDefault());
 
@@ -47,9 +46,8 @@ namespace TorririxConfigurationLib.Logging.EventLogs
 
         public override XElement GetChildXmlElement()
         {
-            XElement element = null;
             // key file Event
-            element = new XElement("SavedKeyFileEvent");
+            XElement element = new XElement("SavedKeyFileEvent");
             // CallManagerType
             element.Add(new XElement("CallManagerType", Xcmt));
             // Available IP Address

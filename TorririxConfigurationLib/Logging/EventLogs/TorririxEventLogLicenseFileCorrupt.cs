@@ -30,9 +30,7 @@ namespace TorririxConfigurationLib.Logging.EventLogs
         /// </summary>
         public override XElement GetChildXmlElement()
         {
-            XElement xmlDocument = new XElement("LicenseFileCorrupt");
-
-            return xmlDocument;
+            return new XElement("LicenseFileCorrupt");
         }
     }
 }

@@ -15,7 +15,7 @@ namespace TorririxConfigurationLib.Logging.CallLogs
             // The network id, call id, call type, PIN and duration are written as attributes, and
             // the other fields as child elements. FromChildXmlElement reads each field from the
             // same place.
-            XElement element = new XElement("CallRecord",
+            return new XElement("CallRecord",
                                             new XAttribute("NetworkID", Record.NetId),
                                             new XAttribute("CallId", Record.CallId),
                                             new XAttribute("CallType", Record.CallType),
@@ -28,7 +28,6 @@ namespace TorririxConfigurationLib.Logging.CallLogs
                                             new XElement("TargetId", Record.TargetId),
                                             new XElement("Dialed", Record.Dialed),
                                             new XElement("Overdialed", Record.OverDialed));
-            return element; 
         }
 
         public override void FromChildXmlElement(XElement element)

@@ -10,10 +10,10 @@ namespace TorririxConfigurationLib
     /// </summary>
     public static class SiteTypeExtension
     {
-        public static string Description(this TorririxSiteInfo.SiteType tm)
+        public static string Description(this TorririxSiteInfo.SiteType siteType)
         {
             string ret = string.Empty;
-            switch (tm)
+            switch (siteType)
             {
                 case TorririxSiteInfo.SiteType.XRC9000:
                     ret = Translator.Lang.GetString("@Site_Type_XRC");

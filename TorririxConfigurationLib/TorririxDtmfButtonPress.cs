@@ -17,9 +17,9 @@ namespace TorririxConfigurationLib
 		/// <summary>
 		/// An unknown character silently maps to TE_0, as in CharToTe.
 		/// </summary>
-		public TorririxDtmfButtonPress(char ev, DtmfButtonPressLength length)
+		public TorririxDtmfButtonPress(char key, DtmfButtonPressLength length)
 		{
-			Button = TelephoneEventUtil.CharToTe(ev);
+			Button = TelephoneEventUtil.CharToTe(key);
 			Length = length;
 		}
 

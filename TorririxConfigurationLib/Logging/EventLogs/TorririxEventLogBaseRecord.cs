@@ -15,9 +15,9 @@ namespace TorririxConfigurationLib.Logging.EventLogs
         {
             // The subclass builds the element first, and Time is added here as an attribute so
             // every event record carries it.
-            XElement xmlDocument = GetChildXmlElement();
-            xmlDocument.SetAttributeValue("Time", Time.ToString(DATE_TIME_FORMAT_ROUND_TRIP));
-            return xmlDocument;
+            XElement element = GetChildXmlElement();
+            element.SetAttributeValue("Time", Time.ToString(DATE_TIME_FORMAT_ROUND_TRIP));
+            return element;
         }
 
         public override void FromChildXmlElement(XElement element)

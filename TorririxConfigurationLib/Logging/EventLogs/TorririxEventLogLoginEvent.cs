@@ -14,12 +14,11 @@ namespace TorririxConfigurationLib.Logging.EventLogs
 
         public override XElement GetChildXmlElement()
         {
-            XElement entry = new XElement("LoginEvent",
+            return new XElement("LoginEvent",
                                     new XAttribute("Authenticated", IsAuthenticated),
                                     new XElement("Account",
                                         new XAttribute("User", Account.User),
                                         new XAttribute("EndPoint", Account.EndPoint)));
-            return entry;
         }
 
         public override void FromChildXmlElement(XElement element)
@@ -31,13 +30,13 @@ namespace TorririxConfigurationLib.Logging.EventLogs
                 bool.TryParse(authAtt.Value, out IsAuthenticated);
             }
 
-            XElement acctAtt = element.Element("Account");
-            if (acctAtt != null)
+            XElement account = element.Element("Account");
+            if (account != null)
             {
                 Account = new TorririxUserAccount()
                 {
-                    User = acctAtt.Attribute("User").Value,
-                    EndPoint = acctAtt.Attribute("EndPoint").Value
+                    User = account.Attribute("User").Value,
+                    EndPoint = account.Attribute("EndPoint").Value
                 };
             }
         }

@@ -9,8 +9,8 @@ namespace TorririxConfigurationLib
     {
         public static int TeDtmfToNumeric(XssTelephoneEvents ev)
         {
-            // Assumes the DTMF events are numbered from 128, so an event valued 133 gives 5.
-            return ((int)ev) - 128;
+            // Assumes the DTMF events are numbered from TE_0, so TE_5 gives 5.
+            return (int)ev - (int)XssTelephoneEvents.TE_0;
         }
         public static List<XssTelephoneEvents> StringToTe(string str)
         {

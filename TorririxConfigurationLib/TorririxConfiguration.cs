@@ -34,7 +34,7 @@ namespace TorririxConfigurationLib
         public const int DEFAULT_SIP_LISTEN_PORT = 5060;
         public const int DEFAULT_MAX_KEYUP_TIME_MS = 60000;
         public const int DEFAULT_MAX_CALL_TIME_MS = 600000;
-        public const int DEFAULT_GROUP_KEY_MODE = 0;
+        public const int DEFAULT_GROUP_KEY_MODE = XSS_KEY_MODE_MANUAL;
         public const int DEFAULT_INBOUND_RING_TIMEOUT_MS = 60000;
         public const int DEFAULT_INBOUND_RING_INTERVAL_MS = 3000;
         public const int DEFAULT_NETWORK_ID = 3500;
@@ -94,13 +94,13 @@ namespace TorririxConfigurationLib
 
         public static void SnapShot()
         {
-            MemoryStream strBUp = new MemoryStream();
+            MemoryStream snapshotStream = new MemoryStream();
             XmlSerializer serializer = new XmlSerializer(typeof(TorririxConfiguration));
 
-            serializer.Serialize(strBUp, TorririxConfiguration.instance);
+            serializer.Serialize(snapshotStream, TorririxConfiguration.instance);
 
-            strBUp.Position = 0;
-            TorririxConfiguration.snapShot = serializer.Deserialize(strBUp) as TorririxConfiguration;
+            snapshotStream.Position = 0;
+            TorririxConfiguration.snapShot = serializer.Deserialize(snapshotStream) as TorririxConfiguration;
         }
 
         public static bool IsCriticalDirty()

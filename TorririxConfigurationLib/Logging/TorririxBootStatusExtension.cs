@@ -19,7 +19,7 @@ namespace TorririxConfigurationLib.Logging
                 case TorririxBootStatus.Stopped:
                     _Description = Translator.Lang.GetString("@TorririxBootStatus.Stopped");
                     break;
-                // Values outside the three known states display the same as Unknown.
+                // Values without a case of their own (Starting, Stopping) display the same as Unknown.
                 default:
                     _Description = Translator.Lang.GetString("@TorririxBootStatus.Unknown");
                     break;

@@ -6,22 +6,19 @@ namespace TorririxConfigurationLib.Logging.EventLogs
 {
     public class TorririxEventLogRebootEvent : TorririxEventLogBaseRecord
     {
-        public TorririxRebootReason Reason = 0;
+        public TorririxRebootReason Reason = TorririxRebootReason.Unknown;
 
         public TorririxUserAccount Account = new TorririxUserAccount();
 
         public override XElement GetChildXmlElement()
         {
-            XElement xmlDocument =
-                    new XElement("RebootEvent",
+            return new XElement("RebootEvent",
                         new XElement("Reason", Reason),
                         new XElement("Account",
                             new XAttribute("User", Account.User),
                             new XAttribute("EndPoint", Account.EndPoint)
                     )
                 );
-
-            return xmlDocument;
         }
 
         public override void FromChildXmlElement(XElement element)

@@ -13,9 +13,9 @@ namespace TorririxConfigurationLib.Logging.CallLogs
 
         public override XElement GetXmlElement()
         {
-            XElement xmlDocument = GetChildXmlElement();
-            xmlDocument.SetAttributeValue("Time", Time.ToString(DATE_TIME_FORMAT_ROUND_TRIP));
-            return xmlDocument;
+            XElement element = GetChildXmlElement();
+            element.SetAttributeValue("Time", Time.ToString(DATE_TIME_FORMAT_ROUND_TRIP));
+            return element;
         }
 
         public override void FromChildXmlElement(XElement element)

@@ -29,11 +29,9 @@ namespace TorririxConfigurationLib.Logging.EventLogs
         {
             // The call record is written as a nested "CallRecord" element, and the description as
             // a sibling element.
-            XElement element = new XElement("CallFailedEvent",
+            return new XElement("CallFailedEvent",
                 CallLogRecord.GetChildXmlElement(), 
                 new XElement("Description", Description));
-            
-            return element;
         }
 
         public override void FromChildXmlElement(XElement element)

@@ -15,7 +15,7 @@ namespace TorririxConfigurationLib.Logging
         public TorririxCallStatusDescription ShutdownDescription;
         public int SourceId = 0;
         public int TargetId = 0;
-        public TorririxCallType CallType = 0;
+        public TorririxCallType CallType = TorririxCallType.Unknown;
         public int Pin = 0;
         public int NetId = 0;
         public String Line = String.Empty;

@@ -41,7 +41,7 @@ namespace TorririxConfigurationLib
             for (int ii = 0, jj = 56; ii < 8; ++ii, jj -= 8)
             {
                 ulong b = (ulong)stream.ReadByte();
-                ret |= ((ulong)b << jj);
+                ret |= b << jj;
             }
             return ret;
         }
@@ -52,11 +52,8 @@ namespace TorririxConfigurationLib
         /// </summary>
         public static string GetNtiString(Stream stream)
         {
-            int len = 0;
-            StringBuilder sb;
-            len = stream.ReadByte();
-
-            sb = new StringBuilder();
+            int len = stream.ReadByte();
+            StringBuilder sb = new StringBuilder();
             while (len-- > 0)
             {
                 sb.Append((char)stream.ReadByte());
@@ -155,12 +152,10 @@ namespace TorririxConfigurationLib
             PutUshort((ushort)(utfString.Length * 2), str);
             // Characters are written low byte first, while the length prefix is big-endian. The
             // prefix holds the byte count, so "ab" gives 0x0004.
-            char utf_c;
             foreach (char c in utfString)
             {
-                utf_c = c;
-                str.WriteByte((byte)(utf_c & 0xff));
-                str.WriteByte((byte)(utf_c >> 8));
+                str.WriteByte((byte)(c & 0xff));
+                str.WriteByte((byte)(c >> 8));
             }
         }
 
