@@ -140,10 +140,10 @@ namespace TalleNia.Tests
         public void PromptToPrivateSetupDecodesAllThatItEncodes()
         {
             var ms = new MemoryStream();
-            new XssPromptToInterconnectPriavteCall { EncodeTgtId = 42, IpscReceivePort = 6000, IpscSendHost = "10.0.0.7", IpscSendPort = 6002 }.Encode(new BinaryWriter(ms));
+            new XssPromptToInterconnectPrivateCall { EncodeTgtId = 42, IpscReceivePort = 6000, IpscSendHost = "10.0.0.7", IpscSendPort = 6002 }.Encode(new BinaryWriter(ms));
 
             ms.Position = 2;
-            var read = new XssPromptToInterconnectPriavteCall();
+            var read = new XssPromptToInterconnectPrivateCall();
             read.Decode(new BinaryReader(ms));
             Assert.Equal(42, read.EncodeTgtId);
             Assert.Equal("10.0.0.7", read.IpscSendHost.TrimEnd('\0'));

@@ -36,7 +36,7 @@ namespace TalleNia.TorririxCall
         {
             if (promptStreamingServerId != null)
             {
-                return new XssPromptToInterconnectPriavteCall()
+                return new XssPromptToInterconnectPrivateCall()
                 {
                     SessionId = promptStreamingServerId,
                     EncodeSrcId = this.AssignedSourceId,

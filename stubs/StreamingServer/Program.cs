@@ -138,7 +138,7 @@ namespace TorririxStreamingServer
                 case TorririxStreamingServerMessage.XSS_SERVER_TYPE_PRIVATE_INTERCONNECT: req = new XssSetupPrivateInterconnect(); break;
                 case TorririxStreamingServerMessage.XSS_SERVER_TYPE_PROMPT_INTERCONNECT: req = new XssSetupPromptInterconnect(); break;
                 case TorririxStreamingServerMessage.XSS_SERVER_TYPE_PROMPT_TO_GROUP_INTERCONNECT: req = new XssPromptToInterconnectGroupCall(); break;
-                default: req = new XssPromptToInterconnectPriavteCall(); break;
+                default: req = new XssPromptToInterconnectPrivateCall(); break;
             }
             br.BaseStream.Position = 2;
             req.Decode(br);

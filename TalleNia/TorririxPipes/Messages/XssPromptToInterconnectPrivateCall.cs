@@ -8,9 +8,9 @@ namespace TalleNia.TorririxPipes.Messages
     /// Prompt private setup. It has 4-byte signed ids and ports plus a 256-byte zero-padded ASCII
     /// send host.
     /// </summary>
-    public class XssPromptToInterconnectPriavteCall : XssSetupRequest
+    public class XssPromptToInterconnectPrivateCall : XssSetupRequest
     {
-        public XssPromptToInterconnectPriavteCall()
+        public XssPromptToInterconnectPrivateCall()
             : base()
         {
             ServerType = (byte)XmsStreamingServerType.xmsXssServerTypePromptPrivateSocket;
