@@ -34,7 +34,7 @@ namespace TalleNia
         public static void SwapS(short* val)
         {
             byte* addr1 = (byte*)(val);
-            byte* addr2 = (byte*)((byte*)(val) + 1);
+            byte* addr2 = (byte*)(val) + 1;
 
             byte tmp = *addr2;
 
@@ -46,7 +46,7 @@ namespace TalleNia
         /// Pins the caller's variable so its address stays fixed while the pointer overload swaps
         /// it.
         /// </summary>
-        public static void SwqpS(ref short val)
+        public static void SwapS(ref short val)
         {
             fixed (short* p = &val)
             {
@@ -82,8 +82,8 @@ namespace TalleNia
             // every byte would swap each pair twice and undo the reversal.
             for (nIter = 0; nIter < sizeof(short); nIter++)
             {
-                byte* addr1 = (byte*)((byte*)(val) + nIter);
-                byte* addr2 = (byte*)((byte*)(val) + (sizeof(int) - 1 - nIter));
+                byte* addr1 = (byte*)(val) + nIter;
+                byte* addr2 = (byte*)(val) + (sizeof(int) - 1 - nIter);
 
                 byte t = *addr2;
 
@@ -123,8 +123,8 @@ namespace TalleNia
 
             for (nIter = 0; nIter < sizeof(int); nIter++)
             {
-                byte* addr1 = (byte*)((byte*)(val) + nIter);
-                byte* addr2 = (byte*)((byte*)(val) + (sizeof(long) - 1 - nIter));
+                byte* addr1 = (byte*)(val) + nIter;
+                byte* addr2 = (byte*)(val) + (sizeof(long) - 1 - nIter);
 
                 byte t = *addr2;
 
@@ -387,8 +387,8 @@ namespace TalleNia
             {
                 // The character itself is written low byte first, unlike the big-endian prefix in
                 // front of it.
-                str.WriteByte((byte)((char)c & 0x00ff));
-                str.WriteByte((byte)((char)c >> 8));
+                str.WriteByte((byte)(c & 0x00ff));
+                str.WriteByte((byte)(c >> 8));
             }
         }
 

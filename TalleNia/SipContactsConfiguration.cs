@@ -7,7 +7,7 @@ using TalleNia.Xrc.Site;
 namespace TalleNia
 {
     /// <summary>
-    /// Holds no members or behaviour as shown.
+    /// Holds no members or behaviour.
     /// </summary>
     public class SipContactsConfiguration
     {

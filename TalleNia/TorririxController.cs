@@ -133,8 +133,8 @@ namespace TalleNia
         private volatile bool runKeyCheck = false;
         private bool isRebooting = false;
 
-        private System.Timers.Timer t = new System.Timers.Timer();
-        private int rebootTimeoutTimer = 600000; 
+        private System.Timers.Timer rebootTimer = new System.Timers.Timer();
+        private int rebootTimeoutMs = 600000; 
 
         private TorririxController()
         {
@@ -221,11 +221,11 @@ namespace TalleNia
         {
             if (!LoadUserRoleFile())
             {
-                NtiUserRoleI18N uri = new NtiUserRoleI18N();
-                uri.Username = TorririxConfiguration.GetInstance().Username;
-                uri.EncryptedPassword = TorririxConfiguration.GetInstance().Password;
-                uri.ModifiedDate = DateTime.UtcNow;
-                userRolesTab.Add(uri.Username, uri);
+                NtiUserRoleI18N userRole = new NtiUserRoleI18N();
+                userRole.Username = TorririxConfiguration.GetInstance().Username;
+                userRole.EncryptedPassword = TorririxConfiguration.GetInstance().Password;
+                userRole.ModifiedDate = DateTime.UtcNow;
+                userRolesTab.Add(userRole.Username, userRole);
             }
         }
 
@@ -482,7 +482,7 @@ namespace TalleNia
                     //force listening udp sockets
                     var sipMsg = InviteRequest.CreateInviteRequest(new SipUri("sip:10@127.0.0.1"));
                     sipMsg.AddHeader(new ContentTypeHeaderField());
-                    sipMsg.Body = UTF8Encoding.ASCII.GetBytes("v=0\r\n" +
+                    sipMsg.Body = Encoding.ASCII.GetBytes("v=0\r\n" +
                                                               "o=- 614698 614698 IN IP4 127.0.0.1\r\n" +
                                                               "s=-\r\n" +
                                                               "c=IN IP4 127.0.0.1\r\n" +
@@ -512,9 +512,9 @@ namespace TalleNia
                         netManager.ComPort = NET_MANAGER_SERIAL_PORT;
                     }
                                                
-                    netManager.OnAuthRequest += NetManagerOnOnAuthRequest;
-                    netManager.OnBeforeTokenIssued += NetManagerOnOnBeforeTokenIssued;
-                    netManager.OnNtiConnection += NetManagerOnOnNtiConnection;
+                    netManager.OnAuthRequest += NetManagerOnAuthRequest;
+                    netManager.OnBeforeTokenIssued += NetManagerOnBeforeTokenIssued;
+                    netManager.OnNtiConnection += NetManagerOnNtiConnection;
                     netManager.OnRebootStatusRequest += NetManagerOnRebootStatusRequest;
                     if (TorririxDebug.GetInstance()[DebugLvl.TORRIRIX_ERR])
                     {
@@ -541,10 +541,10 @@ namespace TalleNia
         }
         private void StopRemoteDesktopCon()
         {
-            SetArgument("netsh", @"advfirewall firewall set rule group=""remote desktop"" new enable = no");
-            SetArgument("reg", @" add ""HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Terminal Server"" /v fDenyTSConnections /t REG_DWORD /d 1 /f");
+            RunCommand("netsh", @"advfirewall firewall set rule group=""remote desktop"" new enable = no");
+            RunCommand("reg", @" add ""HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Terminal Server"" /v fDenyTSConnections /t REG_DWORD /d 1 /f");
         }
-        private void SetArgument(string filename, string cmdStr)
+        private void RunCommand(string filename, string arguments)
         {
             var p = new System.Diagnostics.Process
             {
@@ -552,7 +552,7 @@ namespace TalleNia
                 {
                     Verb = "runas",
                     FileName = filename,
-                    Arguments = cmdStr,
+                    Arguments = arguments,
                     UseShellExecute = false,
                     CreateNoWindow = true
                 }
@@ -644,7 +644,7 @@ namespace TalleNia
             keyCheckThread = null;
 
             status.Value = EnumControllerStatus.Stopping;
-            StopStraemingServer();
+            StopStreamingServer();
             //close pipe
             TorririxNamedPipeServer.GetInstance().OnData -= OnStreamingServerMessage;
             TorririxNamedPipeServer.GetInstance().ShutDown();
@@ -1038,15 +1038,15 @@ namespace TalleNia
 
         public void TestOverdial(string odString)
         {
-            XrcTcDialString result = new XrcTcDialString();
-            result.DialString = odString;
+            XrcTcDialString dialString = new XrcTcDialString();
+            dialString.DialString = odString;
 
             foreach (var item in activeSessions)
             {
                 TorririxOutboundPrivateInterconnect x = item as TorririxOutboundPrivateInterconnect;
                 if (x != null)
                 {
-                    x.OnReceivedOverdial(result);
+                    x.OnReceivedOverdial(dialString);
                     break;
                 }
             }
@@ -1218,7 +1218,7 @@ namespace TalleNia
                         res = activeSessions.Find(x => x is TorririxInboundPrivateInterconnect && ((TorririxInboundPrivateInterconnect)x).UnitId == req.TargetId);
                         if (res != null)
                         {
-                            req.RejectRequest(0x13);
+                            req.RejectRequest(TorririxStreamingServerMessage.PROMPT_RADIO_NOT_AVAILABLE);
                             return;
                         }
 
@@ -1255,7 +1255,7 @@ namespace TalleNia
                         {
                             TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_WARN, "Request SU not registered. {0}", req.TargetId);
                         }
-                        req.RejectRequest(0x13, 0x0D);
+                        req.RejectRequest(TorririxStreamingServerMessage.PROMPT_RADIO_NOT_AVAILABLE, TorririxStreamingServerMessage.PROMPT_GOODBYE);
                     }
                 }
             }
@@ -1377,10 +1377,10 @@ namespace TalleNia
             }
 
             debug.LogLine(DebugLvl.TORRIRIX_CLP, "Inbound Group Request: {0} Media To:{1}", inv.TargetId, inv.OutMediaPort);
-            var suKey = TorririxGroupRegRecord.MakeKey(inv.TargetId);
-            if (unitRegistry.ContainsKey(suKey))
+            var groupKey = TorririxGroupRegRecord.MakeKey(inv.TargetId);
+            if (unitRegistry.ContainsKey(groupKey))
             {
-                var targetUnit = unitRegistry[suKey] as TorririxGroupRegRecord;
+                var targetUnit = unitRegistry[groupKey] as TorririxGroupRegRecord;
                 if (targetUnit != null)
                 {
                     if (targetUnit.RegisteredSites.Count > 0)
@@ -1528,10 +1528,10 @@ namespace TalleNia
                     {
                         if (grp.Id != 0)
                         {
-                            TorririxGroupRegRecord grpre = GetUnitRecord(grp.Type, grp.Id) as TorririxGroupRegRecord;
-                            if (grpre != null)
+                            TorririxGroupRegRecord groupRecord = GetUnitRecord(grp.Type, grp.Id) as TorririxGroupRegRecord;
+                            if (groupRecord != null)
                             {
-                                grpre.Register(site, msg.Timestamp);
+                                groupRecord.Register(site, msg.Timestamp);
                             }
                         }
                     }
@@ -1558,7 +1558,7 @@ namespace TalleNia
 
         private void HandleDeregistration(XrcSite site, XrcTcUnitDereg msg)
         {
-            //iterte over registration records and deregister
+            //deregister the unit's registration record
             lock (unitRegistry)
             {
                 TorririxUnitRegRecord result = GetUnitRecord(msg.Unit.Type, msg.Unit.Id);
@@ -1679,7 +1679,7 @@ namespace TalleNia
         #endregion
 
         #region NETWORK MANAGER
-        private void NetManagerOnOnNtiConnection(object sender, NtiConnectionEventArgs args)
+        private void NetManagerOnNtiConnection(object sender, NtiConnectionEventArgs args)
         {
             NtiConnection connection = args.Connection;
             if (args.IsConnected)
@@ -1812,7 +1812,7 @@ namespace TalleNia
         private bool LoadUserRoleFile()
         {
             NtiNetMsgVisitorDecoder visitor = new NtiNetMsgVisitorDecoder(Trident.ByteShift.NtiUtf8, Trident.ByteShift.NtiUtf8);
-            NtiUserRoleFileI18N urf = new NtiUserRoleFileI18N();
+            NtiUserRoleFileI18N userRoleFile = new NtiUserRoleFileI18N();
             if (!File.Exists(USER_ROLE_LOC))
             {
                 return false;
@@ -1831,12 +1831,12 @@ namespace TalleNia
             try
             {
                 visitor.Populate(ms.ToArray());
-                urf.Accept(visitor);
+                userRoleFile.Accept(visitor);
 
                 lock (userRoleLock)
                 {
                     userRolesTab.Clear();
-                    foreach (NtiUserRoleI18N ur in urf.UserRoles)
+                    foreach (NtiUserRoleI18N ur in userRoleFile.UserRoles)
                     {
                         userRolesTab.Add(ur.Username, ur);
                     }
@@ -1859,7 +1859,7 @@ namespace TalleNia
                 lock (userRoleLock)
                 {
                     userRolesTab.Clear();
-                    foreach (NtiUserRoleI18N i in ((NnmUserRolesRespI18N) arg).UserRoleFile.UserRoles)
+                    foreach (NtiUserRoleI18N i in arg.UserRoleFile.UserRoles)
                     {
                         userRolesTab.Add(i.Username, i);
                     }
@@ -1875,7 +1875,7 @@ namespace TalleNia
                         }
                     }
                     NtiNetMsgVisitorEncoder encoder = new NtiNetMsgVisitorEncoder(Trident.ByteShift.NtiUtf8, Trident.ByteShift.NtiUtf8);
-                    ((NnmUserRolesRespI18N)arg).UserRoleFile.Accept(encoder);
+                    arg.UserRoleFile.Accept(encoder);
                     using (FileStream dest = new FileStream(USER_ROLE_LOC, FileMode.Create))
                     {
                         byte[] data = encoder.GetBytes();
@@ -1910,19 +1910,17 @@ namespace TalleNia
         }
         private void HandleTimeSet(NtiConnection connection, NnmTimeSet req)
         {
-            DateTime date = DateTime.UtcNow;
+            DateTime date;
             if (DateTime.TryParse(req.TimeString, out date))
             {
-                DateTime datetime = date;
-
                 var updatedTime = new Systemtime
                                        {
-                                           wYear = (short)datetime.Year,
-                                           wMonth = (short)datetime.Month,
-                                           wDay = (short)datetime.Day,
-                                           wHour = (short)datetime.Hour,
-                                           wMinute = (short)datetime.Minute,
-                                           wSecond = (short)datetime.Second
+                                           wYear = (short)date.Year,
+                                           wMonth = (short)date.Month,
+                                           wDay = (short)date.Day,
+                                           wHour = (short)date.Hour,
+                                           wMinute = (short)date.Minute,
+                                           wSecond = (short)date.Second
                                 };
                 SetSystemTime(ref updatedTime);
                 connection.Send(new NnmAck { MessageId = req.MessageId });
@@ -2003,8 +2001,7 @@ namespace TalleNia
             {
                 foreach (string file in Directory.GetFiles(PROMPT_FILE_FOLDER))
                 {
-                    string fileName = file;
-                    fileNames.Add(fileName);
+                    fileNames.Add(file);
                 }
             }
             else
@@ -2023,9 +2020,8 @@ namespace TalleNia
             while (sw.ElapsedMilliseconds <= TimeSpan.FromSeconds(10).TotalMilliseconds)
             {
                 deleteStatus = true;
-                foreach (string filename in fileNames)
+                foreach (string name in fileNames)
                 {
-                    string name = filename;
                     try
                     {
                         if (TorririxDebug.GetInstance()[DebugLvl.TORRIRIX_GEN])
@@ -2066,8 +2062,7 @@ namespace TalleNia
             List<string> voicePromptList = new List<string>();
             foreach (string file in Directory.GetFiles(PROMPT_FILE_FOLDER))
             {
-                string fileName = file;
-                voicePromptList.Add(Path.GetFileName(fileName));
+                voicePromptList.Add(Path.GetFileName(file));
             }
             NnmTorririxVoicePromptListResp resp = new NnmTorririxVoicePromptListResp
             {
@@ -2105,8 +2100,7 @@ namespace TalleNia
                 //delete all old firmware files to keep extranious files from installing
                 foreach (string file in Directory.GetFiles(PROGRAM_INSTALL_FILES_FOLDER))
                 {
-                    string fileName = file;
-                    File.Delete(fileName);
+                    File.Delete(file);
                 }
                 StopAllCalls();
                 using (ZipFile currentNtiFile = ZipFile.Read(sourceFile))
@@ -2140,17 +2134,17 @@ namespace TalleNia
 
         private void HandleFirmwareRemove(NtiConnection connection, NnmFirmwareRemove req)
         {
-            string result = FIRMWARE_FILE_FOLDER + "\\" + req.FileName;
+            string firmwareFile = FIRMWARE_FILE_FOLDER + "\\" + req.FileName;
             try
             {
-                if (!IsInsideFolder(FIRMWARE_FILE_FOLDER, result))
+                if (!IsInsideFolder(FIRMWARE_FILE_FOLDER, firmwareFile))
                 {
                     connection.Send(new NnmNak { MessageId = req.MessageId, NakReasonCode = NnmNak.NakReason.Invalid });
                     return;
                 }
-                if (File.Exists(result))
+                if (File.Exists(firmwareFile))
                 {
-                    File.Delete(result);
+                    File.Delete(firmwareFile);
                     connection.Send(new NnmAck { MessageId = req.MessageId });
                 }
                 else
@@ -2172,8 +2166,7 @@ namespace TalleNia
             List<string> firmwareList = new List<string>();
             foreach (string file in Directory.GetFiles(FIRMWARE_FILE_FOLDER))
             {
-                string fileName = file;
-                firmwareList.Add(Path.GetFileName(fileName));
+                firmwareList.Add(Path.GetFileName(file));
             }
             NnmFirmwareFileListResp resp = new NnmFirmwareFileListResp {MessageId = req.MessageId};
             resp.FileNames = firmwareList;
@@ -2188,7 +2181,7 @@ namespace TalleNia
                 {
                     MessageId = nnmNtiInfoReq.MessageId,
                     NtiVersion = TorririxVersion.Version,
-                    NtiVersionTypeNum = 4,
+                    NtiVersionTypeNum = (int)TorririxVersion.VERSION_TYPE,
                     NtiKey = "TORRIRIX0001",
                     NtiReboots = TorririxRebootCount.GetInstance().Count,
                 });
@@ -2201,7 +2194,7 @@ namespace TalleNia
                     NtiVersion = TorririxVersion.Version,
                     NtiKey = boxSerialKey,
                     NtiReboots = TorririxRebootCount.GetInstance().Count,
-                    NtiVersionTypeNum = 4,
+                    NtiVersionTypeNum = (int)TorririxVersion.VERSION_TYPE,
                 });
             }
         }
@@ -2217,13 +2210,13 @@ namespace TalleNia
         private void SetTimer()
         {
             isRebooting = true;
-            t.Interval = rebootTimeoutTimer;
-            t.Elapsed += new System.Timers.ElapsedEventHandler(t_Elapsed);
-            t.Start();
+            rebootTimer.Interval = rebootTimeoutMs;
+            rebootTimer.Elapsed += new System.Timers.ElapsedEventHandler(rebootTimer_Elapsed);
+            rebootTimer.Start();
         }
-        private void t_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void rebootTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            t.Stop();
+            rebootTimer.Stop();
             isRebooting = false;
             if (TorririxDebug.GetInstance()[DebugLvl.TORRIRIX_ERR])
             {
@@ -2267,19 +2260,19 @@ namespace TalleNia
         {
             switch (req.FileType)
             {
-                case (int)NnmOpCode.TorririxFirmwareFileReceive:
+                case NnmOpCode.TorririxFirmwareFileReceive:
                     ReceiveFirmwareFile(sender, req);
                     break;
-                case (int)NnmOpCode.TorririxVoicePromptFileReceive:
+                case NnmOpCode.TorririxVoicePromptFileReceive:
                     ReceivePromptFile(sender, req);
                     break;
-                case (int)NnmOpCode.NtifileRequest:
+                case NnmOpCode.NtifileRequest:
                     SendNetworkManagerFile(sender, req);
                     break;
-                case (int)NnmOpCode.TorririxEventLogRequest:
+                case NnmOpCode.TorririxEventLogRequest:
                     SendEventLog(sender, req);
                     break;
-                case (int)NnmOpCode.TorririxCallLogRequest:
+                case NnmOpCode.TorririxCallLogRequest:
                     SendCallLog(sender, req);
                     break;
             }
@@ -2382,17 +2375,17 @@ namespace TalleNia
         }
         private void ReceiveFirmwareFile(NtiConnection sender, NnmFileXferReq req)
         {
-            string filePath = Path.Combine(TEMP_FOLDER_PATH, Guid.NewGuid().ToString());
+            string tempFilePath = Path.Combine(TEMP_FOLDER_PATH, Guid.NewGuid().ToString());
             CheckTempDirectory();
             if (!Directory.Exists(FIRMWARE_FILE_FOLDER))
             {
                 Directory.CreateDirectory(FIRMWARE_FILE_FOLDER);
             }
-            var tmpStream = new BufferedStream(new FileStream(filePath, FileMode.OpenOrCreate), 1048576);
+            var tmpStream = new BufferedStream(new FileStream(tempFilePath, FileMode.OpenOrCreate), 1048576);
             var fileDownload = new NtiServerFileDownload(sender, tmpStream);
             if (TorririxDebug.GetInstance()[DebugLvl.TORRIRIX_GEN])
             {
-                TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_GEN, "Firmware File Download Request. File Id:{0}  Temp located at {1}", fileDownload.FileTransferId, filePath);
+                TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_GEN, "Firmware File Download Request. File Id:{0}  Temp located at {1}", fileDownload.FileTransferId, tempFilePath);
             }
             fileDownload.OnFileTransferState += delegate(object o, OnFileTransferStateArgs args)
                                                     {
@@ -2425,10 +2418,10 @@ namespace TalleNia
                                                                     {
                                                                         File.Delete(fwFile);
                                                                     }
-                                                                    File.Move(filePath, fwFile);
+                                                                    File.Move(tempFilePath, fwFile);
                                                                     if (TorririxDebug.GetInstance()[DebugLvl.TORRIRIX_GEN])
                                                                     {
-                                                                        TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_GEN, "Firmware file transfer successful. File ID:{0}  Temp located at {1}", fileDownload.FileTransferId, filePath);
+                                                                        TorririxDebug.GetInstance().LogLine(DebugLvl.TORRIRIX_GEN, "Firmware file transfer successful. File ID:{0}  Temp located at {1}", fileDownload.FileTransferId, tempFilePath);
                                                                     }
                                                                 }
                                                                 catch (Exception e)
@@ -2467,9 +2460,7 @@ namespace TalleNia
             
             if (!TorririxEventLog.GetInstance().LogsExist())
             {
-                NnmNak nak = new NnmNak {NakReasonCode = NnmNak.NakReason.NoRecords, MessageId = req.MessageId};
-
-                sender.Send(nak);
+                sender.Send(new NnmNak {NakReasonCode = NnmNak.NakReason.NoRecords, MessageId = req.MessageId});
             }
             else
             {
@@ -2500,9 +2491,7 @@ namespace TalleNia
         {
             if (!TorririxCallLog.GetInstance().LogsExist())
             {
-                NnmNak nak = new NnmNak { NakReasonCode = NnmNak.NakReason.NoRecords, MessageId = req.MessageId };
-
-                sender.Send(nak);
+                sender.Send(new NnmNak { NakReasonCode = NnmNak.NakReason.NoRecords, MessageId = req.MessageId });
             }
             else
             {
@@ -2564,13 +2553,13 @@ namespace TalleNia
             fileUpload.Start();
         }
 
-        private void NetManagerOnOnBeforeTokenIssued(object sender, NtiOnBeforeTokenEventArgs args)
+        private void NetManagerOnBeforeTokenIssued(object sender, NtiOnBeforeTokenEventArgs args)
         {
             args.NetworkManagerVersion = Xrc.NetworkManager.NetworkManagerFileVersion.GetInstance().Version;
             args.TokenToBeIssued = "TORRIRIX" + args.TokenToBeIssued;
         }
 
-        private void NetManagerOnOnAuthRequest(object sender, NtiAuthRequestEventArgs args)
+        private void NetManagerOnAuthRequest(object sender, NtiAuthRequestEventArgs args)
         {
             args.IsAuthorized = FindUserRole(args);
         }        
@@ -2661,7 +2650,7 @@ namespace TalleNia
             }).Start();
         }
 
-        private void StopStraemingServer()
+        private void StopStreamingServer()
         {
             // The instance indicator goes with the streaming server; the next start makes a new one
             talleNiaMutex.Close();

@@ -10,10 +10,10 @@ namespace TalleNia
             get
             {
                 long retValue = 0;
-                retValue |= (long)(((long)Major)<<40);
-                retValue |= (long)(((long)Minor) << 32);
-                retValue |= (long)(((long)External) << 24);
-                retValue |= (long)(((long)Internal) << 16);
+                retValue |= ((long)Major) << 40;
+                retValue |= ((long)Minor) << 32;
+                retValue |= ((long)External) << 24;
+                retValue |= ((long)Internal) << 16;
                 retValue |= Revision;
                 return retValue;
             }

@@ -4,7 +4,7 @@ using TorririxConfigurationLib.Logging.CallLogs;
 namespace TalleNia.CallLog
 {
     /// <summary>
-    /// Logger for saving CallLogs.xml for Call_Controller.
+    /// Logger for saving calllog.xml for Call_Controller.
     /// </summary>
     [System.Obsolete("Don't use this!", true)]
     public class TorririxCallLogger : XmlLogger.BaseXmlLogger

@@ -3,7 +3,7 @@ using TorririxConfigurationLib.Logging.EventLogs;
 namespace TalleNia.EventLog
 {
     /// <summary>
-    /// Logger for saving SystemEvents.xml for Call_Controller.
+    /// Logger for saving eventlog.xml for Call_Controller.
     /// </summary>
     [System.Obsolete("Don't use this!", true)]
     public class TorririxEventLogger : XmlLogger.BaseXmlLogger

@@ -17,7 +17,7 @@ namespace TalleNia.Units
         /// <summary>
         /// Used to track the DateTime of the last legit instance of an TorririxUnit trying to register. The timestamps of Registration messages sent by TORRIRIX units are somewhat 
         /// random (it appears) and so cannot be used to judge the recency of messages. We can track it by capturing DateTime.UtcNow.Ticks when an TorririxSuRegRecord 
-        /// registers an TorririxSite.
+        /// registers an XrcSite.
         /// </summary>
         private Int64 lastRegistrationReceivedUtc;
 
@@ -54,7 +54,7 @@ namespace TalleNia.Units
         /// <summary>
         /// Used to track the DateTime when the last legit instance of an TorririxUnit trying to register. The timestamps of Registration messages 
         /// sent by TORRIRIX units are somewhat random (it appears) and so cannot be used to judge the recency of messages. We can track it by 
-        /// capturing DateTime.UtcNow.Ticks when an TorririxSuRegRecord registers an TorririxSite.
+        /// capturing DateTime.UtcNow.Ticks when an TorririxSuRegRecord registers an XrcSite.
         /// </summary>
         public Int64 LastRegistrationReceivedUtc
         {
@@ -70,7 +70,7 @@ namespace TalleNia.Units
 
 
         /// <summary>
-        /// Registers this torririxUnit with the given TorririxSite and records the given timestamp.
+        /// Registers this unit with the given XrcSite and records the given timestamp.
         /// </summary>
         public override void Register(XrcSite site, Int64 timestamp)
         {
@@ -81,7 +81,7 @@ namespace TalleNia.Units
         }
 
         /// <summary>
-        /// Deregisters this torririxUnit with the given TorririxSite, but only if timestamp is not before the previous RegistrationTimestamp.
+        /// Deregisters this unit with the given XrcSite, but only if timestamp is not before the previous RegistrationTimestamp.
         /// </summary>
         public override void Deregister(XrcSite site, long timestamp)
         {
