@@ -63,7 +63,7 @@ namespace TalleNia.TorririxCall
         }
 
         /// <summary>
-        /// Copy constructor.
+        /// Watches for the given sequence of key presses.
         /// </summary>
         /// <param name="watchSeq"><see cref="TorririxConfigurationLib.TorririxDtmfButtonPress" /> input sequence that needs to be matched.</param>
         public TorririxDtmfWatcher(List<TorririxConfigurationLib.TorririxDtmfButtonPress> watchSeq)

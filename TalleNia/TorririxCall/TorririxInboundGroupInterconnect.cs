@@ -101,7 +101,7 @@ namespace TalleNia.TorririxCall
                 msg.ServerId = StreamingServerId;
                 msg.IpAddr = sipSession.Host;
                 msg.Port = (ushort)this.AssignedPcmOutUdpPort;
-                msg.TargetType = 1;
+                msg.TargetType = TorririxStreamingServerMessage.XSS_TARGET_TYPE_PCM;
 
                 if (debug[DebugLvl.TORRIRIX_CLP])
                 {

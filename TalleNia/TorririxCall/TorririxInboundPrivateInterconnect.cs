@@ -43,7 +43,7 @@ namespace TalleNia.TorririxCall
                     EncodeTgtId = this.UnitId,
                     IpscReceivePort = this.AssignedIpscInUdpPort,
                     IpscSendHost = this.xrcSite.HostAddress,
-                    IpscSendPort = this.AssignedIpscOutUpdPort
+                    IpscSendPort = this.AssignedIpscOutUdpPort
                 };
             }
             return new XssSetupPrivateInterconnect()
@@ -53,7 +53,7 @@ namespace TalleNia.TorririxCall
                 IpscReceivePort = this.AssignedIpscInUdpPort,
                 PcmReceivePort = this.AssignedPcmInUdpPort,
                 IpscSendHost = this.xrcSite.HostAddress,
-                IpscSendPort = this.AssignedIpscOutUpdPort,
+                IpscSendPort = this.AssignedIpscOutUdpPort,
                 PcmSendHost = sipSession.Host,
                 PcmSendPort = this.AssignedPcmOutUdpPort
             };

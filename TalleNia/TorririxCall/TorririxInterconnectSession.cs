@@ -41,7 +41,7 @@ namespace TalleNia.TorririxCall
         private int assignedSourceId;
         private int assignedPcmInUdpPort;
         private int assignedPcmOutUdpPort;
-        private int assignedIpscOutUpdPort;
+        private int assignedIpscOutUdpPort;
         private string line;
         protected SipSession sipSession;
 
@@ -123,7 +123,7 @@ namespace TalleNia.TorririxCall
             this.UnitId = unitId;
             this.unitType = unitType;
             this.siteList.Add(xrcSite);
-            this.AssignedIpscOutUpdPort = assignedIpscOutPort;
+            this.AssignedIpscOutUdpPort = assignedIpscOutPort;
 
             // Set line for logging
             this.Line = sipOutboundSession.Host + ":" + sipOutboundSession.Port;
@@ -146,7 +146,7 @@ namespace TalleNia.TorririxCall
             bool isHandled = false;
             // Only events with this opcode that cast to XssEvent are checked for lost audio or
             // call time exceeded; every other message goes to the derived class.
-            if (msg.OpCode == 5)
+            if (msg.OpCode == XssEvent.OP_CODE)
             {
                 // Check for message type
                 XssEvent evt = msg as XssEvent;
@@ -248,13 +248,13 @@ namespace TalleNia.TorririxCall
             {
                 case TorririxNamedPipeServer.TransactionState.Done:
                     // done - verify the server was set up
-                    if (sender.Received.OpCode == 2)
+                    if (sender.Received.OpCode == XssSetupPcmToIpscResp.OP_CODE)
                     {
                         // Cast to appropriate message
                         XssSetupPcmToIpscResp resp = sender.Received as XssSetupPcmToIpscResp;
                         if (resp != null)
                         {
-                            if (resp.Result == 1)
+                            if (resp.Result == TorririxStreamingServerMessage.SESSION_RESPONSE_OK)
                             {
                                 // Got an ID - success
                                 this.StreamingServerId = resp.ServerId;
@@ -284,7 +284,7 @@ namespace TalleNia.TorririxCall
                             }
                         }
                     }
-                    // A Done reply with a different opcode, a failed cast or a result other than 1
+                    // A Done reply with a different opcode, a failed cast or a result other than SESSION_RESPONSE_OK
                     // also leaves isSuccess false and ends in an error shutdown.
                     break;
                 case TorririxNamedPipeServer.TransactionState.Timeout:
@@ -334,7 +334,7 @@ namespace TalleNia.TorririxCall
                     {
                         debug.LogClpLine(this.sipSession.CallId, this.CallId, TorririxCallType.No_Service, "Last site left the call.");
                     }
-                    this.BlockPlayWave(20);
+                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_CALL_ENDED);
                     this.Shutdown(TorririxSessionShutdownReason.NormalShutdown, TorririxCallStatusDescription.Closed);
                     break;
                 case InterconnectState.NoPermission:
@@ -343,8 +343,8 @@ namespace TalleNia.TorririxCall
                     {
                         debug.LogClpLine(this.sipSession.CallId, this.CallId, TorririxCallType.No_Service, "No Permission");
                     }
-                    this.BlockPlayWave(19);
-                    this.BlockPlayWave(20);
+                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_RADIO_NOT_AVAILABLE);
+                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_CALL_ENDED);
                     this.Shutdown(TorririxSessionShutdownReason.NormalShutdown, TorririxCallStatusDescription.Incomplete);
                     break;
                 case InterconnectState.RadioDidNotAnswer:
@@ -353,8 +353,8 @@ namespace TalleNia.TorririxCall
                     {
                         debug.LogClpLine(this.sipSession.CallId, this.CallId, TorririxCallType.No_Service, "Radio did not answer.");
                     }
-                    this.BlockPlayWave(19);
-                    this.BlockPlayWave(20);
+                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_RADIO_NOT_AVAILABLE);
+                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_CALL_ENDED);
                     this.Shutdown(TorririxSessionShutdownReason.NormalShutdown, TorririxCallStatusDescription.Incomplete);
                     break;
                 case InterconnectState.DtmfShutdownSequenceDetected:
@@ -363,7 +363,7 @@ namespace TalleNia.TorririxCall
                     {
                         debug.LogClpLine(this.sipSession.CallId, this.CallId, TorririxCallType.No_Service, "Shutting down call due to user DTMF shutdown sequence.");
                     }
-                    this.BlockPlayWave(20);
+                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_CALL_ENDED);
                     this.Shutdown(TorririxSessionShutdownReason.NormalShutdown, TorririxCallStatusDescription.Closed);
                     break;
                 case InterconnectState.Incall:
@@ -380,7 +380,7 @@ namespace TalleNia.TorririxCall
                             {
                                 debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Ending call due to max call timeout call ms now {0}", this.IctState.Milliseconds);
                             }
-                            this.BlockPlayWave(12);
+                            this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_CALL_TIME_EXPIRED);
                             this.Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.MaxCallTime);
                         }
                         else if (this.IctState.Milliseconds >= (TorririxConfigurationLib.TorririxConfiguration.GetInstance().MaxCallTimeMs - OFFSET_TO_PLAY_EXPIRED_WARNING_MS))
@@ -394,7 +394,7 @@ namespace TalleNia.TorririxCall
                                     debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Playing end call warning.");
                                 }
                                 this.lastExpiredPlaytime = this.IctState.Milliseconds;
-                                this.PlayWave(24, 3);
+                                this.PlayWave(TorririxStreamingServerMessage.TONE_440_HZ_75_MS, TorririxStreamingServerMessage.WAV_DIR_BOTH);
                             }
                         }
                     }
@@ -410,7 +410,7 @@ namespace TalleNia.TorririxCall
                         {
                             debug.LogClpLine(this.sipSession.CallId, this.CallId, TorririxCallType.Traffic, "Ending call due to inbound ring timeout.");
                         }
-                        this.BlockPlayWave(19);
+                        this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_RADIO_NOT_AVAILABLE);
                         this.Shutdown(TorririxSessionShutdownReason.NormalShutdown, TorririxCallStatusDescription.Incomplete);
                     }
                     else
@@ -427,7 +427,7 @@ namespace TalleNia.TorririxCall
                         }
                         else
                         {
-                            // Give warning at 10 seconds
+                            // Give the warning once, 10 seconds before the ring timeout
                             if (this.IctState.Milliseconds >= TorririxConfigurationLib.TorririxConfiguration.GetInstance().InboundRingTimeoutMs - OFFSET_TO_PLAY_EXPIRED_WARNING_MS)
                             {
                                 // Give warning
@@ -438,7 +438,7 @@ namespace TalleNia.TorririxCall
                                         debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Sending dial time expired warning.");
                                     }
                                     this.isDialTimeExpiredWarningSent = true;
-                                    this.PlayWave(11);
+                                    this.PlayWave(TorririxStreamingServerMessage.PROMPT_DIAL_TIME_EXPIRED);
                                 }
                             }
                             else
@@ -472,7 +472,7 @@ namespace TalleNia.TorririxCall
                 case InterconnectState.RadioRoamed:
                     // Roaming and deregistration handlers only set RadioRoamed, and the call is
                     // ended here.
-                    this.BlockPlayWave(19);
+                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_RADIO_NOT_AVAILABLE);
                     this.Shutdown(TorririxSessionShutdownReason.NormalShutdown, TorririxCallStatusDescription.Incomplete);
                     break;
                 case InterconnectState.InformXrcNoResources:
@@ -566,7 +566,7 @@ namespace TalleNia.TorririxCall
                     {
                         debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Site {0} disconnected, removing from call.", site.Key);
                     }
-                    // Removing the last site both runs OnLastSiteLeftcall and shuts down at once,
+                    // Removing the last site both runs OnLastSiteLeftCall and shuts down at once,
                     // unlike HandleXrcNetCallDisconnect, which only sets a state for the timer.
                     siteList.Remove(site);
                     if (this.siteList.Count == 0)
@@ -576,7 +576,7 @@ namespace TalleNia.TorririxCall
                         {
                             debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Ending call due to last site gone.");
                         }
-                        this.OnLastSiteLeftcall();
+                        this.OnLastSiteLeftCall();
                         this.Shutdown(TorririxSessionShutdownReason.NormalShutdown, TorririxCallStatusDescription.Closed);
                     }
                 }
@@ -617,7 +617,7 @@ namespace TalleNia.TorririxCall
                             // The port from the reply is cast to UInt16, so a value above 65535
                             // would wrap.
                             tgt.Port = (UInt16)msg.Port;
-                            tgt.TargetType = 0;
+                            tgt.TargetType = TorririxStreamingServerMessage.XSS_TARGET_TYPE_IPSC;
                             if (debug[DebugLvl.TORRIRIX_CLP])
                             {
                                 debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "0000 Sending XSS add target {0}", tgt.ToString());
@@ -707,7 +707,7 @@ namespace TalleNia.TorririxCall
                     {
                         this.IctState.Value = InterconnectState.LastSiteLeftCall;
                     }
-                    this.OnLastSiteLeftcall();
+                    this.OnLastSiteLeftCall();
                 }
             }
         }
@@ -715,7 +715,7 @@ namespace TalleNia.TorririxCall
         /*
          * On last site left call - by default this only logs
          */
-        protected virtual void OnLastSiteLeftcall()
+        protected virtual void OnLastSiteLeftCall()
         {
             if (debug[DebugLvl.TORRIRIX_CLP])
             {
@@ -737,7 +737,7 @@ namespace TalleNia.TorririxCall
                 {
                     debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "XRC Timeout.  Call over");
                 }
-                this.BlockPlayWave(19);
+                this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_RADIO_NOT_AVAILABLE);
                 this.Shutdown(TorririxSessionShutdownReason.ErrorShutdown, TorririxCallStatusDescription.Error);
             }
         }
@@ -781,7 +781,7 @@ namespace TalleNia.TorririxCall
                                     tgt.ServerId = this.StreamingServerId;
                                     tgt.IpAddr = site.HostAddress;
                                     tgt.Port = (UInt16)resp.Port;
-                                    tgt.TargetType = 0;
+                                    tgt.TargetType = TorririxStreamingServerMessage.XSS_TARGET_TYPE_IPSC;
                                     if (debug[DebugLvl.TORRIRIX_CLP])
                                     {
                                         debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Sending XSS add target {0}", tgt.ToString());
@@ -836,7 +836,7 @@ namespace TalleNia.TorririxCall
                                     {
                                         debug.LogClpLine(this.sipSession.CallId, CallId, TorririxCallType.Traffic, "Invalide Radio: {0}", this.UnitId);
                                     }
-                                    this.BlockPlayWave(15);
+                                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_RADIO_ID_INVALID);
                                     lock (siteList)
                                     {
                                         this.siteList.Remove(site);
@@ -1028,7 +1028,7 @@ namespace TalleNia.TorririxCall
             // propagate into the timer handler.
             if (this.sipSession is TorririxSipInboundSession)
             {
-                this.PlayWave(21, 1);
+                this.PlayWave(TorririxStreamingServerMessage.TONE_TELEPHONE_RING, TorririxStreamingServerMessage.WAV_DIR_PHONE);
             }
             else
             {
@@ -1044,16 +1044,16 @@ namespace TalleNia.TorririxCall
         protected void PlayWave(List<uint> waveList)
         {
             // no validation
-            foreach (uint msg in waveList)
+            foreach (uint waveId in waveList)
             {
-                this.PlayWave(msg);
+                this.PlayWave(waveId);
             }
         }
 
         /*
            * Play wave (with direction) - for interconnects, direction is to the A line by default.
            */
-        protected void PlayWave(uint waveId, uint waveDirection = 1)
+        protected void PlayWave(uint waveId, uint waveDirection = TorririxStreamingServerMessage.WAV_DIR_PHONE)
         {
             // Validate
             if (this.StreamingServerId != null)
@@ -1091,9 +1091,9 @@ namespace TalleNia.TorririxCall
         public void BlockPlayWave(List<uint> waveList)
         {
             // no validation
-            foreach (uint msg in waveList)
+            foreach (uint waveId in waveList)
             {
-                this.BlockPlayWave(msg);
+                this.BlockPlayWave(waveId);
             }
         }
 
@@ -1113,7 +1113,7 @@ namespace TalleNia.TorririxCall
                 if (this.State != TorririxSessionState.Shutdown)
                 {
                     // Play the wave list
-                    this.BlockPlayWave(13);
+                    this.BlockPlayWave(TorririxStreamingServerMessage.PROMPT_GOODBYE);
 
                     // Shut down sip session if needed
                     if (this.State != TorririxSessionState.Incall && this.sipSession is TorririxSip.TorririxSipInboundSession)
@@ -1167,7 +1167,7 @@ namespace TalleNia.TorririxCall
             sb.Append(" IpscInUdp:");
             sb.Append(this.AssignedIpscInUdpPort);
             sb.Append(" IpscOutUdp:");
-            sb.Append(this.AssignedIpscOutUpdPort);
+            sb.Append(this.AssignedIpscOutUdpPort);
             sb.Append(" Source ID:");
             sb.Append(this.AssignedSourceId);
             sb.Append(" PcmInUdp:");
@@ -1185,7 +1185,7 @@ namespace TalleNia.TorririxCall
         public int AssignedSourceId { get => assignedSourceId; set => assignedSourceId = value; }
         public int AssignedPcmInUdpPort { get => assignedPcmInUdpPort; set => assignedPcmInUdpPort = value; }
         public int AssignedPcmOutUdpPort { get => assignedPcmOutUdpPort; set => assignedPcmOutUdpPort = value; }
-        public int AssignedIpscOutUpdPort { get => assignedIpscOutUpdPort; set => assignedIpscOutUpdPort = value; }
+        public int AssignedIpscOutUdpPort { get => assignedIpscOutUdpPort; set => assignedIpscOutUdpPort = value; }
         public string Line { get => line; set => line = value; }
         #region handle xrc change site message
 

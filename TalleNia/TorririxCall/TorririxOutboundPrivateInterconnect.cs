@@ -200,7 +200,7 @@ namespace TalleNia.TorririxCall
                 msg.ServerId = StreamingServerId;
                 msg.IpAddr = sipSession.Host;
                 msg.Port = (ushort)((SipOutboundSession)sipSession).OutMediaPort;
-                msg.TargetType = 1;
+                msg.TargetType = TorririxStreamingServerMessage.XSS_TARGET_TYPE_PCM;
 
                 if (debug[DebugLvl.TORRIRIX_CLP])
                 {
@@ -220,7 +220,7 @@ namespace TalleNia.TorririxCall
                             IpscReceivePort = this.AssignedIpscInUdpPort, 
                             PcmReceivePort = this.AssignedPcmInUdpPort,
                             IpscSendHost = this.xrcSite.HostAddress,
-                            IpscSendPort = this.AssignedIpscOutUpdPort
+                            IpscSendPort = this.AssignedIpscOutUdpPort
                         };
 
         }

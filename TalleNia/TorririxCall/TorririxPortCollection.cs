@@ -103,7 +103,7 @@ namespace TalleNia.TorririxCall
             throw new NoPortAvailableException();
         }
 
-        public void UnassignPcmPort(int from)
+        public void UnassignPcmPort(int portNo)
         {
             lock (pcmPortList)
             {
@@ -111,7 +111,7 @@ namespace TalleNia.TorririxCall
                 {
                     // The loop does not stop at the first match, so every entry with this number
                     // is cleared; an unknown number is a no-op.
-                    if (pa.PortNo == from)
+                    if (pa.PortNo == portNo)
                     {
                         pa.ClearAssignment();
                     }
@@ -137,13 +137,13 @@ namespace TalleNia.TorririxCall
             throw new NoPortAvailableException();
         }
 
-        public void UnassignIpscPort(int from)
+        public void UnassignIpscPort(int portNo)
         {
             lock (ipscPortList)
             {
                 foreach (UdpPortAssignment pa in ipscPortList)
                 {
-                    if (pa.PortNo == from)
+                    if (pa.PortNo == portNo)
                     {
                         pa.ClearAssignment();
                     }

@@ -53,7 +53,7 @@ namespace TalleNia.TorririxCall
                 {
                     if (TorririxConfiguration.GetInstance().IsDtmfHangupEnabled == true)
                     {
-                        // An end event is passed as ButtonDown, any other event as ButtonPress.
+                        // An end event is passed as End, any other event as Start.
                         if (CallTerminate.HandleButtonEvent(dtmf.TelephoneEvent, dtmf.End ? DtmfPressEventType.End : DtmfPressEventType.Start) == true)
                         {
                             // Setting the interconnect state here starts teardown; the watcher

@@ -60,17 +60,17 @@ namespace TalleNia.TorririxCall
         private Object lockShutdown = new Object();
         private uint[] promptList = null;
 
-        private int lu;
+        private int assignedPcmInUdpPort;
         public int AssignedPcmInUdpPort
         {
-            get { return lu; }
-            set { lu = value; }
+            get { return assignedPcmInUdpPort; }
+            set { assignedPcmInUdpPort = value; }
         }
-        private int lv;
+        private int assignedPcmOutUdpPort;
         public int AssignedPcmOutUdpPort
         {
-            get { return lv; }
-            set { lv = value; }
+            get { return assignedPcmOutUdpPort; }
+            set { assignedPcmOutUdpPort = value; }
         }
 
         public TorririxCallType SelectedCallType
@@ -308,7 +308,7 @@ namespace TalleNia.TorririxCall
                         // again from scratch.
                         targetId = -1;
                         StateWatcher.Value = PromptState.WaitingForTargetId;
-                        //NP-2422 once user dialed invalid target ID, play "INVALID_DIAL_ID" prompt
+                        //NP-2422 once user dialed invalid target ID, play the invalid number or radio id prompt
                         if (CallTypeSelected == EnumCallTypes.Group)
                             PlayPrompt(TorririxStreamingServerMessage.PROMPT_INVALID_NUMBER, false);
                         else if (CallTypeSelected == EnumCallTypes.Private)
@@ -587,8 +587,7 @@ namespace TalleNia.TorririxCall
             // No prompt can play until the streaming server exists.
             if (isStreamingServerCreated)
             {
-                bool sendPrompListen = true;
-                // This compares the stopwatch itself with an enum value, not its Value.
+                bool sendPromptNow = true;
                 if (AudioPromptState == EnumAudioPromptState.Playing)
                 {
                     // A queued prompt waits for the current one to finish. A prompt that is not
@@ -599,14 +598,14 @@ namespace TalleNia.TorririxCall
                         {
                             queuePrompt.Enqueue(promptId);
                         }
-                        sendPrompListen = false;
+                        sendPromptNow = false;
                     }
                     else
                     {
                         StopPrompt();
                     }
                 }
-                if (sendPrompListen)
+                if (sendPromptNow)
                 {
                     AudioPromptState.Value = EnumAudioPromptState.Playing;
                     SendPromptToStreamingServer(promptId);

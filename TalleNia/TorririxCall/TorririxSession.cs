@@ -122,7 +122,7 @@ namespace TalleNia.TorririxCall
         private Timer sessionTimer;
         
         /// <summary>
-        /// Unused by the shown members; timer ticks are kept apart by stopping the timer instead.
+        /// Not used; timer ticks are kept apart by stopping the timer instead.
         /// </summary>
         private Object sessionTimerLock = new object();
 
@@ -162,7 +162,7 @@ namespace TalleNia.TorririxCall
         //! <para>Default resolution for the timer is 50ms.</para> 
         //! </summary>
         //! <param name="sender">Sender of the timer event.</param>
-        //! <param name="ars">Elapsed Event Args.</param>
+        //! <param name="args">Elapsed Event Args.</param>
         protected abstract void OnSessionTimer(
             Object sender,
             ElapsedEventArgs args);
@@ -184,7 +184,7 @@ namespace TalleNia.TorririxCall
                 if (debug[TalleNia.Util.DebugLvl.TORRIRIX_CLP])
                 {
                     // Logs the old and new value before the change is applied.
-                    debug.LogClpLine("unknown", CallId, default(TorririxConfigurationLib.TorririxCallType), "Session State Change {0} to {1}", sessionState.Value, value);
+                    debug.LogClpLine("unknown", CallId, TorririxConfigurationLib.TorririxCallType.Unknown, "Session State Change {0} to {1}", sessionState.Value, value);
                 }
 
                 sessionState.Value = value;
@@ -235,8 +235,8 @@ namespace TalleNia.TorririxCall
         }
         
         /// <summary>
-        /// Blocks the calling thread until the server reports playback is done, the request is
-        /// answered, or 10 s pass.
+        /// Blocks the calling thread until the server reports playback is done, refuses the
+        /// request, or 10 s pass.
         /// </summary>
         public virtual void BlockPlayWave(UInt32 waveId)
         {
@@ -253,23 +253,23 @@ namespace TalleNia.TorririxCall
 					outMsg = new XssPlayWaveFile();
 					((XssPlayWaveFile)outMsg).ServerId = StreamingServerId;
 					((XssPlayWaveFile)outMsg).WaveId = waveId;
-					((XssPlayWaveFile)outMsg).PlayDirection = 1;
+					((XssPlayWaveFile)outMsg).PlayDirection = TorririxStreamingServerMessage.WAV_DIR_PHONE;
 				}
 				else
 				{
 					outMsg = new XssPlayWave();
 					((XssPlayWave)outMsg).ServerId = StreamingServerId;
 					((XssPlayWave)outMsg).WaveId = waveId;
-					((XssPlayWave)outMsg).PlayDirection = 1;
+					((XssPlayWave)outMsg).PlayDirection = TorririxStreamingServerMessage.WAV_DIR_PHONE;
 				}
 				xt = controller.GetStreamingServerTransaction();
 				// Accepts either a send-buffer-dry event for this server, which means playback
-				// ended, or a reply that carries this request's MessageId with opcode 65534.
+				// ended, or a Nak that carries this request's MessageId.
 				xt.CustomMsgValidation += (msg) =>
 				{
 					bool handled = false;
 					
-					if (msg.OpCode == 5)
+					if (msg.OpCode == XssEvent.OP_CODE)
 					{
 						if (((XssEvent)msg).EventType == XssEventType.SendBufferDry &&
 							((XssEvent)msg).ServerId.SequenceEqual(StreamingServerId))
@@ -279,7 +279,7 @@ namespace TalleNia.TorririxCall
 					}
 					if (msg.MessageId == outMsg.MessageId)
 					{
-						if (msg.OpCode == 65534)
+						if (msg.OpCode == XssNak.OP_CODE)
 						{
 							handled = true;
 						}

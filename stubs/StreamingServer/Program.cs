@@ -79,17 +79,17 @@ namespace TorririxStreamingServer
                 case XssSetupRequest.OP_CODE:
                     Setup(br);
                     break;
-                case 7:
+                case TorririxStreamingServerMessage.XSS_PLAY_WAV:
                     XssPlayWave play = new XssPlayWave();
                     play.Decode(br);
                     Play(play.ServerId, play.MessageId);
                     break;
-                case 9:
+                case TorririxStreamingServerMessage.XSS_PLAY_WAV_FILE:
                     XssPlayWaveFile playFile = new XssPlayWaveFile();
                     playFile.Decode(br);
                     Play(playFile.ServerId, playFile.MessageId);
                     break;
-                case 8:
+                case TorririxStreamingServerMessage.XSS_STOP_WAV:
                     XssStopWave stop = new XssStopWave();
                     stop.Decode(br);
                     StopPlay(stop.ServerId);

@@ -22,12 +22,12 @@ namespace TalleNia.TorririxPipes.Messages
         public const int XSS_ACK = 0xFFFF;
         public const int XSS_NAK = 0xFFFE;
 
-        public const byte XSS_SERVER_TYPE_PCM_TO_IPSC = (byte)1;
-        public const byte XSS_SERVER_TYPE_GROUP_INTERCONNECT = (byte)2;
-        public const byte XSS_SERVER_TYPE_PRIVATE_INTERCONNECT = (byte)3;
-        public const byte XSS_SERVER_TYPE_PROMPT_INTERCONNECT = (byte)4;
-        public const byte XSS_SERVER_TYPE_PROMPT_TO_GROUP_INTERCONNECT = (byte)5;
-        public const byte XSS_SERVER_TYPE_PROMPT_TO_PRIVATE_INTERCONNECT = (byte)6;
+        public const byte XSS_SERVER_TYPE_PCM_TO_IPSC = 1;
+        public const byte XSS_SERVER_TYPE_GROUP_INTERCONNECT = 2;
+        public const byte XSS_SERVER_TYPE_PRIVATE_INTERCONNECT = 3;
+        public const byte XSS_SERVER_TYPE_PROMPT_INTERCONNECT = 4;
+        public const byte XSS_SERVER_TYPE_PROMPT_TO_GROUP_INTERCONNECT = 5;
+        public const byte XSS_SERVER_TYPE_PROMPT_TO_PRIVATE_INTERCONNECT = 6;
 
         public const int XSS_KEY_MODE_MANUAL = 0;
         public const int XSS_KEY_MODE_VOX = 1;

@@ -3,12 +3,11 @@ using System.IO;
 namespace TalleNia.TorririxPipes.Messages
 {
     /// <summary>
-    /// Acknowledgement. RespOpCode names the op code of the request being acknowledged. OP_CODE
-    /// works out to 0xFFFF.
+    /// Acknowledgement. RespOpCode names the op code of the request being acknowledged.
     /// </summary>
     public class XssAck : TorririxStreamingServerMessage
     {
-        public const int OP_CODE = 0xfffe+1;
+        public const int OP_CODE = XSS_ACK;
 
         private ushort _RespOpCode;
 

@@ -10,7 +10,7 @@ namespace TalleNia.TorririxPipes.Messages
     /// </summary>
     public class XssAddTarget : TorririxStreamingServerMessage
     {
-        public const int OP_CODE = 0x3;
+        public const int OP_CODE = XSS_ADD_TARGET;
 
         #region Public members
 

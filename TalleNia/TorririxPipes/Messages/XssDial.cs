@@ -14,7 +14,7 @@ namespace TalleNia.TorririxPipes.Messages
 
         public byte[] ServerId = new byte[16];
 
-        private byte[] dialBytes = new byte[22];
+        private byte[] dialBytes = new byte[DIAL_STRING_MAX];
 
         public string DialString
         {
@@ -63,7 +63,7 @@ namespace TalleNia.TorririxPipes.Messages
             base.Decode(br);
 
             ServerId = br.ReadBytes(16);
-            dialBytes = br.ReadBytes(22);
+            dialBytes = br.ReadBytes(DIAL_STRING_MAX);
 
         }
 
@@ -75,7 +75,7 @@ namespace TalleNia.TorririxPipes.Messages
 
         #region constants
 
-        public const int OP_CODE = 0x6;
+        public const int OP_CODE = XSS_DIAL;
 
         #endregion
 

@@ -8,7 +8,7 @@ namespace TalleNia.TorririxPipes.Messages
     public class XssEvent : TorririxStreamingServerMessage
     {
         #region Public members
-        public const int OP_CODE = 0x5;
+        public const int OP_CODE = XSS_SERVER_EVENT;
 
         public byte[] ServerId = new byte[16];
 
@@ -40,8 +40,8 @@ namespace TalleNia.TorririxPipes.Messages
         }
 
         /// <summary>
-        /// This does not override the base reader-based Decode. It reads no event-type byte, so the
-        /// server id is read starting where Encode put the type.
+        /// This does not override the base reader-based Decode. It reads no event-type byte: the
+        /// caller has read the message id and the type before it.
         /// </summary>
         public virtual void Decode(int messageId, BinaryReader br)
         {

@@ -13,7 +13,7 @@ namespace TalleNia.TorririxPipes.Messages
         /// </summary>
         private TorririxDebug debug = TorririxDebug.GetInstance();
         /// <summary>
-        /// contructor which goes through the compile all the message-parsing objects
+        /// Static constructor: registers the setup message types in msgTab
         /// </summary>
         static XssMessageFactory()
         {
@@ -41,11 +41,11 @@ namespace TalleNia.TorririxPipes.Messages
             BinaryReader br = new BinaryReader(buf);
             // The op code is the first two bytes of every message; an unknown op code returns null
             // without reading further.
-            int xssToken = br.ReadUInt16();
+            int opCode = br.ReadUInt16();
             int messageId;
             TorririxStreamingServerMessage msg = null;
 
-            switch (xssToken)
+            switch (opCode)
             {
                 case TorririxStreamingServerMessage.XSS_SETUP_REQ:
                     // A setup request carries a 16-bit message ID and server type, while other
@@ -64,11 +64,11 @@ namespace TalleNia.TorririxPipes.Messages
                     break;
                 case TorririxStreamingServerMessage.XSS_SETUP_RSP:
                     msg = new XssSetupPcmToIpscResp();
-                    ((XssSetupPcmToIpscResp)msg).Decode(br);
+                    msg.Decode(br);
                     break;
                 case TorririxStreamingServerMessage.XSS_TEARDOWN:
                     msg = new XssTeardown();
-                    ((XssTeardown)msg).Decode(br);
+                    msg.Decode(br);
                     break;
                 case TorririxStreamingServerMessage.XSS_SERVER_EVENT:
                     // Server events carry a 32-bit message ID and then a one-byte event type;

@@ -3,11 +3,11 @@ using System.IO;
 namespace TalleNia.TorririxPipes.Messages
 {
     /// <summary>
-    /// Negative acknowledgement. It has the same layout as XssAck, and OP_CODE works out to 0xFFFE.
+    /// Negative acknowledgement. It has the same layout as XssAck.
     /// </summary>
     public class XssNak: TorririxStreamingServerMessage
     {
-        public const int OP_CODE = 0xfffd+1;
+        public const int OP_CODE = XSS_NAK;
 
         private ushort _RespOpCode;
 

@@ -70,7 +70,7 @@ namespace TalleNia.TorririxPipes.Messages
             base.Decode(messageId, br);
             TelephoneEvent = (XssTelephoneEvents)br.ReadByte();
             SourceCodec = (XssCodecType)br.ReadByte();
-            int flags = (int)br.ReadByte();
+            int flags = br.ReadByte();
             // Any byte with bit 0 set decodes as ended. For example, 0x03 gives End = true.
             End = (flags & FLAGS_END) > 0;
         }

@@ -15,7 +15,7 @@ namespace TalleNia.TorririxPipes.Messages
         {
             get
             {
-                return 7;
+                return XSS_PLAY_WAV;
             }
         }
 

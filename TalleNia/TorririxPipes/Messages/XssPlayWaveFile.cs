@@ -14,7 +14,7 @@ namespace TalleNia.TorririxPipes.Messages
         {
             get
             {
-                return 9;
+                return XSS_PLAY_WAV_FILE;
             }
         }
 

@@ -10,7 +10,7 @@ namespace TalleNia.TorririxPipes.Messages
     public class XssSetupPcmToIpscResp : TorririxStreamingServerMessage
     {
         #region Public members
-        public const int OP_CODE = 0x2;
+        public const int OP_CODE = XSS_SETUP_RSP;
 
         public override int OpCode
         {

@@ -11,7 +11,7 @@ namespace TalleNia.TorririxPipes.Messages
     /// </summary>
     public abstract class XssSetupRequest : TorririxStreamingServerMessage
     {
-        public const int OP_CODE = 0x1;
+        public const int OP_CODE = XSS_SETUP_REQ;
 
         public override int OpCode
         {

@@ -14,7 +14,7 @@ namespace TalleNia.TorririxPipes.Messages
         {
             get
             {
-                return 8;
+                return XSS_STOP_WAV;
             }
         }
 

@@ -8,7 +8,7 @@ namespace TalleNia.TorririxPipes.Messages
     public class XssTeardown : TorririxStreamingServerMessage
     {
         #region Public members
-        public const int OP_CODE = 0x4;
+        public const int OP_CODE = XSS_TEARDOWN;
 
         public byte[] StreamingServerId = new byte[16];
 
