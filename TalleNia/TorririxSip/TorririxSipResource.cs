@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Net;
 using System.Timers;
 
@@ -25,7 +24,7 @@ namespace TalleNia.TorririxSip
         /// A gateway is declared dead only after 20000 ms without a reply, so at the 5000 ms
         /// interval about four unanswered probes go by first.
         /// </summary>
-        const int PING_TIMOUT_MS = 20000;
+        const int PING_TIMEOUT_MS = 20000;
         // Enum
         private enum PingState { ResponseReceived, WaitingForResponse }
         // Private Members
@@ -188,7 +187,7 @@ namespace TalleNia.TorririxSip
             {
                 // If it's not busy check if it has timed out already:
                 if (pingStateTimer.Value == PingState.WaitingForResponse &&
-                   pingStateTimer.Milliseconds >= PING_TIMOUT_MS)
+                   pingStateTimer.Milliseconds >= PING_TIMEOUT_MS)
                 {
                     // The disconnect event is logged only on the alive-to-dead transition, so
                     // repeated timeouts do not flood the event log.
@@ -196,7 +195,7 @@ namespace TalleNia.TorririxSip
                     {
                         TorririxEventLog.GetInstance().Log(new TorririxEventLogSipConnectionEvent()
                         {
-                            EndPoint = host.ToString(),
+                            EndPoint = host,
                             Port = Port,
                             IsConnected = false,
                             Time = DateTime.UtcNow
@@ -265,8 +264,8 @@ namespace TalleNia.TorririxSip
                 "SIP Gateway unreachable From:" + SipEndPoint.ToString());
 
             // One expired probe is not enough: as in OnPingTimer, the gateway is dead only once
-            // no reply has come for PING_TIMOUT_MS.
-            if (pingStateTimer.Milliseconds < PING_TIMOUT_MS)
+            // no reply has come for PING_TIMEOUT_MS.
+            if (pingStateTimer.Milliseconds < PING_TIMEOUT_MS)
             {
                 return;
             }
@@ -274,7 +273,7 @@ namespace TalleNia.TorririxSip
             {
                 TorririxEventLog.GetInstance().Log(new TorririxEventLogSipConnectionEvent()
                 {
-                    EndPoint = host.ToString(),
+                    EndPoint = host,
                     Port = Port,
                     IsConnected = false,
                     Time = DateTime.UtcNow
@@ -311,17 +310,14 @@ namespace TalleNia.TorririxSip
         {
             get
             {
-                return TorririxSipServer.SIP_RESOURCES_DATA_LOC + SipEndPoint.Address + "^" + SipEndPoint.Port + "^" + (int)Type + ".resource";
+                return TorririxSipServer.SIP_RESOURCES_DATA_LOC + SipEndPoint.Address + "^" + SipEndPoint.Port + "^" + (int)Type + TorririxSipServer.SIP_RESOURCES_FILENAME_EXTENSION;
             }
         }
 
         public override string ToString()
         {
-            StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("Sip Resource - {0}:{1} Type:{2} IsAlive:{3} IsAssigned:{4} IsAvailable:{5}", 
+            return string.Format("Sip Resource - {0}:{1} Type:{2} IsAlive:{3} IsAssigned:{4} IsAvailable:{5}", 
                  Host, Port, Type, IsAlive, IsAssigned, IsAvailable);
-
-            return sb.ToString();
         }
     }
 }

@@ -66,7 +66,7 @@ namespace TalleNia.TorririxSip
         }
         #endregion
         /// <summary>
-        /// An event published when an incomming Invite has been received
+        /// An event published when an incoming Invite has been received
         /// </summary>
         public event SipInviteHandler OnSipInviteReceived;
 
@@ -277,7 +277,7 @@ namespace TalleNia.TorririxSip
         }
         /// <summary>
         /// this gets called by an object that is intending to make a call onto a 
-        /// network from a phone number.  returns the TorririxSipClient associated with 
+        /// network from a phone number.  returns the SipOutboundSession associated with 
         /// that call to set up the call and generate SIP Notifications for transmission to 
         /// the network.
         /// </summary>
@@ -292,7 +292,7 @@ namespace TalleNia.TorririxSip
             // threads come to this point in the function a little bit after one
             // another, only one thread will be able to grab the lock.  It is the
             // responsibility of the other thread to repeat this method in the hopes
-            // that this function will either retrun null (so that that thread can
+            // that this function will either return null (so that that thread can
             // sleep for some time) or will return another valid SipGateway which will
             // have its availability flag set to false so that this process will repeat
             lock (resourceTab)
@@ -335,7 +335,8 @@ namespace TalleNia.TorririxSip
         }
 
         /// <summary>
-        /// This function allows clients to get a SIP Client for a call that is in progress.
+        /// Handles each request received: one of a known call goes to its session, an INVITE from a
+        /// free gateway opens a new one and a NOTIFY gets 405.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="args"></param>
@@ -434,8 +435,8 @@ namespace TalleNia.TorririxSip
                         SipInviteHandler handler = OnSipInviteReceived;
                         if (handler != null)
                         {
-                            // A session with target 0 is handed to the controller only for an
-                            // all-call; otherwise it stays registered but is not announced.
+                            // A session with target 0 is handed to the controller only for a
+                            // prompt; otherwise it stays registered but is not announced.
                             if (sipSession.TargetId != 0
                                 || sipSession.InviteTargetType == TorririxConfigurationLib.UnitType.Prompt)
                             {
@@ -620,8 +621,8 @@ namespace TalleNia.TorririxSip
                 // Endpoints are compared by their text form, so an address and port written the
                 // same way count as a match.
                 retVal = resourceTab.Exists(
-                        delegate(TorririxSipResource action)
-                        { return action.SipEndPoint.ToString() == endpoint.ToString(); }
+                        delegate(TorririxSipResource res)
+                        { return res.SipEndPoint.ToString() == endpoint.ToString(); }
                 );
             }
             return retVal;
@@ -656,8 +657,8 @@ namespace TalleNia.TorririxSip
             {
                 completeTab.AddRange(
                 resourceTab.FindAll(
-                    delegate(TorririxSipResource action)
-                    { return !action.IsPendingRemoval && action.Host != "127.0.0.1"; } //dont send back the 127.0.0.1 resource there just for tests
+                    delegate(TorririxSipResource res)
+                    { return !res.IsPendingRemoval && res.Host != "127.0.0.1"; } //dont send back the 127.0.0.1 resource there just for tests
                     )
                 );
             }
@@ -724,12 +725,10 @@ namespace TalleNia.TorririxSip
         }
         public SipGatewayConfig GetSipGatewayConfig()
         {
-            SipGatewayConfig result = new SipGatewayConfig()
+            return new SipGatewayConfig()
             {
                 Resources = string.Join(",", GetAllSipGateways().ConvertAll<string>((item) => System.IO.Path.GetFileName(item.Filename)))
             };
-
-            return result;
         }
         public void SaveSipGatewayConfig(SipGatewayConfig config)
         {
@@ -743,7 +742,7 @@ namespace TalleNia.TorririxSip
                 // Counts the same entries GetAllSipGateways returns, under the same lock.
                 lock (resourceTab)
                 return resourceTab.Count(
-                    (action) => (!action.IsPendingRemoval && action.Host != "127.0.0.1"));
+                    (res) => (!res.IsPendingRemoval && res.Host != "127.0.0.1"));
             }
         }
 

@@ -24,13 +24,13 @@ namespace TalleNia.Util
     /// </summary>
     public class TorririxDebug
     {
-        private const int NO_DEBUG_LEVELS = 128;
+        private const int DEBUG_LEVEL_COUNT = 128;
 
         private static TorririxDebug instance;
 
         private bool is_on = false;
 
-        private BitArray debugLevel = new BitArray(NO_DEBUG_LEVELS);
+        private BitArray debugLevel = new BitArray(DEBUG_LEVEL_COUNT);
 
         private readonly DebugWriter debugWriter = new DebugWriter();
 
@@ -60,7 +60,7 @@ namespace TalleNia.Util
 
         public bool[] GetDebugLevels()
         {
-            bool[] levels = new bool[NO_DEBUG_LEVELS];
+            bool[] levels = new bool[DEBUG_LEVEL_COUNT];
 
             for (int i = 0; i < debugLevel.Count; i++)
             {
@@ -110,7 +110,7 @@ namespace TalleNia.Util
         /// <returns>bool specifying if debug for that level is on/off</returns>
         public bool this[int i]
         {
-            get { if (i == 0) return true; else { bool on = false; if (IsOn) { on = debugLevel[i]; } return on; } }
+            get { if (i == (int)DebugLvl.TORRIRIX_ERR) return true; else { bool on = false; if (IsOn) { on = debugLevel[i]; } return on; } }
             set { debugLevel[i] = value; }
         }
 
@@ -257,7 +257,7 @@ namespace TalleNia.Util
                         {
                             int bit = 0;
                             // A number past the levels is no level, and no name matches it
-                            if (Int32.TryParse(param, out bit) && bit >= 0 && bit < NO_DEBUG_LEVELS)
+                            if (Int32.TryParse(param, out bit) && bit >= 0 && bit < DEBUG_LEVEL_COUNT)
                             {
                                 this[bit] = !this[bit];
                             }
@@ -360,10 +360,10 @@ namespace TalleNia.Util
                             si.Host = components[2];
                             si.Port = int.Parse(components[3]);
 
-                            string[] aliastemp = debugLine.Split(' ');
-                            for (int c = 4; c < aliastemp.Length; c++)
+                            string[] words = debugLine.Split(' ');
+                            for (int c = 4; c < words.Length; c++)
                             {
-                                si.Alias += aliastemp[c];
+                                si.Alias += words[c];
                             }
 
                             TorririxConfiguration.GetInstance().SiteInfoList.Add(si);
@@ -501,13 +501,13 @@ namespace TalleNia.Util
                     }
                     break;
                 case "enablerdc":
-                    SetArgument("netsh", "advfirewall firewall set rule group=\"remote desktop\" new enable = yes");
-                    SetArgument("reg", " add \"HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Terminal Server\" /v fDenyTSConnections /t REG_DWORD /d 0 /f");
+                    RunCommand("netsh", "advfirewall firewall set rule group=\"remote desktop\" new enable = yes");
+                    RunCommand("reg", " add \"HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Terminal Server\" /v fDenyTSConnections /t REG_DWORD /d 0 /f");
                     debugWriter.WriteLine("enable remote desktop connection");
                     break;
                 case "disablerdc":
-                    SetArgument("netsh", "advfirewall firewall set rule group=\"remote desktop\" new enable = no");
-                    SetArgument("reg", " add \"HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Terminal Server\" /v fDenyTSConnections /t REG_DWORD /d 1 /f");
+                    RunCommand("netsh", "advfirewall firewall set rule group=\"remote desktop\" new enable = no");
+                    RunCommand("reg", " add \"HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Terminal Server\" /v fDenyTSConnections /t REG_DWORD /d 1 /f");
                     debugWriter.WriteLine("disable remote desktop connection");
                     break;
                 case "k":
@@ -518,12 +518,12 @@ namespace TalleNia.Util
                         {
                             //vox mode
                             case "v":
-                                TorririxConfiguration.GetInstance().GroupKeyMode = 1;
+                                TorririxConfiguration.GetInstance().GroupKeyMode = TorririxConfiguration.XSS_KEY_MODE_VOX;
                                 mode = "Vox";
                                 break;
                             //manual mode
                             case "m":
-                                TorririxConfiguration.GetInstance().GroupKeyMode = 0;
+                                TorririxConfiguration.GetInstance().GroupKeyMode = TorririxConfiguration.XSS_KEY_MODE_MANUAL;
                                 mode = "Manual";
                                 break;
                             default:
@@ -572,11 +572,11 @@ namespace TalleNia.Util
             }
         }
 
-        private void SetArgument(string filename, string cmd)
+        private void RunCommand(string filename, string arguments)
         {
             var proc = new Process();
             proc.StartInfo.FileName = filename;
-            proc.StartInfo.Arguments = cmd;
+            proc.StartInfo.Arguments = arguments;
             proc.Start();
             proc.WaitForExit();
         }
@@ -659,7 +659,7 @@ namespace TalleNia.Util
         }
 
         /// <summary>
-        /// Gets the size of the current debug file in MB's rounded to the hundreths place.
+        /// Gets the size of the current debug file in MB's rounded to the hundredths place.
         /// </summary>
         public double GetDebugFileSize()
         {
@@ -737,7 +737,7 @@ namespace TalleNia.Util
         private bool isRunning = false;
 
         /// <summary>
-        /// Create new DebugTextWriter object. This writes to netcat (nc.exe)
+        /// Create new DebugOutputTcp object. This writes to netcat (nc.exe)
         /// utility
         /// </summary>
         public DebugOutputTcp()
@@ -764,7 +764,7 @@ namespace TalleNia.Util
         }
 
         /// <summary>
-        /// This is called when controller is ended (by MainForm.OnFormClosing)
+        /// This is called when the output is unregistered, as when the controller stops
         /// </summary>
         public override void Close()
         {

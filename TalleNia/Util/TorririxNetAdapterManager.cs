@@ -22,13 +22,13 @@ namespace TalleNia.Util
 
         TorririxNetAdapterManager()
         {
-            PopulateLantoMac();
+            PopulateLanToMac();
         }
 
-        public void PopulateLantoMac()
+        public void PopulateLanToMac()
         {
             string[] macAddresses = ListMacAddresses().ToArray();
-            // and convert it into an easilly comparable syntax
+            // and convert it into an easily comparable syntax
             ulong[] sortableMacAddresses = new ulong[macAddresses.Length];
             for (int i = 0; i < macAddresses.Length; i++)
             {
@@ -178,8 +178,7 @@ namespace TalleNia.Util
                 return false;
             }
 
-            Process p;
-            p = new Process();
+            Process p = new Process();
             p.StartInfo.FileName = SET_IP_COMMAND;
             // The trailing "1" in the template is the gateway metric. The DNS command runs only
             // after the address command has exited, and either one failing gives false.
@@ -209,9 +208,9 @@ namespace TalleNia.Util
 
         public bool ResetNetworkAdapter(string adapterMac)
         {
-            ManagementClass networkAdapterConfiguration = new ManagementClass("Win32_NetworkAdapter");
-            ManagementObjectCollection networkAdapterConfigurations = networkAdapterConfiguration.GetInstances();
-            foreach (ManagementObject networkAdapter in networkAdapterConfigurations)
+            ManagementClass networkAdapters = new ManagementClass("Win32_NetworkAdapter");
+            ManagementObjectCollection adapterInstances = networkAdapters.GetInstances();
+            foreach (ManagementObject networkAdapter in adapterInstances)
             {
                 if ((bool)(networkAdapter["PhysicalAdapter"] ?? false))
                 {

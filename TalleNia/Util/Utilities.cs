@@ -35,11 +35,11 @@ namespace TalleNia.Util
             Dictionary<string, string> enumValueToDescriptionMemberDictionary;
             if (enumDescriptionCache.TryGetValue(type.ToString(), out enumValueToDescriptionMemberDictionary))
             {
-                string retValue2;
-                if (enumValueToDescriptionMemberDictionary.TryGetValue(retValue, out retValue2))
+                string description;
+                if (enumValueToDescriptionMemberDictionary.TryGetValue(retValue, out description))
                 {
                     foundInDictionary = true;
-                    retValue = retValue2;
+                    retValue = description;
                 }
             }
 
@@ -182,10 +182,10 @@ namespace TalleNia.Util
             Encoding enc = request.ContentEncoding;
             // The boundary is taken from the second ';'-separated part of Content-Type, after its
             // '='. Multipart bodies prefix it with "--".
-            var s = "--" + request.ContentType.Split(new char[] { ';' })[1].Split(new char[] { '=' })[1];
+            var boundary = "--" + request.ContentType.Split(new char[] { ';' })[1].Split(new char[] { '=' })[1];
 
             var stream = request.InputStream;
-            byte[] boundaryBytes = enc.GetBytes(s);
+            byte[] boundaryBytes = enc.GetBytes(boundary);
             int boundaryLen = boundaryBytes.Length;
 
             using (MemoryStream output = new MemoryStream())
@@ -250,7 +250,7 @@ namespace TalleNia.Util
                 len = len - startPos;
 
                 // The line break before the closing boundary belongs to the boundary, not the file
-                boundaryBytes = enc.GetBytes("\r\n" + s);
+                boundaryBytes = enc.GetBytes("\r\n" + boundary);
                 boundaryLen = boundaryBytes.Length;
 
                 while (true)
@@ -288,12 +288,10 @@ namespace TalleNia.Util
 
                 // Only the first part is read and Filename is left empty; the returned list holds
                 // at most one entry.
-                var tmp = new TorririxFile()
+                fileList.Add(new TorririxFile()
                 {
                     Data = output.ToArray()
-                };
-
-                fileList.Add(tmp);
+                });
             }
 
             return fileList;

@@ -19,7 +19,7 @@ namespace TalleNia.XmlLogger
 		private const int DEFAULT_ELEMENTS_THREAD_SLEEP = 1;
 		private const int DEFAULT_PENDING_SAVE_INTERVAL_IN_MILLISECONDS = 500;
 		private const int DEFAULT_SAVE_INTERVAL_IN_SECONDS = 300; //5 minutes
-		private const int DEFAULT_HOUR_TO_RUN_SAVE = -1; //-1 = run any time, otherwise run after this many hours has elapsted since the day began (12:00 AM)
+		private const int DEFAULT_HOUR_TO_RUN_SAVE = -1; //-1 = run any time, otherwise run after this many hours has elapsed since the day began (12:00 AM)
 
 		private int elementsToProcess = DEFAULT_ELEMENTS_TO_PROCESS;
 		private int numberOfElementsProcessed = 0;
@@ -626,7 +626,7 @@ namespace TalleNia.XmlLogger
 		/// <param name="fileSize">Size of log (may not be a copy dependent on supplied parameters).</param>
 		private long CopyXmlElements(XmlWriter writer, string fromFile, long fileSize)
 		{
-			//Copy pending items log into new log
+			//Copy the elements of fromFile into the new log
 			XmlException xmlException = null;
 			int lastLineNumberRead = 0;
 
@@ -717,30 +717,30 @@ namespace TalleNia.XmlLogger
 		/// <param name="fileLocation">The file location.</param>
 		private static string SetupFileLocation(string fileLocation)
 		{
-			string LOG_FILE = Path.GetFileName(fileLocation);
-			string LOG_FOLDER = Path.GetDirectoryName(fileLocation);
+			string logFile = Path.GetFileName(fileLocation);
+			string logFolder = Path.GetDirectoryName(fileLocation);
 
 			// A bare file name has no folder part to create
-			if (LOG_FOLDER != string.Empty && !Directory.Exists(LOG_FOLDER))
+			if (logFolder != string.Empty && !Directory.Exists(logFolder))
 			{
-				Directory.CreateDirectory(LOG_FOLDER);
+				Directory.CreateDirectory(logFolder);
 			}
 
-			if (!LOG_FILE.Contains("{0}"))
+			if (!logFile.Contains("{0}"))
 			{
 				// For example, "Calls.xml" becomes "Calls{0}.xml" and "Calls" becomes "Calls{0}".
 				// Replace changes every ".xml" in the name, not only the one at the end.
-				if (!LOG_FILE.EndsWith(".xml"))
+				if (!logFile.EndsWith(".xml"))
 				{
-					LOG_FILE += "{0}";
+					logFile += "{0}";
 				}
 				else
 				{
-					LOG_FILE = LOG_FILE.Replace(".xml", "{0}.xml");
+					logFile = logFile.Replace(".xml", "{0}.xml");
 				}
 			}
 
-			return Path.Combine(LOG_FOLDER, LOG_FILE);
+			return Path.Combine(logFolder, logFile);
 		}
 
 		/// <summary>
@@ -751,12 +751,12 @@ namespace TalleNia.XmlLogger
 			if (isRunning)
 			{
 				//Spin up to a second to let the pending queue empty out to save module - so it doesn't cut off prematurely with some discarded events...
-				DateTime Started = DateTime.UtcNow;
+				DateTime started = DateTime.UtcNow;
 
 				// Waits for at most 1000 ms. Items still queued after that are not written by this
 				// logger, and the wait stops early once the queue is empty, before the last batch
 				// reaches disk.
-				while (pendingItems.Count > 0 && (DateTime.UtcNow - Started).TotalMilliseconds < 1000)
+				while (pendingItems.Count > 0 && (DateTime.UtcNow - started).TotalMilliseconds < 1000)
 				{
 					Thread.Sleep(25);
 				}

@@ -9,7 +9,7 @@ namespace TalleNia.XmlLogger
     public class TorririxErrorLog : TorririxLog
     {
         /// <summary>
-        ///  static field to hold the instaniated TorririxErrorLog obj
+        ///  static field to hold the instantiated TorririxErrorLog obj
         /// </summary>
         private static TorririxErrorLog instance;
 
@@ -38,14 +38,13 @@ namespace TalleNia.XmlLogger
         /// <param name="args"></param>
         public void Log(string errorline, params object[] args)
         {
-            // A null or empty args array leaves the line unchanged, but a literal brace in
+            // An empty args array leaves the line unchanged, but a null one or a literal brace in
             // errorline makes String.Format throw.
             string logEntry = String.Format(errorline, args);
 
             // UTF-8 bytes with no newline added, so the caller's format string must supply its own
             // line ending.
-            var rec = System.Text.Encoding.UTF8.GetBytes(logEntry);
-            Log(rec);
+            Log(System.Text.Encoding.UTF8.GetBytes(logEntry));
         }
 
         /// <summary>

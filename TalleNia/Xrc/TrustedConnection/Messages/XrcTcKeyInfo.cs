@@ -10,7 +10,7 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
     public class XrcTcKeyInfo : XrcTcMsg
     {
 
-        public KeyType Keyup { get; set; }
+        public KeyType KeyState { get; set; }
         public TorririxUnit Radio = new TorririxUnit();
 
         public override XrcTcMsgOpCode OpCode
@@ -25,7 +25,7 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
         {
             MemoryStream msg = new MemoryStream();
             Radio.Encode(msg);
-            msg.WriteByte((byte)Keyup);
+            msg.WriteByte((byte)KeyState);
             return msg.ToArray();
         }
 
@@ -38,7 +38,7 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
             base.Decode(str);
             Radio.Decode(str);
             // ReadByte returns -1 at end of stream, which is cast to KeyType without a check.
-            Keyup = (KeyType)str.ReadByte();
+            KeyState = (KeyType)str.ReadByte();
         }
 
 

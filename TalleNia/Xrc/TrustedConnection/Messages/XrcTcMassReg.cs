@@ -78,7 +78,7 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
                 throw new InvalidDataException(String.Format("Record count {0} exceeds remaining data", count));
             }
 
-            for (int i = 0; i < (long)count; i++)
+            for (int i = 0; i < count; i++)
             {
                 TorririxRegRecord reg = new TorririxRegRecord();
                 reg.Decode(str);

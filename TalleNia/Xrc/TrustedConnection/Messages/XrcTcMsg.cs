@@ -38,8 +38,8 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
         };
 
         /// <summary>
-        /// Each instance gets a fresh 16-byte id. Decode overwrites it in place, so the array must
-        /// stay 16 bytes long.
+        /// Each instance gets a fresh 16-byte id. Decode reads as many bytes as it holds, so the
+        /// array must stay 16 bytes long.
         /// </summary>
         public byte[] MessageId = Guid.NewGuid().ToByteArray();
         public abstract XrcTcMsgOpCode OpCode { get; }
@@ -164,12 +164,12 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
 
         public static uint GetLen(byte[] buffer)
         {
-            return (uint)ByteShift.GetUint(buffer, 20);
+            return ByteShift.GetUint(buffer, 20);
         }
 
         public static int GetHeaderCrc(byte[] buffer)
         {
-            return (int)ByteShift.GetUshort(buffer, 24);
+            return ByteShift.GetUshort(buffer, 24);
         }
     }
 }

@@ -30,9 +30,9 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
             // count on the wire.
             ByteShift.PutUshort((ushort)GroupList.Count, str);
 
-            foreach (TorririxUnit reg in GroupList)
+            foreach (TorririxUnit group in GroupList)
             {
-                reg.Encode(str);
+                group.Encode(str);
             }
             return str.ToArray();
         }
@@ -42,14 +42,14 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
             base.Decode(str);
             Su.Decode(str);
             Timestamp = (Int64)ByteShift.GetUlong(str);
-            int regCount = ByteShift.GetUshort(str);
+            int groupCount = ByteShift.GetUshort(str);
 
             // The loop is bounded by the ushort count, so at most 65535 groups are decoded.
-            for (int i = 0; i < (long)regCount; i++)
+            for (int i = 0; i < groupCount; i++)
             {
-                TorririxUnit torririxReg = new TorririxUnit();
-                torririxReg.Decode(str);
-                GroupList.Add(torririxReg);
+                TorririxUnit group = new TorririxUnit();
+                group.Decode(str);
+                GroupList.Add(group);
             }
         }
 
@@ -61,9 +61,9 @@ namespace TalleNia.Xrc.TrustedConnection.Messages
             sb.Append(Su.ToString());
             sb.Append("-");
 
-            foreach (TorririxUnit reg in GroupList)
+            foreach (TorririxUnit group in GroupList)
             {
-                sb.Append(reg.ToString());
+                sb.Append(group.ToString());
                 sb.Append(",");
             }
             // Removes the trailing comma. With no groups it removes the "-" instead.
