@@ -284,8 +284,8 @@ namespace TalleNia.TorririxCall
                             }
                         }
                     }
-                    // A Done reply with a different opcode, a failed cast or a result other than SESSION_RESPONSE_OK
-                    // also leaves isSuccess false and ends in an error shutdown.
+                    // A Done reply with a different opcode, a failed cast or a result other than
+                    // SESSION_RESPONSE_OK also leaves isSuccess false and ends in an error shutdown.
                     break;
                 case TorririxNamedPipeServer.TransactionState.Timeout:
                     // Timeout
